@@ -1,0 +1,14 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace Norlavo.SYS.Application;
+
+/// <summary>
+/// SysEmpParam defaults to a new EmpOutput2, so it is not null unless set.
+/// </summary>
+public class CheckUserDataInput
+{
+    /// <summary>
+    /// 进入程序的用户上下文
+    /// </summary>
+    public EmpOutput2 SysEmpParam { get; set; } = new EmpOutput2();
+}

@@ -1,0 +1,6 @@
+using Mapster;
+
+namespace Norlavo.SYS.Application;
+public partial class CustomMapper : IRegister
+{
+}

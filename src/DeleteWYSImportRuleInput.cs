@@ -1,0 +1,19 @@
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using Norlavo.SYS.Core.Service;
+
+
+namespace Norlavo.SYS.Application
+{
+    /// <summary>
+    /// 删除导入规则输入参数
+    /// </summary>
+    public class DeleteWYSImportRuleInput : BaseId
+    {
+        /// <summary>
+        /// ID数组
+        /// </summary>
+        public List<long> Ids { get; set; }
+
+    }
+}

@@ -1,0 +1,14 @@
+using Furion.DatabaseAccessor;
+using System.ComponentModel.DataAnnotations;
+using System.Linq.Dynamic.Core;
+using Norlavo.SYS.Core.Service;
+
+namespace Norlavo.SYS.Application
+{
+    /// <summary>
+    /// 删除(SysLanguage)表输入参数
+    /// </summary>
+    public class DeletesyslanguageInput : BaseId
+    {
+    }
+}

@@ -1,0 +1,14 @@
+using Furion.DatabaseAccessor;
+using System.ComponentModel.DataAnnotations;
+using System.Linq.Dynamic.Core;
+using Norlavo.SYS.Core.Service;
+
+namespace Norlavo.SYS.Application
+{
+    /// <summary>
+    /// 角色数据权限表查询输入参数
+    /// </summary>
+    public class QueryeSysRoleDataStorageInput : BaseId
+    {
+    }
+}

@@ -1,0 +1,18 @@
+using Norlavo.SYS.Core;
+using System.ComponentModel.DataAnnotations;
+using Norlavo.SYS.Core.Service;
+
+namespace Norlavo.SYS.Application
+{
+    /// <summary>
+    /// 编辑导入规则输入参数
+    /// </summary>
+    public class UpdateWYSImportRuleInput : WYSImportRuleInput
+    {
+        /// <summary>
+        /// Id主键
+        /// </summary>
+        [Required(ErrorMessage = "Id主键不能为空")]
+        public long Id { get; set; }
+    }
+}
