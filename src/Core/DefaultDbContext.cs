@@ -1,0 +1,138 @@
+using System.Linq.Expressions;
+using System.Reflection;
+using Furion.DatabaseAccessor;
+using Furion.DataEncryption;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Storage;
+using Yitter.IdGenerator;
+
+namespace Norlavo.SYS.Core;
+
+/// <summary>
+/// 唯一的数据库上下文：模型含程序的全部实体，服务所有定位器（Master、MultiTenant、Saas、Custom）。
+/// 查询过滤：IsDeleted 为 true 的行隐藏；登录用户只见本租户的行。
+/// 保存时：Id 为 0 则生成；写入创建/更新的时间和用户；新行的 TenantId 取当前用户的租户。
+/// </summary>
+public class DefaultDbContext : DbContext
+{
+    public DefaultDbContext(DbContextOptions<DefaultDbContext> options) : base(options)
+    {
+    }
+
+    /// <summary>当前用户的租户，未登录时为 0（不按租户过滤）</summary>
+    public long CurrentTenantId => CurrentUserInfo.TenantId;
+
+    protected override void OnModelCreating(ModelBuilder modelBuilder)
+    {
+        var entityTypes = typeof(DefaultDbContext).Assembly.GetTypes()
+            .Where(t => t.IsClass && !t.IsAbstract && typeof(IPrivateEntity).IsAssignableFrom(t));
+        foreach (var type in entityTypes)
+        {
+            var builder = modelBuilder.Entity(type);
+            var filter = QueryFilter(type);
+            if (filter != null) builder.HasQueryFilter(filter);
+        }
+    }
+
+    private LambdaExpression QueryFilter(Type type)
+    {
+        var e = Expression.Parameter(type, "e");
+        Expression body = null;
+        if (typeof(EntityBase).IsAssignableFrom(type))
+            body = Expression.Not(Expression.Property(e, nameof(EntityBase.IsDeleted)));
+        if (typeof(EntityTenant).IsAssignableFrom(type))
+        {
+            var tenant = Expression.Property(Expression.Constant(this), nameof(CurrentTenantId));
+            var tenantFilter = Expression.OrElse(
+                Expression.Equal(tenant, Expression.Constant(0L)),
+                Expression.Equal(Expression.Property(e, nameof(EntityTenant.TenantId)), Expression.Convert(tenant, typeof(long?))));
+            body = body == null ? tenantFilter : Expression.AndAlso(body, tenantFilter);
+        }
+        return body == null ? null : Expression.Lambda(body, e);
+    }
+
+    public override int SaveChanges(bool acceptAllChangesOnSuccess)
+    {
+        Stamp();
+        return base.SaveChanges(acceptAllChangesOnSuccess);
+    }
+
+    public override Task<int> SaveChangesAsync(bool acceptAllChangesOnSuccess, CancellationToken cancellationToken = default)
+    {
+        Stamp();
+        return base.SaveChangesAsync(acceptAllChangesOnSuccess, cancellationToken);
+    }
+
+    private void Stamp()
+    {
+        var userId = CurrentUserInfo.UserId;
+        var userName = CurrentUserInfo.Name;
+        var tenantId = CurrentUserInfo.TenantId;
+        foreach (var entry in ChangeTracker.Entries<EntityBase>())
+        {
+            var entity = entry.Entity;
+            if (entry.State == EntityState.Added)
+            {
+                if (entity.Id == 0) entity.Id = YitIdHelper.NextId();
+                entity.CreatedTime ??= DateTime.Now;
+                if (userId != 0 && entity.CreatedUserId == null)
+                {
+                    entity.CreatedUserId = userId;
+                    entity.CreatedUserName = userName;
+                }
+                if (entity is EntityTenant tenantEntity && (tenantEntity.TenantId ?? 0) == 0 && tenantId != 0)
+                    tenantEntity.TenantId = tenantId;
+            }
+            else if (entry.State == EntityState.Modified)
+            {
+                entity.UpdatedTime = DateTime.Now;
+                entity.UpdatedUserId = userId == 0 ? entity.UpdatedUserId : userId;
+                entity.UpdatedUserName = userId == 0 ? entity.UpdatedUserName : userName;
+                entry.Property(nameof(EntityBase.CreatedTime)).IsModified = false;
+                entry.Property(nameof(EntityBase.CreatedUserId)).IsModified = false;
+                entry.Property(nameof(EntityBase.CreatedUserName)).IsModified = false;
+                if (entity is EntityTenant { TenantId: null })
+                    entry.Property(nameof(EntityTenant.TenantId)).IsModified = false;
+            }
+        }
+    }
+
+    /// <summary>
+    /// 启动时：数据库和缺少的表不存在则创建，再写入种子数据（超级管理员 superadmin / 123456 与一个公共库租户）
+    /// </summary>
+    public void CreateDatabaseAndSeed()
+    {
+        var creator = Database.GetService<IRelationalDatabaseCreator>();
+        if (!creator.Exists()) creator.Create();
+        foreach (var statement in Database.GenerateCreateScript().Split(";" + Environment.NewLine).Select(s => s.Trim()).Where(s => s.Length > 0))
+        {
+            var sql = statement.Replace("CREATE TABLE ", "CREATE TABLE IF NOT EXISTS ")
+                .Replace("CREATE INDEX ", "CREATE INDEX IF NOT EXISTS ")
+                .Replace("CREATE UNIQUE INDEX ", "CREATE UNIQUE INDEX IF NOT EXISTS ");
+            Database.ExecuteSqlRaw(sql.Replace("{", "{{").Replace("}", "}}"));
+        }
+
+        var tenant = Set<SysTenant>().IgnoreQueryFilters().OrderBy(t => t.Id).FirstOrDefault(t => t.TenantType == TenantTypeEnum.Public);
+        if (tenant == null)
+        {
+            tenant = new SysTenant { Name = "默认租户", Code = "default", ShortCode = "default", TenantType = TenantTypeEnum.Public, AdminName = "superadmin" };
+            Add(tenant);
+            SaveChanges();
+        }
+        if (!Set<SysUser>().IgnoreQueryFilters().Any(u => u.Account == "superadmin"))
+        {
+            Add(new SysUser
+            {
+                Account = "superadmin",
+                Password = MD5Encryption.Encrypt("123456"),
+                Name = "superadmin",
+                NickName = "超级管理员",
+                AdminType = AdminType.SuperAdmin,
+                TenantId = tenant.Id,
+                CreatedUserName = "superadmin",
+            });
+            SaveChanges();
+        }
+    }
+}

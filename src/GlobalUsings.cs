@@ -1,0 +1,11 @@
+global using System.ComponentModel.DataAnnotations;
+global using Furion;
+global using Furion.DatabaseAccessor;
+global using Furion.DependencyInjection;
+global using Furion.DynamicApiController;
+global using Furion.FriendlyException;
+global using Mapster;
+global using Microsoft.AspNetCore.Mvc;
+global using Norlavo.SYS.Core;
+global using Norlavo.SYS.Core.Service;
+global using Yitter.IdGenerator;

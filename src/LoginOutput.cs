@@ -1,0 +1,37 @@
+using Norlavo.SYS.Core;
+
+namespace Norlavo.SYS.Application;
+
+/// <summary>
+/// 登录用户信息
+/// </summary>
+public class LoginOutput
+{
+    public long Id { get; set; }
+
+    public string Account { get; set; }
+
+    public string NickName { get; set; }
+
+    public string Name { get; set; }
+
+    public string Avatar { get; set; }
+
+    public DateTime? Birthday { get; set; }
+
+    public int Sex { get; set; }
+
+    public string Email { get; set; }
+
+    public string Phone { get; set; }
+
+    public string Tel { get; set; }
+
+    public AdminType AdminType { get; set; }
+
+    public long? TenantId { get; set; }
+
+    public string LastLoginIp { get; set; }
+
+    public DateTime? LastLoginTime { get; set; }
+}

@@ -1,0 +1,71 @@
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
+using Microsoft.AspNetCore.Mvc.Testing;
+using MySqlConnector;
+using Newtonsoft.Json.Linq;
+
+namespace Backend.Tests;
+
+/// <summary>
+/// The program on the MariaDB and Redis that the test command started, with a database of its own
+/// (norlavo_test, made fresh for each run) and its own Redis key prefix.
+/// </summary>
+public class BackendFactory : WebApplicationFactory<Program>
+{
+    public const string Database = "norlavo_test";
+    public const string Connection = "Server=127.0.0.1;Port=3306;Database=" + Database + ";Uid=norlavo;Pwd=norlavo;CharSet=utf8mb4;AllowUserVariables=True";
+
+    public BackendFactory()
+    {
+        using (var db = new MySqlConnection("Server=127.0.0.1;Port=3306;Uid=norlavo;Pwd=norlavo"))
+        {
+            db.Open();
+            new MySqlCommand($"DROP DATABASE IF EXISTS `{Database}`", db).ExecuteNonQuery();
+        }
+        foreach (var name in new[] { "DefaultConnection", "SaasDBConnection", "CustomConnection" })
+            Environment.SetEnvironmentVariable("ConnectionStrings__" + name, Connection);
+        Environment.SetEnvironmentVariable("DbSet__MasterDb", Database);
+        Environment.SetEnvironmentVariable("DbSet__PublicDb", Database);
+        Environment.SetEnvironmentVariable("Cache__InstanceName", "norlavo_test:");
+    }
+
+    /// <summary>A client logged in as the seeded super admin through the login endpoint.</summary>
+    public async Task<HttpClient> LoginAsync(string account = "superadmin", string password = "123456")
+    {
+        var client = CreateClient();
+        var login = await client.PostJsonAsync("api/Auth/Login", new { account, password });
+        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", (string)login["token"]);
+        return client;
+    }
+}
+
+[CollectionDefinition("backend")]
+public class BackendCollection : ICollectionFixture<BackendFactory>
+{
+}
+
+public static class HttpClientJsonExtensions
+{
+    /// <summary>POSTs the value as JSON and reads the answer, failing on an error status.</summary>
+    public static async Task<JToken> PostJsonAsync(this HttpClient client, string url, object value)
+        => await ReadAsync(await client.PostAsJsonAsync(url, value));
+
+    public static async Task<JToken> GetJsonAsync(this HttpClient client, string url)
+        => await ReadAsync(await client.GetAsync(url));
+
+    /// <summary>POSTs the value as JSON and returns the error answer's message (the call must fail).</summary>
+    public static async Task<string> PostErrorAsync(this HttpClient client, string url, object value)
+    {
+        var response = await client.PostAsJsonAsync(url, value);
+        var body = await response.Content.ReadAsStringAsync();
+        Assert.False(response.IsSuccessStatusCode, body);
+        return (string)JToken.Parse(body)["message"];
+    }
+
+    private static async Task<JToken> ReadAsync(HttpResponseMessage response)
+    {
+        var body = await response.Content.ReadAsStringAsync();
+        Assert.True(response.IsSuccessStatusCode, body);
+        return body.Length == 0 ? null : JToken.Parse(body);
+    }
+}
