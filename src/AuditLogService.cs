@@ -146,7 +146,7 @@ public class AuditLogService : IAuditLogService, IDynamicApiController, ITransie
         }
     }
 
-    private ISelect<T> BuildDynamicQuery<T>(ISelect<T> query, List<Condition> conditions)
+    private ISelect<T> BuildDynamicQuery<T>(ISelect<T> query, List<Condition> conditions) where T : class
     {
         int paramIndex = 0;
         foreach (Condition item in conditions)

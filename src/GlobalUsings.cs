@@ -1,4 +1,6 @@
 global using System.ComponentModel.DataAnnotations;
+global using System.Text;
+global using FreeSql;
 global using Furion;
 global using Furion.DatabaseAccessor;
 global using Furion.DependencyInjection;
@@ -7,5 +9,7 @@ global using Furion.FriendlyException;
 global using Mapster;
 global using Microsoft.AspNetCore.Mvc;
 global using Norlavo.SYS.Core;
+global using Norlavo.SYS.Core.Enum;
 global using Norlavo.SYS.Core.Service;
+global using Norlavo.SYS.Core.Util;
 global using Yitter.IdGenerator;

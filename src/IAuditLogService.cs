@@ -1,5 +1,3 @@
-using Norlavo.SYS.Application.Service.System.AuditLog.Dto;
-
 namespace Norlavo.SYS.Application
 {
     /// <summary>

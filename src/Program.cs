@@ -1,3 +1,4 @@
+using FreeSql;
 using Furion;
 using Furion.DatabaseAccessor;
 using Furion.DependencyInjection;
@@ -9,6 +10,7 @@ using Microsoft.AspNetCore.Mvc.Authorization;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.IdentityModel.Tokens;
 using Newtonsoft.Json;
+using NLogUtilityTool;
 using Norlavo.SYS.Core;
 using Norlavo.SYS.Core.Redis;
 using System.Text;
@@ -26,7 +28,14 @@ builder.Services.AddHttpContextAccessor();
 
 // 数据库：一个 DbContext 服务所有定位器
 var connection = configuration.GetConnectionString("DefaultConnection");
-builder.Services.AddDatabaseAccessor<DefaultDbContext>(o => o.UseMySql(connection, ServerVersion.Parse(configuration["DbSet:ServerVersion"])));
+var serverVersion = ServerVersion.Parse(configuration["DbSet:ServerVersion"]);
+builder.Services.AddDatabaseAccessor<DefaultDbContext>(o => o.UseMySql(connection, serverVersion));
+
+// 日志库：同一数据库中的日志表，每次读写用自己的 DbContext
+var logDbOptions = new DbContextOptionsBuilder<DefaultDbContext>().UseMySql(connection, serverVersion).Options;
+var logStore = new DbContextFreeSql(() => new DefaultDbContext(logDbOptions));
+builder.Services.AddSingleton<IFreeSql>(logStore);
+LogHelper.Store = logStore;
 
 // Redis
 RedisHelper.Initialization(new CSRedis.CSRedisClient($"{configuration["Cache:RedisConnectionString"]},prefix={configuration["Cache:InstanceName"]}"));

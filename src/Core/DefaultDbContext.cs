@@ -5,12 +5,14 @@ using Furion.DataEncryption;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Storage;
+using NLogUtilityTool.Dto;
+using Norlavo.SYS.Core.Entity.Log;
 using Yitter.IdGenerator;
 
 namespace Norlavo.SYS.Core;
 
 /// <summary>
-/// 唯一的数据库上下文：模型含程序的全部实体，服务所有定位器（Master、MultiTenant、Saas、Custom）。
+/// 唯一的数据库上下文：模型含程序的全部实体与日志库的表，服务所有定位器（Master、MultiTenant、Saas、Custom）。
 /// 查询过滤：IsDeleted 为 true 的行隐藏；登录用户只见本租户的行。
 /// 保存时：Id 为 0 则生成；写入创建/更新的时间和用户；新行的 TenantId 取当前用户的租户。
 /// </summary>
@@ -26,7 +28,8 @@ public class DefaultDbContext : DbContext
     protected override void OnModelCreating(ModelBuilder modelBuilder)
     {
         var entityTypes = typeof(DefaultDbContext).Assembly.GetTypes()
-            .Where(t => t.IsClass && !t.IsAbstract && typeof(IPrivateEntity).IsAssignableFrom(t));
+            .Where(t => t.IsClass && !t.IsAbstract && (typeof(IPrivateEntity).IsAssignableFrom(t) || t.Namespace == typeof(AuditLog).Namespace))
+            .Concat(typeof(ApiLog).Assembly.GetTypes().Where(t => t.IsClass && t.Namespace == typeof(ApiLog).Namespace));
         foreach (var type in entityTypes)
         {
             var builder = modelBuilder.Entity(type);
@@ -99,7 +102,7 @@ public class DefaultDbContext : DbContext
     }
 
     /// <summary>
-    /// 启动时：数据库和缺少的表不存在则创建，再写入种子数据（超级管理员 superadmin / 123456 与一个公共库租户）
+    /// 启动时：数据库和缺少的表不存在则创建（及日志 SQL 用的 toDateTime64 函数），再写入种子数据（超级管理员 superadmin / 123456 与一个公共库租户）
     /// </summary>
     public void CreateDatabaseAndSeed()
     {
@@ -112,6 +115,8 @@ public class DefaultDbContext : DbContext
                 .Replace("CREATE UNIQUE INDEX ", "CREATE UNIQUE INDEX IF NOT EXISTS ");
             Database.ExecuteSqlRaw(sql.Replace("{", "{{").Replace("}", "}}"));
         }
+        // 日志库的 SQL 按 ClickHouse 写有 toDateTime64('…', 3)
+        Database.ExecuteSqlRaw("CREATE FUNCTION IF NOT EXISTS toDateTime64(value VARCHAR(64), scale INT) RETURNS DATETIME(3) DETERMINISTIC RETURN CAST(value AS DATETIME(3))");
 
         var tenant = Set<SysTenant>().IgnoreQueryFilters().OrderBy(t => t.Id).FirstOrDefault(t => t.TenantType == TenantTypeEnum.Public);
         if (tenant == null)

@@ -59,7 +59,7 @@ namespace Norlavo.SYS.Application.Service
                     // declared input property must exist on the entity under the same name, or the
                     // query fails when it runs. The value is bound as a parameter and compared as
                     // a string.
-                    query = query.Where($"{item.Name} = @value", new { value = value.ToString() });
+                    query = query.Where($"`{item.Name}` = @value", new { value = value is bool b ? (b ? "1" : "0") : value is DateTime d ? d.ToString("yyyy-MM-dd HH:mm:ss") : value.ToString() });
                 }
             }
             return query;

@@ -66,6 +66,7 @@ public static class HttpClientJsonExtensions
     {
         var body = await response.Content.ReadAsStringAsync();
         Assert.True(response.IsSuccessStatusCode, body);
-        return body.Length == 0 ? null : JToken.Parse(body);
+        if (body.Length == 0) return null;
+        return response.Content.Headers.ContentType?.MediaType == "text/plain" ? new JValue(body) : JToken.Parse(body);
     }
 }

@@ -53,7 +53,7 @@ namespace Norlavo.SYS.Application.Service.Ops
         /// <param name="query">FreeSql查询对象</param>
         /// <param name="conditions">查询条件集合</param>
         /// <returns>构建了查询条件的FreeSql查询对象</returns>
-        private FreeSql.ISelect<T> BuildDynamicQuery<T>(FreeSql.ISelect<T> query, List<Condition> conditions)
+        private FreeSql.ISelect<T> BuildDynamicQuery<T>(FreeSql.ISelect<T> query, List<Condition> conditions) where T : class
         {
             // 遍历每一个查询条件
             foreach (var item in conditions)
