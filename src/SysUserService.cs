@@ -1,11 +1,9 @@
 using Furion;
 using Furion.DataEncryption;
 using Furion.DatabaseAccessor;
-using Furion.DatabaseAccessor.Extensions;
 using Furion.DependencyInjection;
 using Furion.DynamicApiController;
 using Furion.FriendlyException;
-using Magicodes.ExporterAndImporter.Core;
 using Magicodes.ExporterAndImporter.Excel;
 using Mapster;
 using Microsoft.AspNetCore.Authorization;
@@ -358,7 +356,7 @@ public class SysUserService : ISysUserService, IDynamicApiController, ITransient
     public async Task UpdateUserInfo(UpdateUserBaseInfoInput input)
     {
         var user = input.Adapt<SysUser>();
-        await user.UpdateExcludeAsync(new[] { "AdminType", "LastLoginIp", "LastLoginTime" });
+        await user.UpdateIncludeAsync(new[] { "NickName", "Phone", "Email", "Sex", "Birthday", "Tel" });
     }
 
     /// <summary>
@@ -577,13 +575,13 @@ public class SysUserService : ISysUserService, IDynamicApiController, ITransient
         var orgNames = importModels.Select(a => a.SysEmpParam.OrgName).Distinct().ToList();
         var orgLists = await _sysOrgRep.DetachedEntities.IgnoreQueryFilters().ToListAsync();
 
-        var orgDict = orgLists.ToDictionary(o => o.Name, o => o.Id.ToString());
+        var orgDict = orgLists.GroupBy(o => o.Name).ToDictionary(g => g.Key, g => g.First().Id.ToString());
         var posIdLists = importModels.Select(a => a.SysEmpParam.PosName).Distinct().ToList();
         var poslst = await _sysPosRep.DetachedEntities.IgnoreQueryFilters().Where(p => posIdLists.Contains(p.Name)).ToListAsync();
         var roles = await _sysRoleRep.DetachedEntities.IgnoreQueryFilters().ToListAsync();
         var posRoleDict = poslst.Select(pos => (Pos: pos, Role: roles.FirstOrDefault(r => r.Code == pos.Code)))  // 安全投影（含 null）
                                 .Where(x => x.Role != null)                                                     // 去掉找不到角色的
-                                .ToDictionary(x => x.Pos.Name, x => x.Role.Id);                                // 名字 → Id 映射
+                                .GroupBy(x => x.Pos.Name).ToDictionary(g => g.Key, g => g.First().Role.Id);    // 名字 → Id 映射
 
         var addRolesBatch = new List<SysUserRole>();  // ★ 批量角色关系
         var auditLogsBatch = new List<AuditLogDto<SysUser>>(); // ★ 批量审计日志

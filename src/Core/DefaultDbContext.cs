@@ -4,17 +4,17 @@ using Furion.DatabaseAccessor;
 using Furion.DataEncryption;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Query.SqlExpressions;
 using Microsoft.EntityFrameworkCore.Storage;
 using NLogUtilityTool.Dto;
 using Norlavo.SYS.Core.Entity.Log;
-using Yitter.IdGenerator;
 
 namespace Norlavo.SYS.Core;
 
 /// <summary>
 /// 唯一的数据库上下文：模型含程序的全部实体与日志库的表，服务所有定位器（Master、MultiTenant、Saas、Custom）。
 /// 查询过滤：IsDeleted 为 true 的行隐藏；登录用户只见本租户的行。
-/// 保存时：Id 为 0 则生成；写入创建/更新的时间和用户；新行的 TenantId 取当前用户的租户。
+/// 加入时 Id 为 0 则生成；保存时写入创建/更新的时间和用户；新行的 TenantId 取当前用户的租户。
 /// </summary>
 public class DefaultDbContext : DbContext
 {
@@ -33,9 +33,15 @@ public class DefaultDbContext : DbContext
         foreach (var type in entityTypes)
         {
             var builder = modelBuilder.Entity(type);
+            if (typeof(EntityBase).IsAssignableFrom(type))
+                builder.Property(nameof(EntityBase.Id)).ValueGeneratedOnAdd().HasValueGenerator<YitIdValueGenerator>();
             var filter = QueryFilter(type);
             if (filter != null) builder.HasQueryFilter(filter);
         }
+        modelBuilder.Entity<SysUser>().HasOne(u => u.SysEmp).WithOne().HasForeignKey<SysEmp>(e => e.Id);
+        // 查询中的 long.Parse(文本) 译为 CAST(文本 AS SIGNED)
+        modelBuilder.HasDbFunction(typeof(long).GetMethod(nameof(long.Parse), new[] { typeof(string) })!)
+            .HasTranslation(args => new SqlUnaryExpression(ExpressionType.Convert, args[0], typeof(long), null));
     }
 
     private LambdaExpression QueryFilter(Type type)
@@ -77,7 +83,6 @@ public class DefaultDbContext : DbContext
             var entity = entry.Entity;
             if (entry.State == EntityState.Added)
             {
-                if (entity.Id == 0) entity.Id = YitIdHelper.NextId();
                 entity.CreatedTime ??= DateTime.Now;
                 if (userId != 0 && entity.CreatedUserId == null)
                 {

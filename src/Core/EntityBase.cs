@@ -1,17 +1,15 @@
 using System.ComponentModel.DataAnnotations;
-using System.ComponentModel.DataAnnotations.Schema;
 using Furion.DatabaseAccessor;
 
 namespace Norlavo.SYS.Core;
 
 /// <summary>
-/// 实体基类：Id 为空时保存前由 YitIdHelper 生成；创建、更新的时间和用户由 DefaultDbContext 写入；
+/// 实体基类：Id 为 0 时加入上下文即由 YitIdHelper 生成；创建、更新的时间和用户由 DefaultDbContext 写入；
 /// IsDeleted 为 true 的行被查询过滤器隐藏
 /// </summary>
 public abstract class EntityBase : IPrivateEntity
 {
     [Key]
-    [DatabaseGenerated(DatabaseGeneratedOption.None)]
     public virtual long Id { get; set; }
 
     /// <summary>创建时间</summary>

@@ -59,4 +59,7 @@ public class SysUser : EntityTenant
 
     /// <summary>集团用户：1 时可进入所有租户</summary>
     public int GroupUser { get; set; }
+
+    /// <summary>员工信息（Id 相同）</summary>
+    public SysEmp SysEmp { get; set; }
 }

@@ -17,9 +17,12 @@ public static class App
 
     public static IServiceProvider RootServices { get; set; }
 
+    /// <summary>The scope whose DbContext was last made in this async flow (set by the database access).</summary>
+    internal static readonly AsyncLocal<IServiceProvider> CurrentScope = new();
+
     /// <summary>
-    /// The current request's services, or the root services outside a request.
+    /// The current request's services; outside a request, the scope this flow works in, else the root services.
     /// </summary>
     public static IServiceProvider GetServiceProvider()
-        => RootServices?.GetService<IHttpContextAccessor>()?.HttpContext?.RequestServices ?? RootServices;
+        => RootServices?.GetService<IHttpContextAccessor>()?.HttpContext?.RequestServices ?? CurrentScope.Value ?? RootServices;
 }

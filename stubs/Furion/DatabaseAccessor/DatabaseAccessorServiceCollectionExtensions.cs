@@ -15,7 +15,11 @@ namespace Furion.DatabaseAccessor
             where TDbContext : DbContext
         {
             services.AddDbContext<TDbContext>(options);
-            services.AddScoped<DbContext>(sp => sp.GetRequiredService<TDbContext>());
+            services.AddScoped<DbContext>(sp =>
+            {
+                App.CurrentScope.Value = sp;
+                return sp.GetRequiredService<TDbContext>();
+            });
             services.AddScoped(typeof(IRepository<>), typeof(EFCoreRepository<>));
             services.AddScoped(typeof(IRepository<,>), typeof(EFCoreRepository<,>));
             services.Configure<MvcOptions>(o => o.Filters.Add<UnitOfWorkFilter>());

@@ -103,12 +103,25 @@ namespace Furion.DatabaseAccessor
             return Context.SaveChanges();
         }
 
-        public async Task<EntityEntry<TEntity>> UpdateIncludeNowAsync(TEntity entity, string[] propertyNames, bool? ignoreNullValues = null)
+        public Task<EntityEntry<TEntity>> UpdateIncludeAsync(TEntity entity, string[] propertyNames, bool? ignoreNullValues = null)
         {
             var entry = Attach(entity, EntityState.Unchanged);
             foreach (var name in propertyNames)
                 if (ignoreNullValues != true || entry.Property(name).CurrentValue != null)
                     entry.Property(name).IsModified = true;
+            return Task.FromResult(entry);
+        }
+
+        public async Task<EntityEntry<TEntity>> UpdateExcludeAsync(TEntity entity, string[] propertyNames, bool? ignoreNullValues = null)
+        {
+            var entry = await UpdateAsync(entity, ignoreNullValues);
+            foreach (var name in propertyNames) entry.Property(name).IsModified = false;
+            return entry;
+        }
+
+        public async Task<EntityEntry<TEntity>> UpdateIncludeNowAsync(TEntity entity, string[] propertyNames, bool? ignoreNullValues = null)
+        {
+            var entry = await UpdateIncludeAsync(entity, propertyNames, ignoreNullValues);
             await Context.SaveChangesAsync();
             return entry;
         }

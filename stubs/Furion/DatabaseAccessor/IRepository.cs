@@ -61,6 +61,10 @@ namespace Furion.DatabaseAccessor
 
         int UpdateNow(IEnumerable<TEntity> entities);
 
+        Task<EntityEntry<TEntity>> UpdateIncludeAsync(TEntity entity, string[] propertyNames, bool? ignoreNullValues = null);
+
+        Task<EntityEntry<TEntity>> UpdateExcludeAsync(TEntity entity, string[] propertyNames, bool? ignoreNullValues = null);
+
         Task<EntityEntry<TEntity>> UpdateIncludeNowAsync(TEntity entity, string[] propertyNames, bool? ignoreNullValues = null);
 
         Task<EntityEntry<TEntity>> DeleteAsync(TEntity entity);
