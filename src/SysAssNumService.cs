@@ -199,6 +199,7 @@ namespace Norlavo.SYS.Application
                 num.nunex = nextSerialNum;
                 num.nflag = false;
                 await _sysAssNumRep.UpdateNowAsync(num);
+                _sysAssNumRep.Entry(num).State = EntityState.Detached;
                 return ((num.nupre == null ? "" : num.nupre) + (firstSerialNum));
             }
             string nextseq = num.nunex;
@@ -207,6 +208,7 @@ namespace Norlavo.SYS.Application
                 num.nunex = nextSerialNum;
             }
             await _sysAssNumRep.UpdateNowAsync(num);
+            _sysAssNumRep.Entry(num).State = EntityState.Detached;
             return ((num.nupre == null ? "" : num.nupre) + nextseq);
         }
 

@@ -3,7 +3,6 @@ using Furion.DatabaseAccessor;
 using Furion.DependencyInjection;
 using Furion.DynamicApiController;
 using Furion.FriendlyException;
-using Furion.LinqBuilder;
 using Mapster;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
@@ -50,13 +49,13 @@ namespace Norlavo.SYS.Application
                 var currentProperty = input.GetType().GetProperty(field, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
                 if (currentProperty == null) continue;
                 if (currentProperty.PropertyType.IsEnum) value = Enum.Parse(currentProperty.PropertyType, value.ToString());
-                else value = Convert.ChangeType(value, currentProperty.PropertyType);
+                else value = Convert.ChangeType(value, Nullable.GetUnderlyingType(currentProperty.PropertyType) ?? currentProperty.PropertyType);
                 currentProperty.SetValue(input, value);
             }
             var sysExeSqlPools = await _sysExeSqlPoolRep
           .Where(!string.IsNullOrEmpty(input.SqlActionName), u => u.SqlActionName == input.SqlActionName)
           .Where(input.SqlType.HasValue, u => u.SqlType == input.SqlType)
-          .Where(!string.IsNullOrEmpty(input.TableName), u => input.TableName.Contains(u.TableName))
+          .Where(!string.IsNullOrEmpty(input.TableName), u => u.TableName.Contains(input.TableName))
             .Where(input.Status.HasValue, u => u.Status == input.Status)
             .Where(!string.IsNullOrEmpty(input.Remark), u => u.Remark == input.Remark)
             .OrderBy(x => x.Status)
@@ -259,7 +258,7 @@ namespace Norlavo.SYS.Application
                 }
                 else if (item.DataType == 3)
                 {
-                    item.FieldValue = JsonConvert.SerializeObject(item.FieldValue.Split(','))??"";
+                    item.FieldValue = "'" + JsonConvert.SerializeObject(item.FieldValue.Split(',')) + "'";
                 }
                 if (item.IsExtendField)
                 {

@@ -7,6 +7,7 @@ using Microsoft.AspNetCore.Mvc;
 using Furion.DependencyInjection;
 using Mapster;
 using System;
+using System.Diagnostics;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.EntityFrameworkCore;
@@ -46,7 +47,9 @@ namespace Norlavo.SYS.Application
                 .OrderBy(x => x.w.Status).ThenByDescending(x => x.w.CreatedTime)
                 .Select(x => new sysexecsqlOutput
                 {
-                    Id = x.e.Id,
+                    Id = x.w.Id,
+                    SqlActionId = x.e.Id,
+                    Status = x.w.Status,
                     SqlActionName = x.e.SqlActionName,
                     SqlType = x.e.SqlType,
                     SqlText = x.w.SqlText,
@@ -77,6 +80,28 @@ namespace Norlavo.SYS.Application
         [HttpPost("execSql")]
         public async Task execSql(bizexecsqlInput input)
         {
+            // SqlList 的语句按顺序执行，每条记一条执行记录
+            foreach (var sql in input.SqlList ?? new List<string>())
+            {
+                await ExecuteAndLog(input.Id, sql, null);
+            }
+        }
+
+        /// <summary>
+        /// 执行一条 SQL 并记入执行记录（SqlActionId 为 SQL 模板Id）
+        /// </summary>
+        private async Task ExecuteAndLog(long sqlActionId, string sql, string remark)
+        {
+            var stopwatch = Stopwatch.StartNew();
+            await Db.GetSqlRepository().SqlNonQueryAsync(sql);
+            await _sysexecsqlRep.InsertAsync(new sysexecsql
+            {
+                SqlActionId = sqlActionId,
+                SqlText = sql,
+                ExeTime = stopwatch.ElapsedMilliseconds,
+                Remark = remark,
+                SqlExeDesc = CurrentUserInfo.Name + "(" + CurrentUserInfo.Account + ")执行了sql语句【" + sql + "】"
+            });
         }
 
         /// <summary>
@@ -136,6 +161,14 @@ namespace Norlavo.SYS.Application
         [HttpPost("dynamicexecSql")]
         public async Task dynamicExecSql(bizexecsqlInput input)
         {
+            // 每组在 SQL 模板的表上组成一条 UPDATE：updatesqllist 为 SET 项，wheresqllist 为条件，updatesqlInfo 记为备注
+            var sqlPool = await _sysExeSqlPoolRep.DetachedEntities.FirstOrDefaultAsync(a => a.Id == input.Id) ?? throw Oops.Oh("未查到此信息");
+            foreach (var group in (input.updateList ?? new List<updateList>()).OrderBy(g => g.groupindex))
+            {
+                var setSql = string.Join(",", group.updatesqllist.Select(s => $"{s.key} = '{s.value}'"));
+                var whereSql = string.Concat(group.wheresqllist.Select((w, i) => dycOperator(w, i)));
+                await ExecuteAndLog(input.Id, $"UPDATE {sqlPool.TableName} SET {setSql} WHERE {whereSql}", group.updatesqlInfo);
+            }
         }
 
         /// <summary>

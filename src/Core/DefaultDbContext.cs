@@ -14,7 +14,7 @@ namespace Norlavo.SYS.Core;
 /// <summary>
 /// 唯一的数据库上下文：模型含程序的全部实体与日志库的表，服务所有定位器（Master、MultiTenant、Saas、Custom）。
 /// 查询过滤：IsDeleted 为 true 的行隐藏；登录用户只见本租户的行。
-/// 加入时 Id 为 0 则生成；保存时写入创建/更新的时间和用户；新行的 TenantId 取当前用户的租户。
+/// 加入时 Id 为 0 则生成；保存时写入创建/更新的时间和用户；新行的 TenantId 取当前用户的租户，更新不改 TenantId 与创建信息。
 /// </summary>
 public class DefaultDbContext : DbContext
 {
@@ -100,7 +100,7 @@ public class DefaultDbContext : DbContext
                 entry.Property(nameof(EntityBase.CreatedTime)).IsModified = false;
                 entry.Property(nameof(EntityBase.CreatedUserId)).IsModified = false;
                 entry.Property(nameof(EntityBase.CreatedUserName)).IsModified = false;
-                if (entity is EntityTenant { TenantId: null })
+                if (entity is EntityTenant)
                     entry.Property(nameof(EntityTenant.TenantId)).IsModified = false;
             }
         }

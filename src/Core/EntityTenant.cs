@@ -1,7 +1,7 @@
 namespace Norlavo.SYS.Core;
 
 /// <summary>
-/// 租户实体基类：保存时 TenantId 为空则取当前用户的租户；查询只见当前用户租户的行
+/// 租户实体基类：新增时 TenantId 为空则取当前用户的租户，更新不改它；查询只见当前用户租户的行
 /// </summary>
 public abstract class EntityTenant : EntityBase
 {

@@ -12,8 +12,8 @@ public enum ErrorCode
     [ErrorCodeItemMetadata("用户名或密码不正确")]
     D1000,
 
-    /// <summary>不能删除自己</summary>
-    [ErrorCodeItemMetadata("不能删除自己")]
+    /// <summary>用户服务删除自己时与 SQL 记录服务编辑不存在的记录时共用</summary>
+    [ErrorCodeItemMetadata("记录不存在或不能删除自己")]
     D1002,
 
     /// <summary>记录不存在</summary>
@@ -63,4 +63,8 @@ public enum ErrorCode
     /// <summary>账号已存在</summary>
     [ErrorCodeItemMetadata("账号已存在")]
     D3004,
+
+    /// <summary>更新的数据不存在</summary>
+    [ErrorCodeItemMetadata("更新的数据不存在")]
+    UpdateDataNotExist,
 }

@@ -236,6 +236,6 @@ public class UserTests
 
         var user = await _factory.LoginAsync(account, "abc12345");
         Assert.Equal("没有权限操作该数据", await user.PostErrorAsync("api/sysUser/add", new { account = Unique(), password = "abc12345", sysEmpParam = new { orgId = org.ToString() } }));
-        Assert.Equal("不能删除自己", await user.PostErrorAsync("api/sysUser/delete", new { id }));
+        Assert.Equal("记录不存在或不能删除自己", await user.PostErrorAsync("api/sysUser/delete", new { id }));
     }
 }

@@ -1,4 +1,3 @@
-using Furion.AspNetCore;
 using Furion.DatabaseAccessor;
 using Furion.DependencyInjection;
 using Mapster;
@@ -63,10 +62,10 @@ namespace Norlavo.SYS.Application.Service.Basic
         /// </summary>
         /// <param name="conversions">转换参数集合，格式为 (箱规Id, 转换数量)</param>
         /// <returns></returns>
-        public async Task<List<SysCaseRuleDetailDto>?> ConvertQuantitiesAsync(IEnumerable<(long mainRuleId, decimal quantity)> conversions)
+        public async Task<List<SysCaseRuleDetailDto>?> ConvertQuantitiesAsync(IEnumerable<(long MainRuleId, decimal Quantity)> conversions)
         {
             // 获取所有的箱规ID
-            var mainRuleIds = conversions.Select(a => a.mainRuleId).Distinct().ToList();
+            var mainRuleIds = conversions.Select(a => a.MainRuleId).Distinct().ToList();
 
             // 一次性获取所有箱规明细数据
             var caseRuleDetailDtos = await _wysCaseRuleDetailRep.DetachedEntities
@@ -79,12 +78,12 @@ namespace Norlavo.SYS.Application.Service.Basic
             {
                 // Details are shared per rule id. If an id appears twice in conversions, the later
                 // quantity overwrites Num.
-                var details = caseRuleDetailDtos.Where(a => a.SysCaseRuleId == conversion.mainRuleId).ToList();
+                var details = caseRuleDetailDtos.Where(a => a.SysCaseRuleId == conversion.MainRuleId).ToList();
                 
                 // 批量计算数量
                 details.ForEach(a =>
                 {
-                    a.Num = a.ConversionFactor * conversion.quantity;
+                    a.Num = a.ConversionFactor * conversion.Quantity;
                 });
             }
             

@@ -431,7 +431,7 @@ public class SysCodeRuleMainService : ISysCodeRuleMainService, IDynamicApiContro
             var periodSerialNumber = ResolveNextSerialNumber(
                 baseSerialNumber,
                 GetExistingNextSerialNumber(periodSerialRows),
-                GetLegacyNextSerialNumber(detail, mainSerialRows, resetType, now));
+                GetLegacyNextSerialNumber(detail, periodSerialRows.Count == 0 ? mainSerialRows : null, resetType, now));
 
             if (periodSerial == null)
             {

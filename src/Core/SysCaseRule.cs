@@ -1,0 +1,9 @@
+namespace Norlavo.SYS.Core;
+
+/// <summary>
+/// 箱规
+/// </summary>
+public class SysCaseRule : EntityTenant
+{
+    public string Name { get; set; }
+}
