@@ -28,16 +28,19 @@ public class AuthService : IAuthService, IDynamicApiController, ITransient
     private readonly IRepository<SysTenant, MultiTenantDbContextLocator> _sysTenantRep;
     private readonly IClickWordCaptcha _captcha;
     private readonly IHttpContextAccessor _httpContextAccessor;
+    private readonly ISysEmpService _sysEmpService;
 
     public AuthService(IRepository<SysUser> sysUserRep,
         IRepository<SysTenant, MultiTenantDbContextLocator> sysTenantRep,
         IClickWordCaptcha captcha,
-        IHttpContextAccessor httpContextAccessor)
+        IHttpContextAccessor httpContextAccessor,
+        ISysEmpService sysEmpService)
     {
         _sysUserRep = sysUserRep;
         _sysTenantRep = sysTenantRep;
         _captcha = captcha;
         _httpContextAccessor = httpContextAccessor;
+        _sysEmpService = sysEmpService;
     }
 
     /// <summary>
@@ -79,7 +82,7 @@ public class AuthService : IAuthService, IDynamicApiController, ITransient
 
         user.LastLoginIp = _httpContextAccessor.HttpContext?.Connection.RemoteIpAddress?.ToString();
         user.LastLoginTime = DateTime.Now;
-        return new { Token = CreateToken(user), UserInfo = user.Adapt<LoginOutput>() };
+        return new { Token = CreateToken(user, await _sysEmpService.GetEmpOrgId(user.Id)), UserInfo = user.Adapt<LoginOutput>() };
     }
 
     /// <summary>
@@ -106,7 +109,7 @@ public class AuthService : IAuthService, IDynamicApiController, ITransient
         return Task.CompletedTask;
     }
 
-    private static string CreateToken(SysUser user)
+    private static string CreateToken(SysUser user, long orgId)
     {
         var settings = App.Configuration.GetSection("JWTSettings");
         var claims = new Dictionary<string, object>
@@ -117,6 +120,8 @@ public class AuthService : IAuthService, IDynamicApiController, ITransient
             [CurrentUserInfo.ClaimName] = user.Name ?? user.Account,
             [CurrentUserInfo.ClaimSuperAdmin] = (user.AdminType == AdminType.SuperAdmin).ToString(),
             [CurrentUserInfo.ClaimUserType] = ((int)user.AdminType).ToString(),
+            [CurrentUserInfo.ClaimOrgId] = orgId.ToString(),
+            [CurrentUserInfo.ClaimTimezone] = user.Timezone ?? "",
         };
         var key = new SymmetricSecurityKey(Encoding.UTF8.GetBytes(settings["IssuerSigningKey"]));
         return new JsonWebTokenHandler().CreateToken(new SecurityTokenDescriptor

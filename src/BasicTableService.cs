@@ -1,7 +1,6 @@
 using System.Text;
 using Norlavo.SYS.Core;
 using Furion.DatabaseAccessor;
-using Furion.DistributedIDGenerator;
 using Mapster;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
@@ -12,8 +11,6 @@ using Furion.DynamicApiController;
 using Furion.FriendlyException;
 using System.Text.RegularExpressions;
 using Norlavo.SYS.WMS.Application.SaaS;
-using Norlavo.SYS.Core.Authorization;
-using Norlavo.SYS.Core.Entity.System;
 using Norlavo.SYS.Core.Util;
 using Yitter.IdGenerator;
 using NPOI.SS.Formula.Eval;
@@ -264,17 +261,17 @@ namespace Norlavo.SYS.Application
             sb.AppendLine("`CreatedTime` datetime(6) NULL DEFAULT NULL COMMENT '创建时间',");
             sb.AppendLine("`UpdatedTime` datetime(6) NULL DEFAULT NULL COMMENT '更新时间',");
             sb.AppendLine("`CreatedUserId` bigint(0) NULL DEFAULT NULL COMMENT '创建者Id',");
-            sb.AppendLine("`CreatedUserName` varchar(255) CHARACTER SET utf8mb4 COLLATE utf8mb4_0900_ai_ci NULL DEFAULT NULL COMMENT '创建者名称',");
+            sb.AppendLine("`CreatedUserName` varchar(255) CHARACTER SET utf8mb4 COLLATE utf8mb4_general_ci NULL DEFAULT NULL COMMENT '创建者名称',");
             sb.AppendLine("`UpdatedUserId` bigint(0) NULL DEFAULT NULL COMMENT '修改者Id',");
-            sb.AppendLine("`UpdatedUserName` varchar(255) CHARACTER SET utf8mb4 COLLATE utf8mb4_0900_ai_ci NULL DEFAULT NULL COMMENT '修改者名称',BBBBB");
+            sb.AppendLine("`UpdatedUserName` varchar(255) CHARACTER SET utf8mb4 COLLATE utf8mb4_general_ci NULL DEFAULT NULL COMMENT '修改者名称',BBBBB");
             sb.AppendLine("`IsDeleted` tinyint(1) NOT NULL COMMENT '软删除标记',");
             sb.AppendLine("PRIMARY KEY (`Id`) USING BTREE");
             sb.AppendLine(")");
-            sb.AppendLine("ENGINE = InnoDB CHARACTER SET = utf8mb4 COLLATE = utf8mb4_0900_ai_ci COMMENT = '自定义_" + SqlEscape(tableInfo.TableName) + "' ROW_FORMAT = Dynamic;");
+            sb.AppendLine("ENGINE = InnoDB CHARACTER SET = utf8mb4 COLLATE = utf8mb4_general_ci COMMENT = '自定义_" + SqlEscape(tableInfo.TableName) + "' ROW_FORMAT = Dynamic;");
             sb3.AppendLine("`Status` int(0) NOT NULL  DEFAULT 0 COMMENT '状态',");
             sb3.AppendLine("`AuditStatus` int(0) NOT NULL  DEFAULT 2 COMMENT '审批状态',");
             sb3.AppendLine("`ApproveUser` bigint(0) NULL DEFAULT NULL COMMENT '审批人Id',");
-            sb3.AppendLine("`ApproveUserName` varchar(255) CHARACTER SET utf8mb4 COLLATE utf8mb4_0900_ai_ci NULL DEFAULT NULL COMMENT '审批人',");
+            sb3.AppendLine("`ApproveUserName` varchar(255) CHARACTER SET utf8mb4 COLLATE utf8mb4_general_ci NULL DEFAULT NULL COMMENT '审批人',");
             sb3.AppendLine("`ApproveTime` datetime(6) NULL DEFAULT NULL COMMENT '审批时间',");
             sb3.AppendLine("`ApproveMemo` varchar(255)  COMMENT '审批备注',");
             sb3.AppendLine("`RevokeUserId` int(0)  COMMENT '撤销人',");
@@ -325,7 +322,7 @@ namespace Norlavo.SYS.Application
                     var sql2 = "update sys_menu set  IsDeleted=1 where Id=" + x.Id.ToString();
                     _sysMenuRep.SqlNonQuery(sql);
                     _sysMenuRep.SqlNonQuery(sql2);
-                    RedisClientHelper.ClearRedis(x.Id.ToString(), "dynamictable");
+                    RedisClientHelper.ClearRedis(x.Id.ToString(), "codeinfo");
                 });
                 _basicTableRep.UpdateNow(list);
                 RedisClientHelper.ClearRedis("", "login");
@@ -371,16 +368,18 @@ namespace Norlavo.SYS.Application
                 var dbName = curtenant.TenantType == TenantTypeEnum.Zero ? App.Configuration["DbSet:PublicDb"] : App.Configuration["DbSet:SaaSPrefix"] + curtenant.ShortCode;
                 string MasterDBName = App.Configuration["DbSet:MasterDb"];
                 CheckTableCode(basictable.TableCode);
-                string sql0 = "drop table " + basictable.TableCode;
-                _sysMenuRep.SqlNonQuery(sql0);
                 bool issys = basictable.TableCode.StartsWith("sys_");
+                string _dbProviderType = App.Configuration["DbProviderType:MultiTenant"] ?? "MySql";
+                string sql0 = "drop table if exists " + _dbProviderType.FixTableName(issys ? MasterDBName : dbName, basictable.TableCode) + "," + _dbProviderType.FixTableName(issys ? MasterDBName : dbName, basictable.TableCode + "_dt1");
+                _sysMenuRep.SqlNonQuery(sql0);
+                await _basicTableFieldRep.DeleteNowAsync(list);
                 await BuildTable(issys ? MasterDBName : dbName, MasterDBName, basictable, input);
-                string sql1 = "update sys_code_gen set  TableName='" + SqlEscape(basictable.TableName) + "' where Id=" + basictable.Id.ToString();
+                string sql1 = "update sys_code_gen set  BusName='" + SqlEscape(basictable.TableName) + "' where Id=" + basictable.Id.ToString();
                 string sql2 = "delete from sys_code_gen_config where CodeGenId=" + basictable.Id.ToString();
                 _sysMenuRep.SqlNonQuery(sql1);
                 _sysMenuRep.SqlNonQuery(sql2);
                 await BuildSetting(issys, issys ? MasterDBName : dbName, MasterDBName, basictable, input, false);
-                RedisClientHelper.ClearRedis(input.tableInfo.Id.ToString(), "dynamictable");
+                RedisClientHelper.ClearRedis(input.tableInfo.Id.ToString(), "codeinfo");
                 var result = new XnRestfulResult<long>
                 {
                     Success = true,

@@ -1,7 +1,5 @@
 using Furion;
 using Furion.DatabaseAccessor;
-using Furion.DatabaseAccessor.Extensions;
-using Furion.DataEncryption.Extensions;
 using Furion.DynamicApiController;
 using Furion.FriendlyException;
 using Mapster;
@@ -17,7 +15,6 @@ using System.Dynamic;
 using System.Reflection;
 using System.Security.Policy;
 using Norlavo.SYS.Core;
-using Norlavo.SYS.Core.Entity.System;
 using Norlavo.SYS.Core.Util;
 using Yitter.IdGenerator;
 
@@ -207,7 +204,8 @@ select Id+10000, " + tableInfo.Id + @", `ColumnName`, `ColumnComment`, `NetType`
                     _sysMenuRep.SqlNonQuery(menu_sql);
                     // Drops the cached dynamic table form for this document so stale config isn't
                     // served.
-                    RedisClientHelper.ClearRedis(x.Id.ToString(), "dynamictable");
+                    RedisClientHelper.ClearRedis(x.Id.ToString(), "codeinfo");
+                    RedisClientHelper.ClearRedis(x.Id.ToString(), "tablestorage");
                 });
 
                 // The stored rows are soft-deleted in one call after the raw updates have already

@@ -1,4 +1,3 @@
-using Furion.Extras.Admin.NET;
 using Microsoft.EntityFrameworkCore;
 using Norlavo.SYS.Core;
 
@@ -12,7 +11,7 @@ namespace Norlavo.SYS.Application
         /// <summary>
         /// 基础信息表数据
         /// </summary>
-        public Dictionary<string, object> data { get; set; }
+        public Dictionary<string, object> data { get; set; } = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
 
         /// <summary>
         /// 明细表数据

@@ -1,4 +1,3 @@
-using Furion.Extras.Admin.NET;
 using Microsoft.EntityFrameworkCore;
 
 namespace Norlavo.SYS.Application

@@ -3,7 +3,6 @@ using Furion.DatabaseAccessor;
 using Furion.DependencyInjection;
 using Furion.DynamicApiController;
 using Furion.FriendlyException;
-using Magicodes.IE.Core;
 using Mapster;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
@@ -17,7 +16,6 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using Norlavo.SYS.Application.Service.Common.BasicService.Dto;
-using Norlavo.SYS.Application.WO_Plugin.Api;
 using Norlavo.SYS.Core;
 using Norlavo.SYS.Core.Redis;
 using Norlavo.SYS.Core.Util;
@@ -133,6 +131,10 @@ namespace Norlavo.SYS.Application
             info.Id = codeGen.Id;
             info.Name = codeGen.BusName;
             info.API = codeGen.TablePrefix;
+            info.TableName = codeGen.TableName;
+            info.DatabaseName = codeGen.DatabaseName;
+            info.DetailKey = codeGen.DetailKey;
+            info.DetailTableName = codeGen.DetailTableName;
             info.IsOpenImport = codeGen.IsOpenImport;
             info.IsOpenExcel = codeGen.IsOpenExcel;
             info.IsOpenPrint = codeGen.IsOpenPrint;
@@ -173,7 +175,7 @@ namespace Norlavo.SYS.Application
         [HttpPost("sysCodeGenerateConfig/edit")]
         public async Task Update(CodeInfo codeInfo)
         {
-            if (codeInfo.codelist != null && codeInfo.codelist.Count >= 1)
+            codeInfo.codelist ??= new List<CodeGenConfig>();
             {
                 String dbProviderType = App.Configuration["DbProviderType:MultiTenant"] ?? "MySql";//数据库类型
                 string Escape(object value) => EscapeSqlText(dbProviderType, value);
@@ -444,7 +446,7 @@ namespace Norlavo.SYS.Application
         /// </summary>
         /// <param name="input"></param>
         /// <returns></returns>
-        [HttpGet("·/detail")]
+        [HttpGet("sysCodeGenerateConfig/detail")]
         public async Task<SysCodeGenConfig> Detail([FromQuery] CodeGenConfig input)
         {
             return await _sysCodeGenConfigRep.FirstOrDefaultAsync(u => u.Id == input.Id);
@@ -474,7 +476,7 @@ namespace Norlavo.SYS.Application
                 // Key columns and common columns are turned off for query, add, table display and
                 // ordering. All other columns are turned on by default. Convert.ToBoolean accepts
                 // only "True" or "False" (or null, which gives false) and throws on other text.
-                if (Convert.ToBoolean(tableColumn.ColumnKey)) YesOrNo = YesOrNot.N.ToString();
+                if (tableColumn.ColumnKey == "PRI") YesOrNo = YesOrNot.N.ToString();
                 if (CodeGenUtil.IsCommonColumn(tableColumn.ColumnName))
                 {
                     codeGenConfig.WhetherCommon = YesOrNot.Y.ToString();

@@ -19,7 +19,6 @@ using System.Data.Common;
 using Norlavo.SYS.Application.Service.System.SysCodeRule;
 using Norlavo.SYS.WMS.Application.Service.Common.Query;
 using Norlavo.SYS.Core.Entity;
-using Norlavo.SYS.WMS.Application.Service.Common.Durable;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.EntityFrameworkCore;
 
@@ -193,7 +192,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
             {
                 foreach (var row in input.details)
                 {
-                    if (field.WhetherRequired == "Y" && (!row.ContainsKey(field.ColumnName) || row[field.ColumnName] == ""))
+                    if (field.WhetherRequired == "Y" && (!row.ContainsKey(field.ColumnName) || row.vGet(field.ColumnName) == ""))
                     {
                         throw Oops.Oh($"明细字段：" + field.ColumnComment + "不能为空！");
                     }
@@ -439,7 +438,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
                     if((",id,auditstatus,TenantId,CreatedTime,CreatedUserId,CreatedUserName,IsDeleted,UpdatedTime,UpdatedUserName,UpdatedUserId,").Contains("," + field.ColumnName + ",", StringComparison.CurrentCultureIgnoreCase)) continue;
                     foreach (var row in input.mx[s])
                     {
-                        if (field.WhetherRequired == "Y" && (!row.ContainsKey(field.ColumnName) || row[field.ColumnName] == ""))
+                        if (field.WhetherRequired == "Y" && (!row.ContainsKey(field.ColumnName) || row.vGet(field.ColumnName) == ""))
                         {
                             throw Oops.Oh($""+lstsub[s].ColumsKeyName+"中的字段：" + field.ColumnComment + "不能为空！");
                         }
@@ -1154,7 +1153,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
 
         // 筛选出所有 NetType 为 "datetime" 或 "date" 的字段名
         List<string> datetimeFields = tableconfig.codeList
-            .Where(p => p.WhetherDisplayArea == "M01" && p.WhetherExtendField == "N" && (p.NetType.ToLower() == "datetime" || p.NetType.ToLower()=="date"))  // 根据NetType字段筛选
+            .Where(p => p.WhetherDisplayArea == displayarea && p.WhetherExtendField == "N" && (p.NetType.ToLower() == "datetime" || p.NetType.ToLower()=="date"))  // 根据NetType字段筛选
             .Select(a => a.ColumnName)
             .ToList();
 
@@ -1273,7 +1272,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
         {
             case "fk":
             case "long":
-                return (val != "" && Regex.IsMatch(val, @"^\d+$")) ? Convert.ToInt64(val).ToString() : "null";
+                return (val != "" && Regex.IsMatch(val, @"^-?\d+$")) ? Convert.ToInt64(val).ToString() : "null";
             case "string":
             case "text":
                 if (bf.EffectType == "lsh" && val == "")
@@ -1295,9 +1294,9 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
             case "bool":
                 return val == "1" ? "1" : "0";
             case "int":
-                return (val != "" && Regex.IsMatch(val, @"^\d*$")) ? Convert.ToInt32(val).ToString() : "0";
+                return (val != "" && Regex.IsMatch(val, @"^-?\d*$")) ? Convert.ToInt32(val).ToString() : "0";
             case "decimal":
-                return (val != "" && Regex.IsMatch(val, @"^\d*\.?\d*$")) ? Convert.ToDecimal(val).ToString() : "0";
+                return (val != "" && Regex.IsMatch(val, @"^-?\d*\.?\d*$")) ? Convert.ToDecimal(val).ToString() : "0";
             case "datetime":
                 if (val == "" || val == "null") return "null";
                 val = Norlavo.SYS.Core.DateTimeToDateTime.CovertDateTimeToUtc(DateTime.Parse(val), CurrentUserInfo.Timezone).ToString("yyyy-MM-dd HH:mm:ss");

@@ -1,4 +1,3 @@
-using Furion.AspNetCore;
 using Furion.DatabaseAccessor;
 using Furion.DependencyInjection;
 using Furion.DynamicApiController;

@@ -1,5 +1,4 @@
 using Furion.DependencyInjection;
-using Furion.UnifyResult;
 using Norlavo.SYS.Core;
 
 namespace Norlavo.SYS.Application.Common;

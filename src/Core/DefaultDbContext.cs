@@ -107,7 +107,8 @@ public class DefaultDbContext : DbContext
     }
 
     /// <summary>
-    /// 启动时：数据库和缺少的表不存在则创建（及日志 SQL 用的 toDateTime64 函数），再写入种子数据（超级管理员 superadmin / 123456 与一个公共库租户）
+    /// 启动时：数据库和缺少的表不存在则创建（及日志 SQL 用的 toDateTime64 函数），再写入种子数据（超级管理员 superadmin / 123456、
+    /// 一个公共库租户、自定义表单与出入库单据的上级菜单）
     /// </summary>
     public void CreateDatabaseAndSeed()
     {
@@ -144,5 +145,12 @@ public class DefaultDbContext : DbContext
             });
             SaveChanges();
         }
+        // 自定义表单与出入库单据类型的菜单挂在这些上级菜单下
+        foreach (var (id, name) in new[] { (375592452259909L, "自定义单据"), (477519707680837L, "自定义基础资料"), (392892557893957L, "入库管理"), (380888642199877L, "出库管理") })
+        {
+            if (!Set<SysMenu>().IgnoreQueryFilters().Any(m => m.Id == id))
+                Add(new SysMenu { Id = id, Pids = "[0],", Name = name, Type = MenuType.Dir, Visible = "Y", Status = CommonStatus.ENABLE, TenantId = tenant.Id });
+        }
+        SaveChanges();
     }
 }

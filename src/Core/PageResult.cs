@@ -1,5 +1,3 @@
-using System.Collections;
-
 namespace Norlavo.SYS.Core;
 
 /// <summary>
@@ -15,5 +13,8 @@ public class PageResult
 
     public int TotalRows { get; set; }
 
-    public IEnumerable Rows { get; set; }
+    public object Rows { get; set; }
+
+    /// <summary>合计</summary>
+    public object Total { get; set; }
 }

@@ -41,6 +41,9 @@ public class SysTenant : EntityBase
     /// <summary>Logo 地址</summary>
     public string LogoUrl { get; set; }
 
+    /// <summary>数据库连接</summary>
+    public string Connection { get; set; }
+
     /// <summary>备注</summary>
     public string Remark { get; set; }
 }

@@ -57,6 +57,10 @@ public class SysUser : EntityTenant
     /// <summary>状态</summary>
     public CommonStatus Status { get; set; } = CommonStatus.ENABLE;
 
+    /// <summary>时区（如 Asia/Shanghai），登录时写入令牌</summary>
+    [MaxLength(50)]
+    public string Timezone { get; set; }
+
     /// <summary>集团用户：1 时可进入所有租户</summary>
     public int GroupUser { get; set; }
 

@@ -38,7 +38,9 @@ namespace Furion.DynamicApiController
     /// Controller name = class name less "Service". An action with no route of its own gets its
     /// method name (less "Async") under the class route, or api/{controller}/{action} where the class
     /// has none. Verb: the attribute's, else GET for names starting with Get, else POST. A complex
-    /// parameter with no binding attribute binds from the JSON body.
+    /// parameter with no binding attribute binds from the JSON body. Where such a derived route would
+    /// match another action of the controller (an overload), its simple parameters are added as route
+    /// segments, e.g. Delete(input, tenantid) becomes Delete/{tenantid}.
     /// </summary>
     internal sealed class DynamicApiConvention : IApplicationModelConvention
     {
@@ -50,12 +52,25 @@ namespace Furion.DynamicApiController
                 if (name.EndsWith("Service") && name.Length > "Service".Length) name = name[..^"Service".Length];
                 controller.ControllerName = name;
                 var classRouted = controller.Selectors.Any(s => s.AttributeRouteModel != null);
-                foreach (var action in controller.Actions) ConfigureAction(action, name, classRouted);
+                var derived = controller.Actions.Where(a => ConfigureAction(a, name, classRouted)).ToList();
+                foreach (var action in derived.Where(a => controller.Actions.Any(other => other != a && Route(other) == Route(a))))
+                {
+                    foreach (var parameter in action.Parameters.Where(p => IsSimple(p.ParameterType)))
+                    {
+                        action.Selectors[0].AttributeRouteModel.Template += "/{" + parameter.ParameterName + "}";
+                        parameter.BindingInfo = new BindingInfo { BindingSource = BindingSource.Path };
+                    }
+                }
             }
         }
 
-        private static void ConfigureAction(ActionModel action, string controllerName, bool classRouted)
+        private static string Route(ActionModel action)
+            => string.Join("|", action.Selectors.Select(s => s.AttributeRouteModel?.Template?.ToLowerInvariant() + " " + string.Join(",", s.ActionConstraints.OfType<HttpMethodActionConstraint>().SelectMany(c => c.HttpMethods))));
+
+        /// <summary>Names, routes and binds the action; true when its route was derived here.</summary>
+        private static bool ConfigureAction(ActionModel action, string controllerName, bool classRouted)
         {
+            var derived = false;
             var actionName = action.ActionMethod.Name;
             if (actionName.EndsWith("Async") && actionName.Length > 5) actionName = actionName[..^5];
             var verb = actionName.StartsWith("Get", StringComparison.OrdinalIgnoreCase) ? "GET" : "POST";
@@ -65,6 +80,7 @@ namespace Furion.DynamicApiController
                 {
                     var template = classRouted ? actionName : $"api/{controllerName}/{actionName}";
                     selector.AttributeRouteModel = new AttributeRouteModel { Template = template };
+                    derived = true;
                 }
                 if (!selector.ActionConstraints.OfType<HttpMethodActionConstraint>().Any())
                     selector.ActionConstraints.Add(new HttpMethodActionConstraint(new[] { verb }));
@@ -74,6 +90,7 @@ namespace Furion.DynamicApiController
                 parameter.BindingInfo ??= new BindingInfo();
                 parameter.BindingInfo.BindingSource = BindingSource.Body;
             }
+            return derived;
         }
 
         private static bool IsSimple(Type type)

@@ -1,7 +1,7 @@
 using System.Net.Http.Headers;
-using System.Net.Http.Json;
 using Microsoft.AspNetCore.Mvc.Testing;
 using MySqlConnector;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace Backend.Tests;
@@ -48,7 +48,7 @@ public static class HttpClientJsonExtensions
 {
     /// <summary>POSTs the value as JSON and reads the answer, failing on an error status.</summary>
     public static async Task<JToken> PostJsonAsync(this HttpClient client, string url, object value)
-        => await ReadAsync(await client.PostAsJsonAsync(url, value));
+        => await ReadAsync(await client.PostAsync(url, Json(value)));
 
     public static async Task<JToken> GetJsonAsync(this HttpClient client, string url)
         => await ReadAsync(await client.GetAsync(url));
@@ -56,11 +56,14 @@ public static class HttpClientJsonExtensions
     /// <summary>POSTs the value as JSON and returns the error answer's message (the call must fail).</summary>
     public static async Task<string> PostErrorAsync(this HttpClient client, string url, object value)
     {
-        var response = await client.PostAsJsonAsync(url, value);
+        var response = await client.PostAsync(url, Json(value));
         var body = await response.Content.ReadAsStringAsync();
         Assert.False(response.IsSuccessStatusCode, body);
         return (string)JToken.Parse(body)["message"];
     }
+
+    /// <summary>The value as a JSON body, written by Newtonsoft as the program reads it.</summary>
+    private static StringContent Json(object value) => new(JsonConvert.SerializeObject(value), System.Text.Encoding.UTF8, "application/json");
 
     private static async Task<JToken> ReadAsync(HttpResponseMessage response)
     {

@@ -1,5 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
 using Norlavo.SYS.Application.Service.Basic;
 using Norlavo.SYS.Core;
 
@@ -62,7 +63,8 @@ public class NumberingTests
         Assert.Equal($"P{now:yyyyMMdd}001|P{now:yyyyMMdd}002", await Next("yyyymmdd-m", cudat: now.ToString("yyyyMM") + "01"));
         Assert.Equal($"P{now:yyyyMMdd}001|P{now:yyyyMMdd}001", await Next("yyyymmdd-m", cudat: "20000101"));
         Assert.Matches("^\\d{15,}\\|\\d{15,}$", await Next("uuid"));
-        Assert.Equal("未配置该编码规则[nope],请配置后再进行后续操作！", (string)(await client.GetAsync("api/SysAssNum/GetCodedInfo?code=nope").Result.Content.ReadAsStringAsync()).Split('"')[^2]);
+        var refused = await client.GetAsync("api/SysAssNum/GetCodedInfo?code=nope");
+        Assert.Equal("未配置该编码规则[nope],请配置后再进行后续操作！", (string)JToken.Parse(await refused.Content.ReadAsStringAsync())["message"]);
     }
 
     /// <summary>A rule of the given parts (type, value, length, reset) and its code.</summary>

@@ -15,6 +15,9 @@ namespace Furion.DatabaseAccessor
 
         public static ISqlRepository GetSqlRepository() => new SqlRepository(GetDbContext());
 
+        public static IDbRepository<TDbContextLocator> GetDbRepository<TDbContextLocator>() where TDbContextLocator : class, IDbContextLocator
+            => new DbRepository<TDbContextLocator>(GetDbContext());
+
         public static ISqlRepository<TDbContextLocator> GetSqlRepository<TDbContextLocator>() where TDbContextLocator : class, IDbContextLocator
             => new SqlRepository<TDbContextLocator>(GetDbContext());
     }

@@ -126,6 +126,7 @@ namespace Furion.DatabaseAccessor
 
         internal static object ChangeType(object value, Type type)
         {
+            if (type == typeof(object)) return value;
             var target = Nullable.GetUnderlyingType(type) ?? type;
             if (value == null || value == DBNull.Value) return type.IsValueType && Nullable.GetUnderlyingType(type) == null ? Activator.CreateInstance(type) : null;
             if (target.IsInstanceOfType(value)) return value;

@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 
 namespace Norlavo.SYS.WMS.Application.SaaS
 {
-    public class SaaSHelper
+    public static class SaaSHelper
     {
         /// <summary>
         /// 转换成json字符串并且属性小写（固定小驼峰）
@@ -86,7 +86,7 @@ namespace Norlavo.SYS.WMS.Application.SaaS
             var result = resultObj.GetType().GetProperty("Result").GetValue(resultObj);
             return result;
         }
-        public static string FixTableName(string _dbProviderType, string dbname, string tablename)
+        public static string FixTableName(this string _dbProviderType, string dbname, string tablename)
         {
             // Oracle reaches the other database through a link suffix ("VIEW@DB"); MySQL qualifies
             // with a quoted schema prefix ("`DB`.VIEW"). An empty dbname leaves the table name
@@ -103,7 +103,7 @@ namespace Norlavo.SYS.WMS.Application.SaaS
         /// for example the JSON_UNQUOTE removal only matches after JSON_EXTRACT has already become
         /// JSON_VALUE.
         /// </summary>
-        public static string FixSql(string _dbProviderType, string sql)
+        public static string FixSql(this string _dbProviderType, string sql)
         {
             if (_dbProviderType.Equals("Oracle", StringComparison.OrdinalIgnoreCase))
             {

@@ -1,7 +1,6 @@
 using Furion.Extras.Norlavo.SYS.Entity;
 using Furion.Extras.Norlavo.SYS.Service.LowCode.Dto;
 using Microsoft.AspNetCore.Mvc;
-using Norlavo.SYS.Application.Service.System.LowCode.Dto;
 
 namespace Furion.Extras.Norlavo.SYS.Service.LowCode
 {

@@ -1,5 +1,4 @@
 using Furion.DatabaseAccessor;
-using NPOI.SS.Formula.Functions;
 using Norlavo.SYS.Application.Service.Common.Query;
 using Norlavo.SYS.Core;
 
@@ -21,7 +20,7 @@ namespace Norlavo.SYS.WMS.Application.Service.Common.Query
         /// <param name="pageIndex"></param>
         /// <param name="pageSize"></param>
         /// <returns></returns>
-        Task<PageResult<T>> QueryAsync
+        Task<PageResult<T>> QueryAsync<T>
         (
             string tableName,
             List<QueryParam> queryParams,

@@ -124,7 +124,7 @@ namespace Norlavo.SYS.WMS.Application.Service.Common.Query
 
             string countQuery = $"SELECT COUNT(DISTINCT t0.id) FROM {SaaSHelper.FixTableName(_dbProviderType, dbName, config.TableName)} t0 {join} {where}";
             countQuery = SaaSHelper.FixSql(_dbProviderType, countQuery);
-            Mtool.Write("countquery", countQuery);
+            Mtool.Write("countquery", countQuery, "");
             int totalCount = icus ? await Db.GetSqlRepository<CustomDbContextLocator>().SqlScalarAsync<int>(countQuery, parameters.ToArray()) : await db.SqlScalarAsync<int>(countQuery, parameters.ToArray());
 
             #endregion
@@ -156,7 +156,7 @@ namespace Norlavo.SYS.WMS.Application.Service.Common.Query
             {
                 var sccx = fields.FirstOrDefault(p => p.ColumnName == input.SortField && p.WhetherDisplayArea == "M01");
                 if (sccx != null)
-                    orderby = $"  t0.{(sccx.WhetherExtendField == "Y" ? "ExtendField->>'$." + input.SortField + "'" : input.SortField)} {(input.SortOrder.ToLower() == "ascend" ? "asc" : "desc")} ,";
+                    orderby = $"  {(sccx.WhetherExtendField == "Y" ? "JSON_UNQUOTE(JSON_EXTRACT(t0.ExtendField,'$." + input.SortField + "'))" : "t0." + input.SortField)} {(input.SortOrder.ToLower() == "ascend" ? "asc" : "desc")} ,";
             }
             foreach (var item in fields.Where(p => p.WhetherDisplayArea == "M01" && p.WhetherExtendField == "N").OrderBy(p => p.Sort))
             {
@@ -254,7 +254,7 @@ namespace Norlavo.SYS.WMS.Application.Service.Common.Query
                             }
 
                             // 字符串空值转换
-                            if (field.NetType.ToLower() == "string" && value == null)
+                            if (field.NetType.ToLower() == "string" && (value == null || value is DBNull))
                             {
                                 value = "";
                             }

@@ -1,7 +1,6 @@
 using Furion.DatabaseAccessor;
 using Furion.DependencyInjection;
 using Furion.DynamicApiController;
-using Furion.Extras.Admin.NET;
 using Furion.FriendlyException;
 using Norlavo.SYS.Core;
 using Norlavo.SYS.WMS.Application.SaaS;
