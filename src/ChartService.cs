@@ -3,7 +3,6 @@ using Furion.DatabaseAccessor;
 using Furion.DatabaseAccessor.Extensions;
 using Furion.DependencyInjection;
 using Furion.DynamicApiController;
-using Furion.Extras.Admin.NET;
 using Furion.FriendlyException;
 using Mapster;
 using Microsoft.AspNetCore.Mvc;
@@ -44,7 +43,7 @@ public class ChartService : IChartService, IDynamicApiController, ITransient, IP
         var _dbProviderType = App.Configuration["DbProviderType:MultiTenant"] ?? "MySql";
         // Where values are bound as parameters, and Oracle uses ":" markers while MySQL uses "@".
         var paramPrefix = _dbProviderType.Equals("Oracle", StringComparison.OrdinalIgnoreCase) ? ":" : "@";
-        var chartlst = _Rep.DetachedEntities.Where(a => a.MenuId == input.MenuId).Adapt<List<BasicChartsDto>>();
+        var chartlst = _Rep.DetachedEntities.Where(a => a.MenuId == input.MenuId).ToList().Adapt<List<BasicChartsDto>>();
 
         // A menu with no chart configuration is reported to the caller as an error.
         if (chartlst.Count() == 0)

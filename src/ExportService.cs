@@ -100,7 +100,7 @@ namespace Norlavo.SYS.Application
             foreach (var field in data.Fields)
             {
                 var item = configs.FirstOrDefault(p => p.ColumnName.ToLower() == field.ToLower());
-                string col = item.ColumnName.Replace("A_", "");//避免前面会有字段加了前缀
+                string col = item.ColumnName.StartsWith("A_") ? item.ColumnName[2..] : item.ColumnName;//避免前面会有字段加了前缀
                 if (item.WhetherExtendField == "Y")
                 {
                     string Fs = $"{(dbProviderType.Equals("Oracle", StringComparison.OrdinalIgnoreCase) ? $"JSON_VALUE({(item.WhetherDisplayArea == "S01" ? "A" : "B")}.ExtendField, '$.{col}')" : $"JSON_EXTRACT({(item.WhetherDisplayArea == "S01" ? "A" : "B")}.ExtendField, '$.{col}')")}";
@@ -301,11 +301,11 @@ namespace Norlavo.SYS.Application
                 var cr1 = oper == "like" ? (dbProviderType.Equals("Oracle", StringComparison.OrdinalIgnoreCase) ? "'%' || '" + val + "' || '%'" : "CONCAT('%', '" + val + "','%')") : "'" + val + "'";
                 if (condition.Extend.ToUpper() == "Y")
                 {
-                    var expressionForExtField = (dbProviderType.Equals("Oracle", StringComparison.OrdinalIgnoreCase) ? $"JSON_VALUE({tableName}.ExtendField, '$.{configs.ColumnName.Replace("A_", "")}')" : $"JSON_UNQUOTE(JSON_EXTRACT({tableName}.ExtendField, '$.{configs.ColumnName.Replace("A_", "")}'))");
+                    var expressionForExtField = (dbProviderType.Equals("Oracle", StringComparison.OrdinalIgnoreCase) ? $"JSON_VALUE({tableName}.ExtendField, '$.{(configs.ColumnName.StartsWith("A_") ? configs.ColumnName[2..] : configs.ColumnName)}')" : $"JSON_UNQUOTE(JSON_EXTRACT({tableName}.ExtendField, '$.{(configs.ColumnName.StartsWith("A_") ? configs.ColumnName[2..] : configs.ColumnName)}'))");
                     conditionArr.Add($"{expressionForExtField} {oper} {cr1}");
                 }
                 else
-                    conditionArr.Add($"{tableName}.{configs.ColumnName.Replace("A_", "")} {oper} {cr1}");
+                    conditionArr.Add($"{tableName}.{(configs.ColumnName.StartsWith("A_") ? configs.ColumnName[2..] : configs.ColumnName)} {oper} {cr1}");
             }
             Str += "(" + string.Join(" or ", conditionArr) + ")";
             return Str;

@@ -1,4 +1,5 @@
 global using System.ComponentModel.DataAnnotations;
+global using System.Linq.Dynamic.Core;
 global using System.Text;
 global using FreeSql;
 global using Furion;

@@ -1,4 +1,3 @@
-using Norlavo.SYS.Application.Service.System.Chart.Dto;
 
 namespace Norlavo.SYS.Application
 {

@@ -16,11 +16,8 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Norlavo.SYS.Core;
-using Norlavo.SYS.Core.BootstrapTree;
-using Norlavo.SYS.Core.Constants;
 using Norlavo.SYS.Core.Entity;
 using Norlavo.SYS.Core.Enum;
-using Norlavo.SYS.Core.SqlSugar;
 using Norlavo.SYS.Core.Util;
 using Norlavo.SYS.WMS.Application.SaaS;
 using Norlavo.SYS.Application.Service.System.SysCodeRule;
@@ -244,7 +241,7 @@ namespace Norlavo.SYS.Application
             if (icus)
                 dbName = "";
             //使用 MiniExcel 读取 excel 文件
-            var fileData = MiniExcel.Query(param.FileData.OpenReadStream()).Cast<IDictionary<string, object>>();
+            var fileData = MiniExcel.Query(param.FileData.OpenReadStream(), useHeaderRow: true).Cast<IDictionary<string, object>>();
             if (fileData == null)
                 throw Oops.Oh("Excel读取失败");
             List<InsertSqlDto> insertSqls = new List<InsertSqlDto>();
@@ -563,8 +560,8 @@ namespace Norlavo.SYS.Application
                                      $"{(mastscDxtendFieldData.Count > 0 ? "'" + EscapeExtendFieldJsonForSql(JsonConvert.SerializeObject(mastscDxtendFieldData)) + "'," : "")}{ masterKeyAndValue});",
                         DetailSql = detailFieIdDatas.Count <= 0 ? null : new List<string>()
                         {
-                             $"INSERT INTO {_dbProviderType.FixTableName(dbName, sysCodeGenInfo.DetailTableName)}(Id,{sysCodeGenInfo.DetailKey},CreatedUserId,UpdatedUserId,CreatedUserName,CreatedTime,IsDeleted,{(detailDxtendFieldData.Count > 0 ? "ExtendField," : "")}{string.Join(',', detailFieIdDatas.Keys.Select(key => "`" + key + "`"))}) " +
-                             $"VALUES({YitIdHelper.NextId()},{mastscTableId},{CurrentUserInfo.UserId},{importkey},'{EscapeSqlLiteral(_dbProviderType, CurrentUserInfo.Name)}','{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}',{0},{(detailDxtendFieldData.Count > 0 ? "'" + EscapeExtendFieldJsonForSql(JsonConvert.SerializeObject(detailDxtendFieldData)) + "'," : "")}{ string.Join(',', detailFieIdDatas.Values.Select(u => $"'{u}'"))});"
+                             $"INSERT INTO {_dbProviderType.FixTableName(dbName, sysCodeGenInfo.DetailTableName)}(Id,{sysCodeGenInfo.DetailKey},CreatedUserId,UpdatedUserId,CreatedUserName,CreatedTime,TenantId,IsDeleted,{(detailDxtendFieldData.Count > 0 ? "ExtendField," : "")}{string.Join(',', detailFieIdDatas.Keys.Select(key => "`" + key + "`"))}) " +
+                             $"VALUES({YitIdHelper.NextId()},{mastscTableId},{CurrentUserInfo.UserId},{importkey},'{EscapeSqlLiteral(_dbProviderType, CurrentUserInfo.Name)}','{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}',{(notenant ? 0 : CurrentUserInfo.TenantId)},{0},{(detailDxtendFieldData.Count > 0 ? "'" + EscapeExtendFieldJsonForSql(JsonConvert.SerializeObject(detailDxtendFieldData)) + "'," : "")}{ string.Join(',', detailFieIdDatas.Values.Select(u => $"'{u}'"))});"
                         },
                     });
                 }
@@ -648,7 +645,7 @@ namespace Norlavo.SYS.Application
                     {
                         foreach (var detailSql in item.DetailSql)
                         {
-                            string sql = _dbProviderType.FixSql(detailSql);
+                            string sql = _dbProviderType.FixSql(detailSql.Replace("'b'1''", "b'1'").Replace("'b'0''", "b'0'"));
                             addResult += icus ? await Db.GetSqlRepository<CustomDbContextLocator>().SqlNonQueryAsync(sql) : await db.SqlNonQueryAsync(sql);
                         }
                     }
@@ -663,7 +660,7 @@ namespace Norlavo.SYS.Application
                     // it is appended to the single batch.
                     sqlStr += item.MasterSql.Replace("AAAAA,", "").Replace("BBBBB,", "").Replace("'b'1''", "b'1'").Replace("'b'0''", "b'0'");
                     if (item.DetailSql != null && item.DetailSql.Count > 0)
-                        sqlStr += string.Join(' ', item.DetailSql);
+                        sqlStr += string.Join(' ', item.DetailSql).Replace("'b'1''", "b'1'").Replace("'b'0''", "b'0'");
                 }
                 sqlStr = _dbProviderType.FixSql(sqlStr);
                 //使用原始sql
@@ -704,7 +701,7 @@ namespace Norlavo.SYS.Application
             var curtenant = _sysTenantService.Page().FirstOrDefault(p => p.Id == CurrentUserInfo.TenantId);
 
             //使用 MiniExcel 读取 excel 文件
-            var fileData = MiniExcel.Query(param.FileData.OpenReadStream()).Cast<IDictionary<string, object>>();
+            var fileData = MiniExcel.Query(param.FileData.OpenReadStream(), useHeaderRow: true).Cast<IDictionary<string, object>>();
             List<InsertSqlDto> insertSqls = new List<InsertSqlDto>();
             //[3] 准备进行各种验证了
             List<string> lstError = new List<string>();
@@ -817,7 +814,7 @@ namespace Norlavo.SYS.Application
                                     // Extend-field sources are pulled out of the ExtendField JSON
                                     // with the ->> path operator and aliased to the source name,
                                     // so the result column is named like a plain column.
-                                    if (fc.WhetherExtendField.ToUpper() == "Y") files += "ExtendField ->> '$." + bk.From + "' as " + bk.From + ",";
+                                    if (fc.WhetherExtendField.ToUpper() == "Y") files += "JSON_UNQUOTE(JSON_EXTRACT(ExtendField, '$." + bk.From + "')) as " + bk.From + ",";
                                     else files += bk.From + ",";
                                 }
                                 string sql = $"select {files.Trim(',')} FROM {_dbProviderType.FixTableName(queryDBName, popupConfig.codeModel.TableName)} WHERE {whereColumnName.From} = '{EscapeSqlLiteral(_dbProviderType, itemValue ?? "")}' ";

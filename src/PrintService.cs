@@ -2,7 +2,6 @@ using Furion;
 using Furion.DatabaseAccessor;
 using Furion.DependencyInjection;
 using Furion.DynamicApiController;
-using Furion.RemoteRequest.Extensions;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 using System;
@@ -167,7 +166,7 @@ namespace Norlavo.SYS.Application
                                 return "Error：" + item.ColumnName;
                             // The minimum DateTime value prints as empty. A parse failure ends the
                             // whole print with "Error：" and the column name.
-                            itemvalue = dateValue.ToString("yyyy-MM-dd HH:mm:ss").Replace(" 00:00:00:00","").Replace("0001-01-01 00:00:00","");
+                            itemvalue = dateValue.ToString("yyyy-MM-dd HH:mm:ss").Replace(" 00:00:00","").Replace("0001-01-01","");
                         }
 
                     }
@@ -238,7 +237,7 @@ namespace Norlavo.SYS.Application
                     if (px!=null)
                     {
                         if (px.WhetherExtendField == "Y")
-                            sql02 += " order by ExtendField->>'$." + px.ColumnName + "'";
+                            sql02 += " order by JSON_UNQUOTE(JSON_EXTRACT(ExtendField, '$." + px.ColumnName + "'))";
                         else
                             sql02 += " order by `" + px.ColumnName + "`";
                     }
@@ -293,7 +292,7 @@ namespace Norlavo.SYS.Application
                                         DateTime dateValue;
                                         if (!DateTime.TryParse(itemvalue, out dateValue))
                                             return "Error：" + item.ColumnName;
-                                        itemvalue = dateValue.ToString("yyyy-MM-dd HH:mm:ss").Replace(" 00:00:00:00", "").Replace("0001-01-01 00:00:00", "");
+                                        itemvalue = dateValue.ToString("yyyy-MM-dd HH:mm:ss").Replace(" 00:00:00", "").Replace("0001-01-01", "");
                                     }
 
                                 }
@@ -368,7 +367,7 @@ namespace Norlavo.SYS.Application
                             DateTime dateValue;
                             if (!DateTime.TryParse(itemvalue, out dateValue))
                                 return "Error：" + item.ColumnName;
-                            itemvalue = dateValue.ToString("yyyy-MM-dd HH:mm:ss").Replace(" 00:00:00:00", "").Replace("0001-01-01 00:00:00", "");
+                            itemvalue = dateValue.ToString("yyyy-MM-dd HH:mm:ss").Replace(" 00:00:00", "").Replace("0001-01-01", "");
                         }
 
                     }
@@ -506,7 +505,7 @@ namespace Norlavo.SYS.Application
                     if (px != null)
                     {
                         if (px.WhetherExtendField == "Y")
-                            sql02 += " order by ExtendField->>'$." + px.ColumnName + "'";
+                            sql02 += " order by JSON_UNQUOTE(JSON_EXTRACT(ExtendField, '$." + px.ColumnName + "'))";
                         else
                             sql02 += " order by `" + px.ColumnName + "`";
                     }

@@ -3,7 +3,6 @@ using Furion.DatabaseAccessor.Extensions;
 using Furion.DependencyInjection;
 using Furion.DynamicApiController;
 using Furion.FriendlyException;
-using Magicodes.IE.Excel;
 using Mapster;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
@@ -18,7 +17,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Norlavo.SYS.Core;
 using Norlavo.SYS.Core.Service;
-using Norlavo.SYS.Core.SignalRUtil;
 using Norlavo.SYS.Core.Util;
 
 namespace Norlavo.SYS.Application
@@ -67,7 +65,7 @@ namespace Norlavo.SYS.Application
             // ObjectId after the join.
             List<SysFileObjectInfoOutput> data = await _sysFileObjectRep.DetachedEntities
                 .Join(_sysFileInfoRep.DetachedEntities,
-                    a => a.ObjectId,
+                    a => a.SysFileId,
                     b => b.Id,
                     (a, b) => new SysFileObjectInfoOutput() { ObjectId = a.ObjectId, Path = Path.Combine(b.FilePath, b.FileObjectName) })
                 .Where(p => ids.Contains(p.ObjectId))

@@ -14,10 +14,5 @@ namespace Norlavo.SYS.Application
         /// </summary>
         [Required(ErrorMessage = "Id主键不能为空")]
         public long Id { get; set; }
-
-        /// <summary>
-        /// 行状态 8 新增，16 修改，32 删除
-        /// </summary>
-        public int RowStatus { get; set; }
     }
 }

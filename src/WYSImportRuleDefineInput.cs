@@ -44,6 +44,10 @@ namespace Norlavo.SYS.Application
         /// </summary>
         public virtual string IsKeyField { get; set; }
         /// <summary>
+        /// 排序
+        /// </summary>
+        public virtual int Sort { get; set; }
+        /// <summary>
         /// 备注
         /// </summary>
         public virtual string Remark { get; set; }

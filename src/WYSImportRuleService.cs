@@ -3,7 +3,6 @@ using Furion.DatabaseAccessor;
 using Furion.DependencyInjection;
 using Furion.DynamicApiController;
 using Furion.FriendlyException;
-using Furion.LinqBuilder;
 using Mapster;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
@@ -130,7 +129,7 @@ namespace Norlavo.SYS.Application
                 {
                     // The link's Id is set to the file id, not a fresh key; the old link is
                     // deleted first so re-linking the same file keeps the relationship one to one.
-                    sysObjectFile.Id = input.FileId;
+                    sysObjectFile.Id = Yitter.IdGenerator.YitIdHelper.NextId();
                     sysObjectFile.ObjectId = input.Id;
                     sysObjectFile.SysFileId = input.FileId;
                     var sysFileObject = await _sysFileObject.FirstOrDefaultAsync(u => u.ObjectId == input.Id && u.ObjectType == FileObjectType.导入规则附件.GetHashCode());

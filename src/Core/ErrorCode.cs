@@ -52,8 +52,8 @@ public enum ErrorCode
     [ErrorCodeItemMetadata("状态值不正确")]
     D1039,
 
-    /// <summary>旧密码输入错误</summary>
-    [ErrorCodeItemMetadata("旧密码输入错误")]
+    /// <summary>用户服务校验旧密码时与导入规则服务编辑不存在的规则时共用</summary>
+    [ErrorCodeItemMetadata("旧密码输入错误或记录不存在")]
     D3000,
 
     /// <summary>账号不存在</summary>
@@ -67,4 +67,12 @@ public enum ErrorCode
     /// <summary>更新的数据不存在</summary>
     [ErrorCodeItemMetadata("更新的数据不存在")]
     UpdateDataNotExist,
+
+    /// <summary>记录不存在</summary>
+    [ErrorCodeItemMetadata("记录不存在")]
+    D3005,
+
+    /// <summary>记录不存在</summary>
+    [ErrorCodeItemMetadata("记录不存在")]
+    D1503,
 }

@@ -38,7 +38,7 @@ namespace Furion.DynamicApiController
     /// Controller name = class name less "Service". An action with no route of its own gets its
     /// method name (less "Async") under the class route, or api/{controller}/{action} where the class
     /// has none. Verb: the attribute's, else GET for names starting with Get, else POST. A complex
-    /// parameter with no binding attribute binds from the JSON body. Where such a derived route would
+    /// parameter with no binding attribute binds from the JSON body, but from the query on GET. Where such a derived route would
     /// match another action of the controller (an overload), its simple parameters are added as route
     /// segments, e.g. Delete(input, tenantid) becomes Delete/{tenantid}.
     /// </summary>
@@ -85,7 +85,8 @@ namespace Furion.DynamicApiController
                 if (!selector.ActionConstraints.OfType<HttpMethodActionConstraint>().Any())
                     selector.ActionConstraints.Add(new HttpMethodActionConstraint(new[] { verb }));
             }
-            foreach (var parameter in action.Parameters.Where(p => p.BindingInfo?.BindingSource == null && !IsSimple(p.ParameterType)))
+            var isGet = action.Selectors.SelectMany(s => s.ActionConstraints.OfType<HttpMethodActionConstraint>()).Any(c => c.HttpMethods.Contains("GET"));
+            foreach (var parameter in action.Parameters.Where(p => !isGet && p.BindingInfo?.BindingSource == null && !IsSimple(p.ParameterType)))
             {
                 parameter.BindingInfo ??= new BindingInfo();
                 parameter.BindingInfo.BindingSource = BindingSource.Body;

@@ -86,7 +86,7 @@ public class UserTests
         var account = Unique();
         var id = await AddUserAsync(admin, account, org);
 
-        Assert.Equal("旧密码输入错误", await admin.PostErrorAsync("api/sysUser/updatePwd", new { id, password = "wrong", newPassword = "second1" }));
+        Assert.Equal("旧密码输入错误或记录不存在", await admin.PostErrorAsync("api/sysUser/updatePwd", new { id, password = "wrong", newPassword = "second1" }));
         Assert.Contains("密码需要大于5个小于32个字符", await admin.PostErrorAsync("api/sysUser/updatePwd", new { id, password = "abc12345", newPassword = "abc" }));
         await admin.PostJsonAsync("api/sysUser/updatePwd", new { id, password = "abc12345", newPassword = "second1" });
 
