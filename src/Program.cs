@@ -11,6 +11,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.IdentityModel.Tokens;
 using Newtonsoft.Json;
 using NLogUtilityTool;
+using Norlavo.SYS.Application.Service.Common.AuthCode.HashChain;
 using Norlavo.SYS.Core;
 using Norlavo.SYS.Core.Redis;
 using System.Text;
@@ -73,6 +74,8 @@ App.RootServices = app.Services;
 using (var scope = app.Services.CreateScope())
 {
     scope.ServiceProvider.GetRequiredService<DefaultDbContext>().CreateDatabaseAndSeed();
+    // 授权码账本：写入创世区块（已有时只校验）
+    await scope.ServiceProvider.GetRequiredService<DistributedLedgerService>().InitializeAsync();
 }
 
 app.UseAuthentication();

@@ -108,7 +108,7 @@ public class DefaultDbContext : DbContext
 
     /// <summary>
     /// 启动时：数据库和缺少的表不存在则创建（及日志 SQL 用的 toDateTime64 函数），再写入种子数据（超级管理员 superadmin / 123456、
-    /// 一个公共库租户、自定义表单与出入库单据的上级菜单）
+    /// 一个公共库租户、自定义表单与出入库单据的上级菜单、文件服务器参数、“软件版本”表单）
     /// </summary>
     public void CreateDatabaseAndSeed()
     {
@@ -151,6 +151,32 @@ public class DefaultDbContext : DbContext
             if (!Set<SysMenu>().IgnoreQueryFilters().Any(m => m.Id == id))
                 Add(new SysMenu { Id = id, Pids = "[0],", Name = name, Type = MenuType.Dir, Visible = "Y", Status = CommonStatus.ENABLE, TenantId = tenant.Id });
         }
+        // 文件服务器参数（本机）
+        foreach (var (code, value) in new[] { ("BucketName", "norlavo"), ("Endpoint", "127.0.0.1:9000"), ("AccessKey", "norlavo"), ("SecretKey", "norlavo-secret"), ("FilePath", "http://127.0.0.1:9000/") })
+        {
+            if (!Set<SysConfig>().IgnoreQueryFilters().Any(c => c.GroupCode == "MINIO_CONFIG" && c.Code == code))
+                Add(new SysConfig { Name = code, Code = code, Value = value, GroupCode = "MINIO_CONFIG", SysFlag = "Y", TenantId = tenant.Id });
+        }
+        // “软件版本”动态表单：写入 sys_project_soft
+        if (!Set<SysCodeGen>().IgnoreQueryFilters().Any(g => g.Id == SysProjectSoftFormId))
+        {
+            Add(new SysCodeGen
+            {
+                Id = SysProjectSoftFormId, MenuId = SysProjectSoftFormId, TableName = "sys_project_soft", DetailTableName = "", DetailKey = "",
+                DatabaseName = "MasterDbContextLocator", BusName = "软件版本", TablePrefix = "DynamicTable", TenantId = tenant.Id,
+                IsOpenAdd = true, IsOpenEdit = true, IsOpenDelete = true,
+            });
+            var sort = 0;
+            foreach (var (column, comment, effect, netType, required) in new[] { ("appKey", "软件标识", "input", "string", "Y"), ("appName", "软件名称", "input", "string", "N"), ("version", "版本号", "input", "string", "Y"), ("type", "软件类型", "integer", "int", "Y"), ("remark", "备注", "input", "string", "N") })
+                Add(new SysCodeGenConfig
+                {
+                    CodeGenId = SysProjectSoftFormId, ColumnName = column, ColumnComment = comment, EffectType = effect, NetType = netType, WhetherRequired = required,
+                    WhetherDisplayArea = "M01", WhetherExtendField = "N", WhetherAddTable = "Y", WhetherUpdateTable = "Y", WhetherTable = "Y", QueryWhether = "Y", Sort = ++sort,
+                });
+        }
         SaveChanges();
     }
+
+    /// <summary>“软件版本”动态表单（代码生成器与菜单）的 Id</summary>
+    public const long SysProjectSoftFormId = 900000000000001;
 }

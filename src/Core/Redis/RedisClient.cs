@@ -16,4 +16,20 @@ public class RedisClient
     /// <summary>键的值等于 value 时才删除（原子操作，释放自己持有的锁）</summary>
     public Task DelIfEqualAsync(string key, string value)
         => RedisHelper.EvalAsync("if redis.call('get', KEYS[1]) == ARGV[1] then return redis.call('del', KEYS[1]) else return 0 end", key, value);
+
+    /// <summary>
+    /// 取锁：在 timeoutMs 毫秒内反复尝试，取得的锁 timeoutMs 毫秒后自动过期；取不到时为 null
+    /// </summary>
+    public RedisClientLock Lock(string key, int timeoutMs)
+    {
+        var value = Guid.NewGuid().ToString("N");
+        var deadline = DateTime.UtcNow.AddMilliseconds(timeoutMs);
+        do
+        {
+            if (RedisHelper.Instance.Set(key, value, TimeSpan.FromMilliseconds(timeoutMs), CSRedis.RedisExistence.Nx))
+                return new RedisClientLock(this, key, value);
+            Thread.Sleep(50);
+        } while (DateTime.UtcNow < deadline);
+        return null;
+    }
 }

@@ -10,12 +10,9 @@ using Microsoft.EntityFrameworkCore;
 using Furion.DatabaseAccessor;
 using System.Reflection.Metadata;
 using static Norlavo.SYS.Application.Service.ProjectSoft.Input.SysProjectSoftHistoryInput;
-using Furion.EventBus;
 using Mapster;
 using Yitter.IdGenerator;
-using static Norlavo.SYS.Application.Consts.GlobalEventBusConst;
 using static Norlavo.SYS.Application.Service.System.Config.Dto.ConfigModel;
-using static Norlavo.SYS.Application.Service.ProjectSoft.Constant.ApplicationConst;
 
 namespace Norlavo.SYS.Application.Service.ProjectSoft;
 

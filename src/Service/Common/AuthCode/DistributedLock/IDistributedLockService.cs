@@ -17,5 +17,5 @@ public interface IDistributedLockService
     /// <param name="expiry">锁的过期时间</param>
     /// <param name="cancellationToken">取消令牌</param>
     /// <returns>锁句柄，用于释放锁</returns>
-    Task<IDistributedLockHandle> AcquireLockAsync(string lockKey, TimeSpan expiry, CancellationToken cancellationToken = default);
+    Task<IDistributedLockHandle?> AcquireLockAsync(string lockKey, TimeSpan expiry, CancellationToken cancellationToken = default);
 }
