@@ -28,3 +28,9 @@ $SUDO mariadb -e "CREATE USER IF NOT EXISTS 'norlavo'@'localhost' IDENTIFIED BY 
 CREATE USER IF NOT EXISTS 'norlavo'@'127.0.0.1' IDENTIFIED BY 'norlavo';
 GRANT ALL PRIVILEGES ON *.* TO 'norlavo'@'localhost'; GRANT ALL PRIVILEGES ON *.* TO 'norlavo'@'127.0.0.1';
 FLUSH PRIVILEGES;"
+
+# Consul's key-value API: the stand-in in stubs/Consul on 127.0.0.1:8500 (setting ConsulAddress).
+if ! (exec 3<>/dev/tcp/127.0.0.1/8500) 2>/dev/null; then
+  nohup python3 "$(dirname "$0")/../stubs/Consul/consul_kv.py" 8500 >/dev/null 2>&1 &
+  for _ in $(seq 30); do (exec 3<>/dev/tcp/127.0.0.1/8500) 2>/dev/null && break; sleep 0.2; done
+fi

@@ -11,6 +11,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.IdentityModel.Tokens;
 using Newtonsoft.Json;
 using NLogUtilityTool;
+using OnceMi.AspNetCore.OSS;
 using Norlavo.SYS.Application.Service.Common.AuthCode.HashChain;
 using Norlavo.SYS.Core;
 using Norlavo.SYS.Core.Redis;
@@ -41,6 +42,9 @@ LogHelper.Store = logStore;
 // Redis
 RedisHelper.Initialization(new CSRedis.CSRedisClient($"{configuration["Cache:RedisConnectionString"]},prefix={configuration["Cache:InstanceName"]}"));
 builder.Services.AddSingleton<RedisClient>();
+
+// 对象存储：本机目录（stubs/OnceMi）
+builder.Services.AddSingleton<IOSSServiceFactory>(new OSSServiceFactory(Path.Combine(builder.Environment.ContentRootPath, configuration["OSS:Folder"])));
 
 // JWT：除 [AllowAnonymous] 外都要登录
 var jwt = configuration.GetSection("JWTSettings");

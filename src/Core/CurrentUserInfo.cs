@@ -49,4 +49,19 @@ public static class CurrentUserInfo
 
     /// <summary>时区</summary>
     public static string Timezone => Claim(ClaimTimezone);
+
+    /// <summary>临时值（进程内共享）</summary>
+    public static string TempValue { get; set; }
+
+    /// <summary>
+    /// 设置上下文：当前请求（没有请求时新建的上下文）的租户改为 tenantId，其余声明不变
+    /// </summary>
+    public static void SetAppHttpContext(long tenantId)
+    {
+        var accessor = App.RootServices.GetRequiredService<IHttpContextAccessor>();
+        accessor.HttpContext ??= new DefaultHttpContext();
+        var user = accessor.HttpContext.User;
+        var claims = user.Claims.Where(c => c.Type != ClaimTenantId).Append(new Claim(ClaimTenantId, tenantId.ToString()));
+        accessor.HttpContext.User = new ClaimsPrincipal(new ClaimsIdentity(claims, user.Identity?.AuthenticationType));
+    }
 }

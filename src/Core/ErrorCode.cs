@@ -75,4 +75,12 @@ public enum ErrorCode
     /// <summary>记录不存在</summary>
     [ErrorCodeItemMetadata("记录不存在")]
     D1503,
+
+    /// <summary>文件格式不允许</summary>
+    [ErrorCodeItemMetadata("文件格式不允许")]
+    D9004,
+
+    /// <summary>文件超过允许大小</summary>
+    [ErrorCodeItemMetadata("文件超过允许大小")]
+    D9005,
 }

@@ -5,11 +5,16 @@ namespace Norlavo.SYS.Core.Redis;
 /// </summary>
 public class RedisClient
 {
-    /// <summary>带过期秒数写入；exists 为 Nx 时仅当键不存在才写（用作锁）</summary>
-    public Task<bool> SetAsync(string key, string value, int expireSeconds, RedisExistence exists)
-        => RedisHelper.SetAsync(key, value, expireSeconds, exists == RedisExistence.Nx ? CSRedis.RedisExistence.Nx : CSRedis.RedisExistence.Xx);
+    /// <summary>带过期秒数写入；exists 为 Nx 时仅当键不存在才写（用作锁），为空时总是写</summary>
+    public Task<bool> SetAsync(string key, string value, int expireSeconds, RedisExistence? exists = null)
+        => RedisHelper.SetAsync(key, value, expireSeconds, exists == null ? null : exists == RedisExistence.Nx ? CSRedis.RedisExistence.Nx : CSRedis.RedisExistence.Xx);
 
     public Task<string> GetAsync(string key) => RedisHelper.GetAsync(key);
+
+    public Task<long> DelAsync(string key) => RedisHelper.DelAsync(key);
+
+    /// <summary>服务是否在运行</summary>
+    public bool Ping() => RedisHelper.Ping();
 
     public Task<bool> ExpireAsync(string key, int seconds) => RedisHelper.ExpireAsync(key, seconds);
 

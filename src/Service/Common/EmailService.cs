@@ -1,31 +1,21 @@
-using Furion.ConfigurableOptions;
 using Furion.FriendlyException;
-using Furion.Logging.Extensions;
-using Magicodes.IE.Core;
-using Magicodes.IE.Excel;
 using Mapster;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.EntityFrameworkCore;
 using MimeKit;
-using NLog.Fluent;
 using NLogUtilityTool;
-using SqlSugar;
 using System.Collections.Concurrent;
 using System.Net.Http.Headers;
-using Norlavo.SYS.Application.Service.System.Organization;
 using Norlavo.SYS.Core;
 using Norlavo.SYS.Core.Entity;
 using Norlavo.SYS.Core.Entity.Log;
 using Norlavo.SYS.Core.Enum;
-using Norlavo.SYS.Core.Interface;
-using Norlavo.SYS.Core.ManageUser;
 using Yitter.IdGenerator;
 using MailKit.Net.Smtp;
 using Microsoft.Extensions.Logging;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using FreeSql.Internal;
 namespace Norlavo.SYS.Application.Service.Common;
 
 [ApiDescriptionSettings(new[] { "系统功能" }, Name = "邮件功能", Order = 100)]

@@ -10,7 +10,7 @@ namespace Norlavo.SYS.Application.Service.Common.BasicService.Basic
     /// <summary>
     /// 客户基本信息表服务接口实现
     /// </summary>
-    public class SysCustomerService : ISysCustomerService
+    public class SysCustomerService : ISysCustomerService, ITransient
     {
         private readonly IRepository<SysCustomer> _sysCustomerRepository;
 

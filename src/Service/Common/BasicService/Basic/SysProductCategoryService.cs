@@ -9,7 +9,7 @@ namespace Norlavo.SYS.Application.Service.Common.BasicService.Basic
     /// <summary>
     /// 商品类目表服务接口实现
     /// </summary>
-    public class SysProductCategoryService : ISysProductCategoryService
+    public class SysProductCategoryService : ISysProductCategoryService, ITransient
     {
         private readonly IRepository<SysProductCategory> _sysProductCategoryRepository;
 

@@ -12,7 +12,7 @@ namespace Norlavo.SYS.Application.Service.Common.BasicService.Basic
     /// <summary>
     /// 产品服务
     /// </summary>
-    public class SysProductService : ISysProductService
+    public class SysProductService : ISysProductService, ITransient
     {
         private readonly IRepository<SysProduct> _sysProductRepository;
 

@@ -11,7 +11,7 @@ namespace Norlavo.SYS.Application.Service.Common.BasicService.Basic
     /// <summary>
     /// 供应商服务
     /// </summary>
-    public class SysSupplierService : ISysSupplierService
+    public class SysSupplierService : ISysSupplierService, ITransient
     {
         private readonly IRepository<SysSupplier> _sysSupplierRepository;
 

@@ -1,0 +1,8 @@
+namespace Norlavo.SYS.Core;
+
+/// <summary>
+/// 产品分类
+/// </summary>
+public class SysProductCategory : EntityTenant
+{
+}

@@ -1,0 +1,8 @@
+namespace Norlavo.SYS.Application;
+
+/// <summary>
+/// 在线用户
+/// </summary>
+public class OnlineUserOutput
+{
+}

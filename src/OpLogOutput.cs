@@ -1,0 +1,8 @@
+namespace Norlavo.SYS.Application;
+
+/// <summary>
+/// 操作日志
+/// </summary>
+public class OpLogOutput
+{
+}

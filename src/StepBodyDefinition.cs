@@ -1,0 +1,8 @@
+namespace Norlavo.SYS.Application;
+
+/// <summary>
+/// 工作流步骤定义
+/// </summary>
+public class StepBodyDefinition
+{
+}
