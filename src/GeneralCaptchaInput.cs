@@ -5,7 +5,4 @@ namespace Norlavo.SYS.Application;
 /// </summary>
 public class GeneralCaptchaInput
 {
-    public string Token { get; set; }
-
-    public string CaptchaCode { get; set; }
 }

@@ -54,14 +54,12 @@ public static class CurrentUserInfo
     public static string TempValue { get; set; }
 
     /// <summary>
-    /// 设置上下文：当前请求（没有请求时新建的上下文）的租户改为 tenantId，其余声明不变
+    /// 设置上下文：当前请求的租户改为 tenantId，其余声明不变
     /// </summary>
     public static void SetAppHttpContext(long tenantId)
     {
-        var accessor = App.RootServices.GetRequiredService<IHttpContextAccessor>();
-        accessor.HttpContext ??= new DefaultHttpContext();
-        var user = accessor.HttpContext.User;
-        var claims = user.Claims.Where(c => c.Type != ClaimTenantId).Append(new Claim(ClaimTenantId, tenantId.ToString()));
-        accessor.HttpContext.User = new ClaimsPrincipal(new ClaimsIdentity(claims, user.Identity?.AuthenticationType));
+        var context = App.RootServices.GetRequiredService<IHttpContextAccessor>().HttpContext;
+        var claims = context.User.Claims.Where(c => c.Type != ClaimTenantId).Append(new Claim(ClaimTenantId, tenantId.ToString()));
+        context.User = new ClaimsPrincipal(new ClaimsIdentity(claims, context.User.Identity?.AuthenticationType));
     }
 }

@@ -1,8 +1,13 @@
+using System.Net;
 using System.Net.Http.Headers;
+using System.Net.Sockets;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
 using MySqlConnector;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Norlavo.SYS.Core;
+using NPOI.XSSF.UserModel;
 
 namespace Backend.Tests;
 
@@ -36,6 +41,36 @@ public class BackendFactory : WebApplicationFactory<Program>
         var login = await client.PostJsonAsync("api/Auth/Login", new { account, password });
         client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", (string)login["token"]);
         return client;
+    }
+
+    /// <summary>Runs the work on a DbContext of its own scope (no request, so no tenant filter).</summary>
+    public async Task WithDbAsync(Func<DefaultDbContext, Task> work)
+    {
+        using var scope = Services.CreateScope();
+        await work(scope.ServiceProvider.GetRequiredService<DefaultDbContext>());
+    }
+
+    /// <summary>A port on this machine that nothing listens on.</summary>
+    public static int FreePort()
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        return port;
+    }
+
+    /// <summary>An .xlsx workbook whose first sheet holds the rows as text cells.</summary>
+    public static byte[] Xlsx(params string[][] rows)
+    {
+        var workbook = new XSSFWorkbook();
+        var sheet = workbook.CreateSheet();
+        for (var r = 0; r < rows.Length; r++)
+            for (var c = 0; c < rows[r].Length; c++)
+                (sheet.GetRow(r) ?? sheet.CreateRow(r)).CreateCell(c).SetCellValue(rows[r][c]);
+        using var stream = new MemoryStream();
+        workbook.Write(stream);
+        return stream.ToArray();
     }
 }
 

@@ -1,6 +1,4 @@
-using System.Net;
 using System.Net.Http.Headers;
-using System.Net.Sockets;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
@@ -15,16 +13,6 @@ public class CommonServiceTests
     private readonly BackendFactory _factory;
 
     public CommonServiceTests(BackendFactory factory) => _factory = factory;
-
-    /// <summary>A port on this machine that nothing listens on.</summary>
-    public static int FreePort()
-    {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        return port;
-    }
 
     private static async Task<HttpResponseMessage> UploadAsync(HttpClient client, string url, byte[] content, string contentType)
     {
@@ -65,7 +53,7 @@ public class CommonServiceTests
     public async Task A_mail_that_cannot_be_sent_is_logged_as_failed()
     {
         var client = await _factory.LoginAsync();
-        Furion.App.Configuration["EmailSettings:Port"] = FreePort().ToString();
+        Furion.App.Configuration["EmailSettings:Port"] = BackendFactory.FreePort().ToString();
         var subject = Guid.NewGuid().ToString("N");
         await client.PostJsonAsync("api/Email/SendEmail", new { subject, body = "<b>x</b>", from = "a@localhost", to = new[] { "b@localhost" }, cc = new string[0], bcc = new string[0] });
         await client.PostJsonAsync("api/SystemTest/TestEmail", new { subject, body = "<b>y</b>", to = new[] { "c@localhost" }, cc = new string[0], bcc = new string[0] });

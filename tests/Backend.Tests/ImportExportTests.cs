@@ -42,18 +42,6 @@ public class ImportExportTests
         return (long)form["data"];
     }
 
-    private static byte[] Xlsx(params string[][] rows)
-    {
-        var workbook = new XSSFWorkbook();
-        var sheet = workbook.CreateSheet();
-        for (var r = 0; r < rows.Length; r++)
-            for (var c = 0; c < rows[r].Length; c++)
-                (sheet.GetRow(r) ?? sheet.CreateRow(r)).CreateCell(c).SetCellValue(rows[r][c]);
-        using var stream = new MemoryStream();
-        workbook.Write(stream);
-        return stream.ToArray();
-    }
-
     private static async Task<HttpResponseMessage> PostFileAsync(HttpClient client, string url, long menuId, byte[] file)
         => await client.PostAsync(url, new MultipartFormDataContent
         {
@@ -84,7 +72,7 @@ public class ImportExportTests
     {
         var client = await _factory.LoginAsync();
         var tid = await ImportFormAsync(client);
-        var file = Xlsx(new[] { "标题", "等级", "金额", "物料", "数量" }, new[] { "甲", "高", "10", "A", "2" }, new[] { "乙", "低", "5", "B", "1" });
+        var file = BackendFactory.Xlsx(new[] { "标题", "等级", "金额", "物料", "数量" }, new[] { "甲", "高", "10", "A", "2" }, new[] { "乙", "低", "5", "B", "1" });
 
         var preview = await (await PostFileAsync(client, "api/Import/loadData", tid, file)).Content.ReadAsStringAsync();
         Assert.Equal(new[] { "A", "B" }, JArray.Parse(preview).Select(r => (string)r["sku"]));
@@ -100,9 +88,9 @@ public class ImportExportTests
 
         async Task<string> Refusal(byte[] bad) => (string)JToken.Parse(await (await PostFileAsync(client, "api/Import/importData", tid, bad)).Content.ReadAsStringAsync())["message"];
         Assert.Equal("已存在编码：甲、乙", await Refusal(file));
-        Assert.Equal("第1行，标题为必填项，不可为空", await Refusal(Xlsx(new[] { "标题", "物料" }, new[] { "", "C" })));
-        Assert.Equal("第1行，等级字段填写的值为：中，未找到对应的信息", await Refusal(Xlsx(new[] { "标题", "等级", "物料" }, new[] { "丙", "中", "C" })));
-        Assert.Equal("第2行，标题已重复", await Refusal(Xlsx(new[] { "标题", "物料" }, new[] { "丁", "C" }, new[] { "丁", "D" })));
+        Assert.Equal("第1行，标题为必填项，不可为空", await Refusal(BackendFactory.Xlsx(new[] { "标题", "物料" }, new[] { "", "C" })));
+        Assert.Equal("第1行，等级字段填写的值为：中，未找到对应的信息", await Refusal(BackendFactory.Xlsx(new[] { "标题", "等级", "物料" }, new[] { "丙", "中", "C" })));
+        Assert.Equal("第2行，标题已重复", await Refusal(BackendFactory.Xlsx(new[] { "标题", "物料" }, new[] { "丁", "C" }, new[] { "丁", "D" })));
     }
 
     [Fact]

@@ -15,12 +15,6 @@ public class NumberingTests
 
     private static string Unique() => Guid.NewGuid().ToString("N")[..10];
 
-    private async Task WithDbAsync(Func<DefaultDbContext, Task> work)
-    {
-        using var scope = _factory.Services.CreateScope();
-        await work(scope.ServiceProvider.GetRequiredService<DefaultDbContext>());
-    }
-
     [Fact]
     public async Task Number_rules_are_added_paged_edited_and_deleted()
     {
@@ -47,7 +41,7 @@ public class NumberingTests
             var code = Unique();
             await client.PostJsonAsync("api/SysAssNum/add", new { code, numod, nupre = "P", nulen = 3 });
             var first = (string)await client.GetJsonAsync($"api/SysAssNum/GetCodedInfo?code={code}&str={str}");
-            if (cudat != null) await WithDbAsync(db => db.Database.ExecuteSqlRawAsync("UPDATE sys_ass_num SET cudat = {0} WHERE code = {1}", cudat, code));
+            if (cudat != null) await _factory.WithDbAsync(db => db.Database.ExecuteSqlRawAsync("UPDATE sys_ass_num SET cudat = {0} WHERE code = {1}", cudat, code));
             return first + "|" + (string)await client.GetJsonAsync($"api/SysAssNum/GetCodedInfo?code={code}&str={str}");
         }
         var now = DateTime.Now;
@@ -71,7 +65,7 @@ public class NumberingTests
     private async Task<string> RuleAsync(bool active, params (PartType Type, string Value, int Length, SerialResetType Reset)[] parts)
     {
         var code = Unique();
-        await WithDbAsync(async db =>
+        await _factory.WithDbAsync(async db =>
         {
             var main = new SysCodeRuleMain { Code = code, Active = active };
             db.Add(main);
@@ -109,14 +103,14 @@ public class NumberingTests
         var daily = await RuleAsync(true, (PartType.SerialNumber, "1", 3, SerialResetType.Day));
         Assert.Equal("001", await Generate(daily));
         Assert.Equal("002", await Generate(daily));
-        await WithDbAsync(db => db.Database.ExecuteSqlRawAsync(
+        await _factory.WithDbAsync(db => db.Database.ExecuteSqlRawAsync(
             "UPDATE SysCodeRuleSerial SET SerialName = REPLACE(SerialName, {0}, '20000101'), LastResetDate = '2000-01-01' WHERE SerialName LIKE '__DAY__DETAIL__%'", DateTime.Now.ToString("yyyyMMdd")));
-        await WithDbAsync(db => db.Database.ExecuteSqlRawAsync("UPDATE SysCodeRuleDetail SET LastResetDate = '2000-01-01' WHERE SerialResetType = 3"));
+        await _factory.WithDbAsync(db => db.Database.ExecuteSqlRawAsync("UPDATE SysCodeRuleDetail SET LastResetDate = '2000-01-01' WHERE SerialResetType = 3"));
         Assert.Equal("001", await Generate(daily));
 
         // a serial name used on an earlier day keeps its all-time maximum, yet today's serials run 1, 2
         var named = await RuleAsync(true, (PartType.SerialNumber, "1", 3, SerialResetType.Day));
-        await WithDbAsync(async db =>
+        await _factory.WithDbAsync(async db =>
         {
             var main = await db.Set<SysCodeRuleMain>().SingleAsync(m => m.Code == named);
             db.Add(new SysCodeRuleSerial { SysCodeRuleMainId = main.Id, SerialName = "S", SerialNumber = 10, LastResetDate = DateTime.Now.AddDays(-1) });
@@ -134,7 +128,7 @@ public class NumberingTests
     public async Task Case_rules_convert_quantities_into_their_packing_details()
     {
         long ruleId = 0;
-        await WithDbAsync(async db =>
+        await _factory.WithDbAsync(async db =>
         {
             var rule = new SysCaseRule { Name = "箱规" };
             db.Add(rule);

@@ -1,5 +1,4 @@
 using System.Net;
-using System.Net.Sockets;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
@@ -55,10 +54,7 @@ public class PrintChartTests
         Assert.Equal("处理完成", (string)await client.PostJsonAsync("api/Print/printList", new { menuId = tid, id }));
         Assert.Equal("Error：未找到对应数据", (string)await client.PostJsonAsync("api/Print/printData", new { menuId = tid, id = 1 }));
 
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
+        var port = BackendFactory.FreePort();
         using var server = new HttpListener { Prefixes = { $"http://127.0.0.1:{port}/" } };
         server.Start();
         Furion.App.Configuration["WmsHttp:PrintUrl"] = $"http://127.0.0.1:{port}/print";

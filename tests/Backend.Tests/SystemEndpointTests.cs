@@ -18,7 +18,7 @@ public class SystemEndpointTests
     /// <summary>A server on this machine that answers one request and hands back its path and body.</summary>
     private static (string Url, Task<string> Request) ListenOnce(string answer)
     {
-        var url = $"http://127.0.0.1:{CommonServiceTests.FreePort()}/";
+        var url = $"http://127.0.0.1:{BackendFactory.FreePort()}/";
         var server = new HttpListener { Prefixes = { url } };
         server.Start();
         return (url, Task.Run(async () =>
@@ -34,16 +34,10 @@ public class SystemEndpointTests
         }));
     }
 
-    private async Task WithDbAsync(Func<DefaultDbContext, Task> work)
-    {
-        using var scope = _factory.Services.CreateScope();
-        await work(scope.ServiceProvider.GetRequiredService<DefaultDbContext>());
-    }
-
     [Fact]
     public async Task Code_generation_endpoints_give_rising_unique_codes_in_and_out_of_a_transaction()
     {
-        await WithDbAsync(async db =>
+        await _factory.WithDbAsync(async db =>
         {
             var main = new SysCodeRuleMain { Code = "Test22", Active = true, UpdatedTime = DateTime.Now };
             db.Add(main);
@@ -95,7 +89,7 @@ public class SystemEndpointTests
         var client = await _factory.LoginAsync();
         var tenant = (long)(await client.GetJsonAsync("api/Auth/GetLoginUser"))["tenantId"];
         long rule = 0;
-        await WithDbAsync(async db =>
+        await _factory.WithDbAsync(async db =>
         {
             var caseRule = new SysCaseRule { Name = "箱规", TenantId = tenant };
             db.Add(caseRule);
@@ -118,11 +112,11 @@ public class SystemEndpointTests
     public async Task Test_service_stores_a_notice_keeps_its_gates_and_resets_the_cache_only_with_todays_date()
     {
         var client = _factory.CreateClient();
-        async Task<int> Recipients() { var count = 0; await WithDbAsync(async db => count = await db.Set<SysNoticeUser>().CountAsync(u => u.UserId == 548999839907909)); return count; }
+        async Task<int> Recipients() { var count = 0; await _factory.WithDbAsync(async db => count = await db.Set<SysNoticeUser>().CountAsync(u => u.UserId == 548999839907909)); return count; }
         var before = await Recipients();
         Assert.Equal("审核失败", (string)(await client.GetJsonAsync("api/test/ttt"))["message"]);
         Assert.Equal(before + 1, await Recipients());
-        await WithDbAsync(async db => Assert.Equal("xxx", (await db.Set<SysNotice>().OrderByDescending(n => n.Id).FirstAsync()).Title));
+        await _factory.WithDbAsync(async db => Assert.Equal("xxx", (await db.Set<SysNotice>().OrderByDescending(n => n.Id).FirstAsync()).Title));
 
         foreach (var gated in new[] { "aaa?password=x", "bbb?mid=1&password=x", "ccc?password=x" })
             Assert.Null(await client.GetJsonAsync("api/test/" + gated));

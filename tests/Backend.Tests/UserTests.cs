@@ -149,7 +149,7 @@ public class UserTests
         }
         var (orgName, posName) = await OrgAndPosNamesAsync(org, pos);
         var account = Unique();
-        var file = Xlsx(new[] { "账号", "姓名", "机构", "职位", "集团" }, new[] { account, "导入者", orgName, posName, "1" });
+        var file = BackendFactory.Xlsx(new[] { "账号", "姓名", "机构", "职位", "集团" }, new[] { account, "导入者", orgName, posName, "1" });
 
         await Import(admin, file, ruleId, expectSuccess: true);
         var users = await admin.PostJsonAsync("api/sysUser/GetUser", new { name = "导入者" });
@@ -169,18 +169,6 @@ public class UserTests
         using var scope = _factory.Services.CreateScope();
         var db = scope.ServiceProvider.GetRequiredService<DefaultDbContext>();
         return (db.Find<SysOrg>(org).Name, db.Find<SysPos>(pos).Name);
-    }
-
-    private static byte[] Xlsx(params string[][] rows)
-    {
-        var workbook = new XSSFWorkbook();
-        var sheet = workbook.CreateSheet();
-        for (var r = 0; r < rows.Length; r++)
-            for (var c = 0; c < rows[r].Length; c++)
-                (sheet.GetRow(r) ?? sheet.CreateRow(r)).CreateCell(c).SetCellValue(rows[r][c]);
-        using var stream = new MemoryStream();
-        workbook.Write(stream);
-        return stream.ToArray();
     }
 
     private static async Task<string> Import(HttpClient client, byte[] file, long ruleId, bool expectSuccess)
