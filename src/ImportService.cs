@@ -637,7 +637,7 @@ namespace Norlavo.SYS.Application
                     // Before execution each master statement loses the "AAAAA," column and its
                     // "BBBBB," value, so the column list and value list still line up. Boolean
                     // values were wrapped in quotes when the master key was built ('b'1''); this
-                    // turns them back into bare bit literals.
+                    // turns them back into bare bit literals, in the detail statements too.
                     string masterSql = item.MasterSql.Replace("AAAAA,", "").Replace("BBBBB,", "").Replace("'b'1''", "b'1'").Replace("'b'0''", "b'0'");
                     masterSql = _dbProviderType.FixSql(masterSql);
                     addResult += icus ? await Db.GetSqlRepository<CustomDbContextLocator>().SqlNonQueryAsync(masterSql) : await db.SqlNonQueryAsync(masterSql);
@@ -656,8 +656,8 @@ namespace Norlavo.SYS.Application
                 string sqlStr = string.Empty;
                 foreach (var item in insertSqls)
                 {
-                    // Same rewrite as the Oracle branch, applied to each master statement before
-                    // it is appended to the single batch.
+                    // Same rewrite as the Oracle branch, applied to each master statement and its
+                    // detail statements before they are appended to the single batch.
                     sqlStr += item.MasterSql.Replace("AAAAA,", "").Replace("BBBBB,", "").Replace("'b'1''", "b'1'").Replace("'b'0''", "b'0'");
                     if (item.DetailSql != null && item.DetailSql.Count > 0)
                         sqlStr += string.Join(' ', item.DetailSql).Replace("'b'1''", "b'1'").Replace("'b'0''", "b'0'");
@@ -812,7 +812,7 @@ namespace Norlavo.SYS.Application
                                     SysCodeGenConfig fc = popupConfig.codeList.FirstOrDefault(p => p.ColumnName == bk.From);
                                     if (fc == null) continue;
                                     // Extend-field sources are pulled out of the ExtendField JSON
-                                    // with the ->> path operator and aliased to the source name,
+                                    // with JSON_UNQUOTE(JSON_EXTRACT(...)) and aliased to the source name,
                                     // so the result column is named like a plain column.
                                     if (fc.WhetherExtendField.ToUpper() == "Y") files += "JSON_UNQUOTE(JSON_EXTRACT(ExtendField, '$." + bk.From + "')) as " + bk.From + ",";
                                     else files += bk.From + ",";

@@ -164,8 +164,8 @@ namespace Norlavo.SYS.Application
                             DateTime dateValue;
                             if (!DateTime.TryParse(itemvalue, out dateValue))
                                 return "Error：" + item.ColumnName;
-                            // The minimum DateTime value prints as empty. A parse failure ends the
-                            // whole print with "Error：" and the column name.
+                            // The minimum DateTime value prints as empty and a midnight time as the date only.
+                            // A parse failure ends the whole print with "Error：" and the column name.
                             itemvalue = dateValue.ToString("yyyy-MM-dd HH:mm:ss").Replace(" 00:00:00","").Replace("0001-01-01","");
                         }
 

@@ -71,8 +71,8 @@ namespace Norlavo.SYS.Application
         public SysCodeInfo GenerateCodeInfo(long MenuId)
         {
             // The cache key is codeinfo_{tenant}_{menu}, for example codeinfo_5_1001. Update
-            // clears entries with the same tenant and menu parts. Nothing else shown removes this
-            // key, so edits made any other way stay hidden until the cache is cleared.
+            // clears entries with the same tenant and menu parts; BasicTable edit and delete and
+            // BasicTableStorage delete clear the entries of the form's id.
             string rediskeypre = rediskey + "_" + CurrentUserInfo.TenantId.ToString() + "_" + MenuId.ToString();
             var codeinfo = RedisHelper.Get<SysCodeInfo>(rediskeypre);
             if (codeinfo == null)
@@ -474,8 +474,8 @@ namespace Norlavo.SYS.Application
                 SysCodeGenConfig codeGenConfig = new SysCodeGenConfig();
                 var YesOrNo = YesOrNot.Y.ToString();
                 // Key columns and common columns are turned off for query, add, table display and
-                // ordering. All other columns are turned on by default. Convert.ToBoolean accepts
-                // only "True" or "False" (or null, which gives false) and throws on other text.
+                // ordering. All other columns are turned on by default. A key column is one whose
+                // ColumnKey is "PRI".
                 if (tableColumn.ColumnKey == "PRI") YesOrNo = YesOrNot.N.ToString();
                 if (CodeGenUtil.IsCommonColumn(tableColumn.ColumnName))
                 {

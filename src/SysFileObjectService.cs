@@ -61,7 +61,7 @@ namespace Norlavo.SYS.Application
         [HttpGet("getFileListByBizIds")]
         public async Task<List<SysFileObjectInfoOutput>> getFileListByBizIds(List<long> ids)
         {
-            // The join matches ObjectId against the file Id, and the ids filter is applied to
+            // The join matches SysFileId against the file Id, and the ids filter is applied to
             // ObjectId after the join.
             List<SysFileObjectInfoOutput> data = await _sysFileObjectRep.DetachedEntities
                 .Join(_sysFileInfoRep.DetachedEntities,

@@ -127,7 +127,7 @@ namespace Norlavo.SYS.Application
                 await _wYSImportRuleRep.UpdateAsync(wYSImportRule, ignoreNullValues: true);
                 if (input.FileId != 0)
                 {
-                    // The link's Id is set to the file id, not a fresh key; the old link is
+                    // The link gets a fresh Id; the old link is
                     // deleted first so re-linking the same file keeps the relationship one to one.
                     sysObjectFile.Id = Yitter.IdGenerator.YitIdHelper.NextId();
                     sysObjectFile.ObjectId = input.Id;

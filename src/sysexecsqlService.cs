@@ -90,10 +90,10 @@ namespace Norlavo.SYS.Application
         /// <summary>
         /// 执行一条 SQL 并记入执行记录（SqlActionId 为 SQL 模板Id）
         /// </summary>
-        private async Task ExecuteAndLog(long sqlActionId, string sql, string remark)
+        private async Task ExecuteAndLog(long sqlActionId, string sql, string remark, params object[] parameters)
         {
             var stopwatch = Stopwatch.StartNew();
-            await Db.GetSqlRepository().SqlNonQueryAsync(sql);
+            await Db.GetSqlRepository().SqlNonQueryAsync(sql, parameters);
             await _sysexecsqlRep.InsertAsync(new sysexecsql
             {
                 SqlActionId = sqlActionId,
@@ -161,13 +161,13 @@ namespace Norlavo.SYS.Application
         [HttpPost("dynamicexecSql")]
         public async Task dynamicExecSql(bizexecsqlInput input)
         {
-            // 每组在 SQL 模板的表上组成一条 UPDATE：updatesqllist 为 SET 项，wheresqllist 为条件，updatesqlInfo 记为备注
+            // 每组在 SQL 模板的表上组成一条 UPDATE：updatesqllist 为 SET 项（值以参数 @p0、@p1… 传入），wheresqllist 为条件，updatesqlInfo 记为备注
             var sqlPool = await _sysExeSqlPoolRep.DetachedEntities.FirstOrDefaultAsync(a => a.Id == input.Id) ?? throw Oops.Oh("未查到此信息");
             foreach (var group in (input.updateList ?? new List<updateList>()).OrderBy(g => g.groupindex))
             {
-                var setSql = string.Join(",", group.updatesqllist.Select(s => $"{s.key} = '{s.value}'"));
+                var setSql = string.Join(",", group.updatesqllist.Select((s, i) => $"{s.key} = @p{i}"));
                 var whereSql = string.Concat(group.wheresqllist.Select((w, i) => dycOperator(w, i)));
-                await ExecuteAndLog(input.Id, $"UPDATE {sqlPool.TableName} SET {setSql} WHERE {whereSql}", group.updatesqlInfo);
+                await ExecuteAndLog(input.Id, $"UPDATE {sqlPool.TableName} SET {setSql} WHERE {whereSql}", group.updatesqlInfo, group.updatesqllist.Select(s => (object)s.value).ToArray());
             }
         }
 

@@ -85,12 +85,13 @@ public class SqlPoolTests
         await client.PostJsonAsync("api/sysexecsql/dynamicexecSql", new
         {
             id = update,
-            updateList = new[] { new { groupindex = 1, updatesqlInfo = "改名", updatesqllist = new[] { new { key = "Name", value = "b" } }, wheresqllist = new[] { new { cOperator = "=", key = "Name", value = "a" }, new { cOperator = "in", key = "Qty", value = "2,3" } } } }
+            updateList = new[] { new { groupindex = 1, updatesqlInfo = "改名", updatesqllist = new[] { new { key = "Name", value = "O'Brien" } }, wheresqllist = new[] { new { cOperator = "=", key = "Name", value = "a" }, new { cOperator = "in", key = "Qty", value = "2,3" } } } }
         });
         var page = await client.PostJsonAsync("api/sysexecsql/page", new { pageNo = 1, pageSize = 10, sqlActionName = table });
         Assert.Equal(3, (int)page["totalRows"]);
         var row = page["rows"].First(r => ((string)r["sqlText"]).StartsWith("UPDATE " + table + " SET Name"));
-        Assert.Equal($"UPDATE {table} SET Name = 'b' WHERE  Name = 'a'  and Qty in (2,3) ", (string)row["sqlText"]);
+        Assert.Equal($"UPDATE {table} SET Name = @p0 WHERE  Name = 'a'  and Qty in (2,3) ", (string)row["sqlText"]);
+        await _factory.WithDbAsync(async db => Assert.Equal("O'Brien", await db.Database.SqlQueryRaw<string>($"SELECT Name AS Value FROM {table} WHERE Id = 1").SingleAsync()));
         Assert.Equal(update, (long)row["sqlActionId"]);
 
         var id = (long)row["id"];

@@ -74,7 +74,7 @@ public class UserTests
         Assert.Null(await admin.GetJsonAsync($"api/sysUser/detail?id={id}"));
         var audit = await admin.PostJsonAsync("api/AuditLog/Page", new { pageNo = 1, pageSize = 50, searchParameters = new[] { new { field = "business", op = "Equal", value = "用户管理" } } });
         var descriptions = audit["rows"].Select(r => (string)r["description"]).ToList();
-        Assert.Contains(descriptions, d => d.StartsWith("编辑:") && d.Contains("->新名字"));
+        Assert.Contains(descriptions, d => d.StartsWith("编辑:") && d.Contains("->新名字") && !d.Contains("Password:"));
         Assert.Contains("删除:新名字", descriptions);
     }
 
