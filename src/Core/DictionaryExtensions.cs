@@ -18,12 +18,12 @@ public static class DictionaryExtensions
 
     /// <summary>键的值的文本，没有或为空时为 ""</summary>
     public static string vGet(this Dictionary<string, object> dict, string key)
-        => (Find(dict, key) is JValue jValue ? jValue.Value : Find(dict, key))?.ToString() ?? "";
+        => (Find(dict, key) switch { JValue jValue => jValue.Value, var found => found })?.ToString() ?? "";
 
     /// <summary>键的值转为 T，没有、为空或不能转换时为 defaultValue</summary>
     public static T vGet<T>(this Dictionary<string, object> dict, string key, T defaultValue = default)
     {
-        var value = Find(dict, key) is JValue jValue ? jValue.Value : Find(dict, key);
+        var value = Find(dict, key) switch { JValue jValue => jValue.Value, var found => found };
         if (value == null || value is JToken) return defaultValue;
         try
         {

@@ -15,15 +15,7 @@ public static class PagedQueryableExtensions
     {
         pageNo = Math.Max(pageNo, 1);
         var totalRows = await source.CountAsync();
-        var rows = pageSize > 0 ? await source.Skip((pageNo - 1) * pageSize).Take(pageSize).ToListAsync() : new List<T>();
-        return new PageResult<T>
-        {
-            PageNo = pageNo,
-            PageSize = pageSize,
-            TotalRows = totalRows,
-            TotalPage = pageSize > 0 ? (int)Math.Ceiling(totalRows / (double)pageSize) : 0,
-            Rows = rows,
-        };
+        return Page(pageNo, pageSize, totalRows, pageSize > 0 ? await source.Skip((pageNo - 1) * pageSize).Take(pageSize).ToListAsync() : new List<T>());
     }
 
     /// <summary>
@@ -33,15 +25,17 @@ public static class PagedQueryableExtensions
     {
         pageNo = Math.Max(pageNo, 1);
         var totalRows = source.Count();
-        return new PageResult<T>
-        {
-            PageNo = pageNo,
-            PageSize = pageSize,
-            TotalRows = totalRows,
-            TotalPage = pageSize > 0 ? (int)Math.Ceiling(totalRows / (double)pageSize) : 0,
-            Rows = pageSize > 0 ? source.Skip((pageNo - 1) * pageSize).Take(pageSize).ToList() : new List<T>(),
-        };
+        return Page(pageNo, pageSize, totalRows, pageSize > 0 ? source.Skip((pageNo - 1) * pageSize).Take(pageSize).ToList() : new List<T>());
     }
+
+    private static PageResult<T> Page<T>(int pageNo, int pageSize, int totalRows, List<T> rows) => new()
+    {
+        PageNo = pageNo,
+        PageSize = pageSize,
+        TotalRows = totalRows,
+        TotalPage = pageSize > 0 ? (int)Math.Ceiling(totalRows / (double)pageSize) : 0,
+        Rows = rows,
+    };
 
     /// <summary>
     /// 按分页输入的条件查询（SearchParameters，字段为实体属性名；不认识的字段跳过）
