@@ -192,7 +192,7 @@ namespace Norlavo.SYS.Application
                     });
 
                 }
-                if (_sysRoleMenuRep.DetachedEntities.Count(a => a.SysRoleId == CurrentUserInfo.TenantId && a.SysMenuId == pid) == 0)
+                if (_sysRoleMenuRep.DetachedEntities.Count(a => roleIdList.Contains(a.SysRoleId) && a.SysMenuId == pid) == 0)
                 {
                     foreach (var role in roleIdList)
                     {
@@ -252,7 +252,7 @@ namespace Norlavo.SYS.Application
                         sb2.AppendLine("`" + field.ColumnName + "` " + getdbtype(field.NetType) + " COMMENT '" + SqlEscape(field.ColumnComment) + "',");
                 }
                 await _basicTableFieldRep.InsertNowAsync(field);
-                if (field.EffectType == "lsh")
+                if (field.EffectType == "lsh" && _basicTableRep.SqlQuery("select Id from " + SaaSHelper.FixTableName(_dbProviderType, mdb, "sys_ass_num") + " where code=@code", new { code = tableInfo.TableCode + (field.WhetherDisplayArea == "S01" ? "_dt1" : "") + "_" + field.ColumnName }).Rows.Count == 0)
                 {
                     var insql = "INSERT INTO " + SaaSHelper.FixTableName(_dbProviderType, mdb, "sys_ass_num") + "(`Id`, `code`, `name`, `numod`, `nupre`, `nflag`, `nunex`, `nulen`, `cudat`, `CreatedTime`,`notes`, `CreatedUserId`, `CreatedUserName`, `IsDeleted`, `TenantId`) VALUES (" + field.Id.ToString() + ", '" + SqlEscape(tableInfo.TableCode) + (field.WhetherDisplayArea == "S01" ? "_dt1" : "") + "_" + field.ColumnName + "', '" + SqlEscape(field.ColumnComment) + "', 'yymmdd', 'DY', 0, NULL, 5, NULL, now(), '" + SqlEscape(tableInfo.TableName) + "-" + SqlEscape(field.ColumnComment) + "生成', " + CurrentUserInfo.UserId.ToString() + ", '" + SqlEscape(CurrentUserInfo.Name) + "',  0," + CurrentUserInfo.TenantId.ToString() + ");";
                     await _basicTableRep.SqlNonQueryAsync(insql);
@@ -347,6 +347,14 @@ namespace Norlavo.SYS.Application
         {
             try
             {
+                foreach (var item in input.fieldList)
+                {
+                    item.ColumnName = RenameCamelCase(item.ColumnName.Trim());
+                    if (!Regex.IsMatch(item.ColumnName, "^[a-z][a-zA-Z0-9_]*$"))
+                    {
+                        throw Oops.Oh("字段名：" + item.ColumnName + "不符合命名规则");
+                    }
+                }
                 var basictable = _basicTableRep.AsQueryable(false).FirstOrDefault(u => u.Id == input.tableInfo.Id);
                 if (!string.IsNullOrEmpty(input.tableInfo.TableName))
                 {
@@ -371,7 +379,8 @@ namespace Norlavo.SYS.Application
                 bool issys = basictable.TableCode.StartsWith("sys_");
                 string _dbProviderType = App.Configuration["DbProviderType:MultiTenant"] ?? "MySql";
                 string sql0 = "drop table if exists " + _dbProviderType.FixTableName(issys ? MasterDBName : dbName, basictable.TableCode) + "," + _dbProviderType.FixTableName(issys ? MasterDBName : dbName, basictable.TableCode + "_dt1");
-                _sysMenuRep.SqlNonQuery(sql0);
+                if (!("|erp_asnotice|erp_purchase|erp_sdorder|erp_torder|mes_mforder|mes_mreqorder|mes_mretorder|").Contains("|" + basictable.TableCode.ToLower() + "|"))
+                    _sysMenuRep.SqlNonQuery(sql0);
                 await _basicTableFieldRep.DeleteNowAsync(list);
                 await BuildTable(issys ? MasterDBName : dbName, MasterDBName, basictable, input);
                 string sql1 = "update sys_code_gen set  BusName='" + SqlEscape(basictable.TableName) + "' where Id=" + basictable.Id.ToString();

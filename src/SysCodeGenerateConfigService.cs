@@ -106,9 +106,9 @@ namespace Norlavo.SYS.Application
                 codeinfo = codeGen;
                 if (codeGen == null)
                     throw Oops.Oh("配置不存在");
-                // A null ExtendField is read as an empty JSON object, so StorageConfig is never
-                // null after a cache miss.
-                codeinfo.StorageConfig = JsonConvert.DeserializeObject<Norlavo.SYS.Core.StorageConfig>(codeGen.ExtendField ?? "{}");
+                // A null or empty ExtendField is read as an empty JSON object, so StorageConfig is
+                // never null after a cache miss.
+                codeinfo.StorageConfig = JsonConvert.DeserializeObject<Norlavo.SYS.Core.StorageConfig>(string.IsNullOrEmpty(codeGen.ExtendField) ? "{}" : codeGen.ExtendField);
                 RedisHelper.Set(rediskeypre, codeinfo);
             }
             return codeinfo;
@@ -157,9 +157,11 @@ namespace Norlavo.SYS.Application
         [HttpPost("sysCodeGenerateConfig/SearchInfo")]
         public async Task<List<CodeGenConfig>> GetSearchInfo(QueryCodeInfoType input)
         {
-            var codeGen = await _sysCodeGenRep.DetachedEntities.FirstOrDefaultAsync(x => x.MenuId == input.MId);
-            // If no generator has this MenuId, codeGen is null and this line throws. Only query
-            // fields are returned, ordered by QuerySort.
+            // The lookup tries MenuId first and then Id, as GenerateCodeInfo does. If neither
+            // matches, codeGen is null and this line throws. Only query fields are returned,
+            // ordered by QuerySort.
+            var codeGen = await _sysCodeGenRep.DetachedEntities.FirstOrDefaultAsync(x => x.MenuId == input.MId)
+                ?? await _sysCodeGenRep.DetachedEntities.FirstOrDefaultAsync(x => x.Id == input.MId);
             var result = await _sysCodeGenConfigRep.DetachedEntities.Where(u => u.CodeGenId == codeGen.Id && u.QueryWhether == YesOrNot.Y.ToString())
                     .ProjectToType<CodeGenConfig>().Distinct().OrderBy(p => p.QuerySort).ToListAsync();
 

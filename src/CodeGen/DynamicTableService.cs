@@ -19,7 +19,6 @@ using System.Data.Common;
 using Norlavo.SYS.Application.Service.System.SysCodeRule;
 using Norlavo.SYS.WMS.Application.Service.Common.Query;
 using Norlavo.SYS.Core.Entity;
-using Microsoft.AspNetCore.Authorization;
 using Microsoft.EntityFrameworkCore;
 
 namespace Norlavo.SYS.Application.CodeGen;
@@ -110,6 +109,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
     /// </summary>
     /// <param name="input"></param>
     /// <returns></returns>
+    [NonAction]
     public async Task<XnRestfulResult<string>> Add(DynamicTableInput input, long tenantid)
     {
 
@@ -241,7 +241,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
             if (tableconfig.codeModel.IsOpenAudit) //开启流程审批时
                 sql1 += "1,";
 
-            sql1 += $"" + (notenant ? 0 : tenantid) + $"," + (timezoneEnable ? "UTC_TIMESTAMP" : "NOW") + $"(),'" + CurrentUserInfo.UserId.ToString() + "','" + CurrentUserInfo.Name + "',0)";
+            sql1 += $"" + (notenant ? 0 : tenantid) + $"," + (timezoneEnable ? "UTC_TIMESTAMP" : "NOW") + $"(),'" + CurrentUserInfo.UserId.ToString() + "',@username,0)";
             lstsql.Add(sql1);
             if (!skipDetailTable)
             {
@@ -257,7 +257,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
                         var val = row.vGet(field.ColumnName);
                         sql22 += await TurnValue(field, field.WhetherDisplayArea == "M01" ? tableconfig.codeModel.TableName.Replace("upview_", "") : tableconfig.codeModel.DetailTableName.Replace("upview_", ""), val) + ",";
                     }
-                    sql22 += $"" + (notenant ? 0 : tenantid) + $"," + (timezoneEnable ? "UTC_TIMESTAMP" : "NOW") + $"(),'" + CurrentUserInfo.UserId.ToString() + "','" + CurrentUserInfo.Name + "',0)";
+                    sql22 += $"" + (notenant ? 0 : tenantid) + $"," + (timezoneEnable ? "UTC_TIMESTAMP" : "NOW") + $"(),'" + CurrentUserInfo.UserId.ToString() + "',@username,0)";
                     lstsql.Add(sql22);
                 }
             }
@@ -269,9 +269,9 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
                 Mtool.Write("add", sql, JsonConvert.SerializeObject(input));
 
                 if (icus)
-                    await Db.GetSqlRepository<CustomDbContextLocator>().SqlQueryAsync(sql);
+                    await Db.GetSqlRepository<CustomDbContextLocator>().SqlQueryAsync(sql, new { username = CurrentUserInfo.Name });
                 else
-                    await _dbRep.SqlNonQueryAsync(sql);
+                    await _dbRep.SqlNonQueryAsync(sql, new { username = CurrentUserInfo.Name });
             }
 
             var result = new XnRestfulResult<string>()
@@ -417,7 +417,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
             if (tableconfig.codeModel.IsOpenAudit) //开启流程审批时
                 sql1 += "1,";
 
-            sql1 += $"" + (notenant ? 0 : tenantid) + $"," + (timezoneEnable ? "UTC_TIMESTAMP" : "NOW") + $"(),'" + CurrentUserInfo.UserId.ToString() + "','" + CurrentUserInfo.Name + "',0)";
+            sql1 += $"" + (notenant ? 0 : tenantid) + $"," + (timezoneEnable ? "UTC_TIMESTAMP" : "NOW") + $"(),'" + CurrentUserInfo.UserId.ToString() + "',@username,0)";
             lstsql.Add(sql1);
 
             var lstsub = JsonConvert.DeserializeObject<List<SubTabs>>(string.IsNullOrEmpty(tableconfig.codeModel.SubItem)?"[]":tableconfig.codeModel.SubItem);
@@ -459,7 +459,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
                         var val = row.vGet(field.ColumnName);
                         sql22 += await TurnValue(field,subTableName, val) + ",";
                     }
-                    sql22 += $"" + (notenant ? 0 : tenantid) + $"," + (timezoneEnable ? "UTC_TIMESTAMP" : "NOW") + $"(),'" + CurrentUserInfo.UserId.ToString() + "','" + CurrentUserInfo.Name + "',0)";
+                    sql22 += $"" + (notenant ? 0 : tenantid) + $"," + (timezoneEnable ? "UTC_TIMESTAMP" : "NOW") + $"(),'" + CurrentUserInfo.UserId.ToString() + "',@username,0)";
                     lstsql.Add(sql22);
                 }
             }
@@ -470,9 +470,9 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
                 Mtool.Write("add", sql, JsonConvert.SerializeObject(input));
 
                 if (icus)
-                    await Db.GetSqlRepository<CustomDbContextLocator>().SqlQueryAsync(sql);
+                    await Db.GetSqlRepository<CustomDbContextLocator>().SqlQueryAsync(sql, new { username = CurrentUserInfo.Name });
                 else
-                    await _dbRep.SqlNonQueryAsync(sql);
+                    await _dbRep.SqlNonQueryAsync(sql, new { username = CurrentUserInfo.Name });
             }
 
             var result = new XnRestfulResult<string>()
@@ -504,6 +504,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
     /// </summary>
     /// <param name="input"></param>
     /// <returns></returns>
+    [NonAction]
     public async Task<XnRestfulResult<string>> Update(DynamicTableInput input, long tenantid)
     {
         if(input.v==2)return await Update_V2(input,tenantid);
@@ -600,14 +601,14 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
                     continue;
                 }
                 var val = input.data.vGet(field.ColumnName);
-                if(val=="")
+                if(val=="" && field.EffectType=="lsh")
                 {
                     continue;
                 }
                 sql1 += $"`{field.ColumnName}`=" + await TurnValue(field, field.WhetherDisplayArea == "M01" ? tableconfig.codeModel.TableName.Replace("upview_", "") : tableconfig.codeModel.DetailTableName.Replace("upview_", ""), val) + ",";
             }
             
-            sql1 += $"updatedtime=" + (timezoneEnable ? "UTC_TIMESTAMP" : "NOW") + $"(),updateduserid='" + CurrentUserInfo.UserId.ToString() + "',updatedusername='" + CurrentUserInfo.Name + "' where id=" + mainid;
+            sql1 += $"updatedtime=" + (timezoneEnable ? "UTC_TIMESTAMP" : "NOW") + $"(),updateduserid='" + CurrentUserInfo.UserId.ToString() + "',updatedusername=@username where id=" + mainid;
             lstsql.Add(sql1);
             if (!skipDetailTable)
             {
@@ -631,7 +632,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
                             sql22 += await TurnValue(field, field.WhetherDisplayArea == "M01" ? tableconfig.codeModel.TableName.Replace("upview_", "") : tableconfig.codeModel.DetailTableName.Replace("upview_", ""), val) + ",";
 
                         }
-                        sql22 += $"" + (notenant ? 0 : tenantid) + $"," + (timezoneEnable ? "UTC_TIMESTAMP" : "NOW") + $"(),'" + CurrentUserInfo.UserId.ToString() + "','" + CurrentUserInfo.Name + "',0)";
+                        sql22 += $"" + (notenant ? 0 : tenantid) + $"," + (timezoneEnable ? "UTC_TIMESTAMP" : "NOW") + $"(),'" + CurrentUserInfo.UserId.ToString() + "',@username,0)";
                         lstsql.Add(sql22);
                     }
                     else
@@ -655,7 +656,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
                             if(jsonnew.HasValues)jsonold.Merge(jsonnew);
                             sql3+="ExtendField='"+MySqlHelper.EscapeString(jsonold.ToString(Formatting.None))+"',";
                         }
-                        sql3 += $"updatedtime=" + (timezoneEnable ? "UTC_TIMESTAMP" : "NOW") + $"(),updateduserid='" + CurrentUserInfo.UserId.ToString() + "',updatedusername='" + CurrentUserInfo.Name + "' where id=" + mxid;
+                        sql3 += $"updatedtime=" + (timezoneEnable ? "UTC_TIMESTAMP" : "NOW") + $"(),updateduserid='" + CurrentUserInfo.UserId.ToString() + "',updatedusername=@username where id=" + mxid;
                         lstsql.Add(sql3);
                     }
                 }
@@ -671,9 +672,9 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
                 var sql = SaaSHelper.FixSql(_dbProviderType, sqlx);
                 Mtool.Write("edit", sql, JsonConvert.SerializeObject(input));
                 if (icus)
-                    Db.GetSqlRepository<CustomDbContextLocator>().SqlNonQuery(sql);
+                    Db.GetSqlRepository<CustomDbContextLocator>().SqlNonQuery(sql, new { username = CurrentUserInfo.Name });
                 else
-                    _dbRep.SqlNonQuery(sql);
+                    _dbRep.SqlNonQuery(sql, new { username = CurrentUserInfo.Name });
             }
 
             var result = new XnRestfulResult<string>()
@@ -794,7 +795,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
                 sql1 += $"`{field.ColumnName}`=" + await TurnValue(field, field.WhetherDisplayArea == "M01" ? tableconfig.codeModel.TableName.Replace("upview_", "") : tableconfig.codeModel.DetailTableName.Replace("upview_", ""), val) + ",";
             }
             
-            sql1 += $"updatedtime=" + (timezoneEnable ? "UTC_TIMESTAMP" : "NOW") + $"(),updateduserid='" + CurrentUserInfo.UserId.ToString() + "',updatedusername='" + CurrentUserInfo.Name + "' where id=" + mainid;
+            sql1 += $"updatedtime=" + (timezoneEnable ? "UTC_TIMESTAMP" : "NOW") + $"(),updateduserid='" + CurrentUserInfo.UserId.ToString() + "',updatedusername=@username where id=" + mainid;
             lstsql.Add(sql1);
 
             for(int s=0;s<lstsub.Count;s++)
@@ -844,7 +845,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
                             sqlx2 += await TurnValue(field, subTableName, val) + ",";
 
                         }
-                        sqlx2 += $"" + (notenant ? 0 : tenantid) + $"," + (timezoneEnable ? "UTC_TIMESTAMP" : "NOW") + $"(),'" + CurrentUserInfo.UserId.ToString() + "','" + CurrentUserInfo.Name + "',0)";
+                        sqlx2 += $"" + (notenant ? 0 : tenantid) + $"," + (timezoneEnable ? "UTC_TIMESTAMP" : "NOW") + $"(),'" + CurrentUserInfo.UserId.ToString() + "',@username,0)";
                         lstsql.Add(sqlx2);
                     }
                     else
@@ -868,7 +869,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
                             if(jsonnew.HasValues)jsonold.Merge(jsonnew);
                             sql3+="ExtendField='"+MySqlHelper.EscapeString(jsonold.ToString(Formatting.None))+"',";
                         }
-                        sql3 += $"updatedtime=" + (timezoneEnable ? "UTC_TIMESTAMP" : "NOW") + $"(),updateduserid='" + CurrentUserInfo.UserId.ToString() + "',updatedusername='" + CurrentUserInfo.Name + "' where id=" + mxid;
+                        sql3 += $"updatedtime=" + (timezoneEnable ? "UTC_TIMESTAMP" : "NOW") + $"(),updateduserid='" + CurrentUserInfo.UserId.ToString() + "',updatedusername=@username where id=" + mxid;
                         lstsql.Add(sql3);
                     }
                 }
@@ -883,9 +884,9 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
                 var sql = SaaSHelper.FixSql(_dbProviderType, sqlx);
                 Mtool.Write("edit", sql, JsonConvert.SerializeObject(input));
                 if (icus)
-                    Db.GetSqlRepository<CustomDbContextLocator>().SqlNonQuery(sql);
+                    Db.GetSqlRepository<CustomDbContextLocator>().SqlNonQuery(sql, new { username = CurrentUserInfo.Name });
                 else
-                    _dbRep.SqlNonQuery(sql);
+                    _dbRep.SqlNonQuery(sql, new { username = CurrentUserInfo.Name });
             }
 
             var result = new XnRestfulResult<string>()
@@ -922,6 +923,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
     /// 动态表单审批
     /// </summary>
     /// <param name="input"></param>
+    [NonAction]
     public async Task Audit(BaseAuditModel input, long tenantid)
     {
         if (input.Ids == null || input.Ids.Length == 0)
@@ -952,7 +954,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
         if(icus)dbName="";
 
         string sql1 = $"update " + SaaSHelper.FixTableName(_dbProviderType, dbName, tableconfig.codeModel.TableName.Replace("upview_", "")) + $" set  ApproveTime=" + (timezoneEnable ? "UTC_TIMESTAMP" : "NOW") + $"(),AuditStatus=" + input.AuditType + ",ApproveMemo='" + MySqlHelper.EscapeString(input.AuditReason ?? "") + "',";
-        sql1 += $"ApproveUser='" + CurrentUserInfo.UserId.ToString() + "',ApproveUserName='" + CurrentUserInfo.Name + "' where ";
+        sql1 += $"ApproveUser='" + CurrentUserInfo.UserId.ToString() + "',ApproveUserName=@username where ";
         if (input.Ids.Length == 1)
             sql1 += "id=" + input.Ids[0];
         else
@@ -960,9 +962,9 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
         sql1 = SaaSHelper.FixSql(_dbProviderType, sql1);
         Mtool.Write("audit", sql1, JsonConvert.SerializeObject(input));
         if (icus)
-            Db.GetSqlRepository<CustomDbContextLocator>().SqlNonQuery(sql1);
+            Db.GetSqlRepository<CustomDbContextLocator>().SqlNonQuery(sql1, new { username = CurrentUserInfo.Name });
         else
-            _dbRep.SqlNonQuery(sql1);
+            _dbRep.SqlNonQuery(sql1, new { username = CurrentUserInfo.Name });
 
         await Task.CompletedTask;
     }
@@ -973,7 +975,6 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
     /// <param name="input"></param>
     /// <returns></returns>
     [HttpPost("detail")]
-    [AllowAnonymous]
     public async Task<XnRestfulResult<Dictionary<string, object>>> Get(DetailDynamicTableInput input)
     {
         return await Get(input, CurrentUserInfo.TenantId);
@@ -984,6 +985,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
     /// </summary>
     /// <param name="input"></param>
     /// <returns></returns>
+    [NonAction]
     public async Task<XnRestfulResult<Dictionary<string, object>>> Get(DetailDynamicTableInput input, long tenantid)
     {
         var _dbProviderType = App.Configuration["DbProviderType:MultiTenant"] ?? "MySql";
@@ -1199,6 +1201,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
     /// </summary>
     /// <param name="input"></param>
     /// <returns></returns>
+    [NonAction]
     public async Task<XnRestfulResult<long>> Delete(DeleteDynamicTableInput input, long tenantid)
     {
 

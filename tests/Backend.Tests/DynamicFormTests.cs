@@ -1,3 +1,5 @@
+using System.Net;
+using System.Net.Http.Json;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
@@ -62,6 +64,8 @@ public class DynamicFormTests
         fields.Add(supplier);
         await client.PostJsonAsync("api/BasicTable/edit", new { tableInfo = new { id = tid, tableName = name + "改" }, fieldList = fields });
         Assert.Equal(8, (await client.PostJsonAsync("api/BasicTable/detail", new { id = tid }))["fieldList"].Count());
+        await _factory.WithDbAsync(async db => Assert.Equal(1, await db.Set<SysAssNum>().CountAsync(n => n.code == $"T_{tid}_code")));
+        Assert.Equal("操作失败：字段名：9bad不符合命名规则", await client.PostErrorAsync("api/BasicTable/edit", new { tableInfo = new { id = tid }, fieldList = new[] { Field("9bad", "坏", "input") } }));
         var saved = await SaveAsync(client, tid, new { id = "", title = "改后", supplier = "甲" }, new { sku = "A" });
         Assert.Equal("甲", (string)(await client.PostJsonAsync("api/DynamicTable/detail", new { id = (long)saved["data"], tid }))["data"]["supplier"]);
 
@@ -91,6 +95,9 @@ public class DynamicFormTests
         Assert.Equal("M01出现重复的字段名: title", await client.PostErrorAsync("api/sysCodeGenerateConfig/edit", info));
         copy["columnName"] = "notAColumn";
         Assert.Equal("主表出现非实体字段名: notAColumn", await client.PostErrorAsync("api/sysCodeGenerateConfig/edit", info));
+
+        await _factory.WithDbAsync(db => db.Database.ExecuteSqlRawAsync("UPDATE sys_code_gen SET MenuId = 1 WHERE Id = {0}", tid));
+        Assert.Equal(5, (await client.PostJsonAsync("api/sysCodeGenerateConfig/SearchInfo", new { mId = tid })).Count());
     }
 
     [Fact]
@@ -98,7 +105,7 @@ public class DynamicFormTests
     {
         var client = await _factory.LoginAsync();
         var tid = await CreateFormAsync(client);
-        var first = (long)(await SaveAsync(client, tid, new { id = "", title = "一号", amount = "12.5", extendField = new { remark = "急" } }, new { sku = "A", qty = "3" }, new { sku = "B", qty = "-2" }))["data"];
+        var first = (long)(await SaveAsync(client, tid, new { id = "", title = "一号", amount = "12.5", applyDate = "2026-05-01 00:00:00", extendField = new { remark = "急" } }, new { sku = "A", qty = "3" }, new { sku = "B", qty = "-2" }))["data"];
         await SaveAsync(client, tid, new { id = "", title = "二号", amount = "-2.5" });
         Assert.Equal("操作失败：主表字段：标题不能为空！", await client.PostErrorAsync("api/DynamicTable/up", new { tid, data = new { id = "", title = "" }, details = new object[0] }));
         Assert.Equal("操作失败：明细字段：物料不能为空！", await client.PostErrorAsync("api/DynamicTable/up", new { tid, data = new { id = "", title = "三号" }, details = new[] { new { qty = "1" } } }));
@@ -109,9 +116,9 @@ public class DynamicFormTests
         Assert.Equal(new[] { -2L, 3L }, record["details"].Select(d => (long)d["qty"]).OrderBy(q => q));
 
         var detailId = (long)record["details"].Single(d => (string)d["sku"] == "A")["id"];
-        await SaveAsync(client, tid, new { id = first.ToString(), title = "一号改", ExtendField = new { urgent = 1 } }, new { id = detailId, sku = "A", qty = "5" }, new { sku = "C", qty = "1" });
+        await SaveAsync(client, tid, new { id = first.ToString(), title = "一号改", applyDate = "", ExtendField = new { urgent = 1 } }, new { id = detailId, sku = "A", qty = "5" }, new { sku = "C", qty = "1" });
         record = (await client.PostJsonAsync("api/DynamicTable/detail", new { id = first, tid }))["data"];
-        Assert.Equal("一号改", (string)record["title"]);
+        Assert.Equal(("一号改", JTokenType.Null), ((string)record["title"], record["applyDate"].Type));
         Assert.Equal(new[] { "A:5", "C:1" }, record["details"].Select(d => $"{d["sku"]}:{d["qty"]}").OrderBy(s => s));
         Assert.Equal(JObject.Parse("{\"remark\":\"急\",\"urgent\":1}"), JObject.Parse((string)record["ExtendField"]));
 
@@ -119,12 +126,21 @@ public class DynamicFormTests
         Assert.Equal((2, 2, 10m), ((int)page["totalRows"], (int)page["totalPage"], (decimal)page["total"][0]["total"]));
         page = await client.PostJsonAsync("api/DynamicTable/page", new { tid, pageNo = 1, pageSize = 10, searchParameters = new[] { new { field = "remark", op = "等于", value = "急", extend = "Y" } } });
         Assert.Equal(first, (long)page["rows"].Single()["id"]);
+        var info = (JObject)await client.PostJsonAsync("api/sysCodeGenerateConfig/CodeInfo", new { mId = tid });
+        info["codelist"].Single(c => (string)c["columnName"] == "sku")["queryWhether"] = "Y";
+        await client.PostJsonAsync("api/sysCodeGenerateConfig/edit", info);
+        await SaveAsync(client, tid, new { id = "", title = "三号", amount = "7" }, new { sku = "D" }, new { sku = "D" });
+        page = await client.PostJsonAsync("api/DynamicTable/page", new { tid, pageNo = 1, pageSize = 10, searchParameters = new[] { new { field = "sku", op = "等于", value = "D" } } });
+        Assert.Equal((1, 7m), ((int)page["totalRows"], (decimal)page["total"][0]["total"]));
+
+        Assert.Equal(HttpStatusCode.Unauthorized, (await _factory.CreateClient().PostAsync("api/DynamicTable/detail", JsonContent.Create(new { id = first, tid }))).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await client.PostAsync("api/DynamicTable/Delete/1", JsonContent.Create(new { id = first, tid }))).StatusCode);
 
         await client.PostJsonAsync("api/DynamicTable/Audit", new { id = first, tid, auditType = 3, auditReason = "同意" });
         Assert.Equal(3, (int)(await client.PostJsonAsync("api/DynamicTable/detail", new { id = first, tid }))["data"]["AuditStatus"]);
         await client.PostJsonAsync("api/DynamicTable/delete", new { id = first, tid });
         page = await client.PostJsonAsync("api/DynamicTable/page", new { tid, pageNo = 1, pageSize = 10 });
-        Assert.Equal(1, (int)page["totalRows"]);
+        Assert.Equal(2, (int)page["totalRows"]);
     }
 
     [Fact]
@@ -133,7 +149,7 @@ public class DynamicFormTests
         var admin = await _factory.LoginAsync();
         var tid = await CreateFormAsync(admin);
         var account = "tz" + Guid.NewGuid().ToString("N")[..8];
-        await admin.PostJsonAsync("api/sysUser/add", new { account, password = "abc12345" });
+        await admin.PostJsonAsync("api/sysUser/add", new { account, name = "O'Neil", password = "abc12345" });
         using (var scope = _factory.Services.CreateScope())
             await scope.ServiceProvider.GetRequiredService<DefaultDbContext>().Database.ExecuteSqlRawAsync("UPDATE SysUser SET Timezone = 'Asia/Shanghai' WHERE Account = {0}", account);
         var user = await _factory.LoginAsync(account, "abc12345");

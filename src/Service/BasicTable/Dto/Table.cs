@@ -20,10 +20,6 @@ namespace Norlavo.SYS.Application.Service.BasicTable.Dto
 
 
 
-        /// <summary>
-        /// Held as an integer here although the type list in TableField gives datetime(6) for this
-        /// field.
-        /// </summary>
         public Int32 AuditStatus { get; set; }
 
 

@@ -39,7 +39,7 @@ namespace Norlavo.SYS.Application.Service.BasicTable.Dto
                     { ApproveTime, ("datetime(6)","审批时间") },
                     { ApproveUser, ("bigint(0)","审批人Id") },
                     { ApproveUserName, ("varchar(50)","审批人") },
-                    { AuditStatus, ("datetime(6)","审批状态") },
+                    { AuditStatus, ("int(0)","审批状态") },
                     { ApproveMemo, ("varchar(255)","审批备注") },
                     { RevokeUserId, ("bigint(0)","撤销人") },
                     { RevokeTime, ("datetime(6)","撤销时间") },

@@ -64,7 +64,7 @@ namespace Norlavo.SYS.WMS.Application.SaaS
             // parameters that need other registered services, or resolution fails.
             services.AddTransient(type);
 
-            var serviceProvider = services.BuildServiceProvider();
+            using var serviceProvider = services.BuildServiceProvider();
 
             var service = serviceProvider.GetService(type);
 
@@ -183,12 +183,11 @@ namespace Norlavo.SYS.WMS.Application.SaaS
                             // 处理简单的 LIMIT 子句（无OFFSET）
                             var limitPattern = @"\s+LIMIT\s+((:\w+|\d+))\s*$";
                             // With Multiline, $ also matches at a line end, so a LIMIT ending any
-                            // line is rewritten, not only the last one.
+                            // line is rewritten, not only the last one, each with its own count.
                             var limitOnlyMatch = Regex.Match(sql, limitPattern, RegexOptions.IgnoreCase | RegexOptions.Multiline);
                             if (limitOnlyMatch.Success)
                             {
-                                var limit = limitOnlyMatch.Groups[1].Value;
-                                sql = Regex.Replace(sql, limitPattern, $"\nFETCH FIRST {limit} ROWS ONLY", RegexOptions.IgnoreCase | RegexOptions.Multiline);
+                                sql = Regex.Replace(sql, limitPattern, "\nFETCH FIRST $1 ROWS ONLY", RegexOptions.IgnoreCase | RegexOptions.Multiline);
                             }
                         }
                     }

@@ -52,6 +52,11 @@ namespace Norlavo.SYS.WMS.Application.Service.Common.Query
             SysCodeGen config = tableconfig.codeModel;
             List<SysCodeGenConfig> fields = tableconfig.codeList;
             var lstsub = JsonConvert.DeserializeObject<List<SubTabs>>(string.IsNullOrEmpty(tableconfig.codeModel.SubItem) ? "[]" : tableconfig.codeModel.SubItem);
+            if (lstsub.Count > 0)
+            {
+                lstsub[0].TableName = tableconfig.codeModel.DetailTableName.Replace("upview_", "");
+                lstsub[0].TableKey = tableconfig.codeModel.DetailKey;
+            }
             SysTenant curtenant = _sysTenantService.Page().FirstOrDefault(p => p.Id == CurrentUserInfo.TenantId);
             string dbName = (config.TableName.StartsWith("sys_") || config.TableName.ToLower() == "basic_storage") ? App.Configuration["DbSet:MasterDb"] : (curtenant.TenantType == TenantTypeEnum.PUBLIC ? App.Configuration["DbSet:PublicDb"] : App.Configuration["DbSet:SaaSPrefix"] + curtenant.ShortCode);
             string _dbProviderType = App.Configuration["DbProviderType:MultiTenant"] ?? "MySql";
@@ -140,7 +145,7 @@ namespace Norlavo.SYS.WMS.Application.Service.Common.Query
                     int hz = ex.vGet<int>("sum");
                     if (hz == 1)
                     {
-                        string sumQuery = $"SELECT SUM(t0.{item.ColumnName}) FROM {SaaSHelper.FixTableName(_dbProviderType, dbName, config.TableName)} t0 {join} {where}";
+                        string sumQuery = $"SELECT SUM(t0.{item.ColumnName}) FROM {SaaSHelper.FixTableName(_dbProviderType, dbName, config.TableName)} t0 WHERE t0.id IN (SELECT t0.id FROM {SaaSHelper.FixTableName(_dbProviderType, dbName, config.TableName)} t0 {join} {where})";
                         var sumValue = icus ? await Db.GetSqlRepository<CustomDbContextLocator>().SqlScalarAsync<object>(sumQuery, parameters.ToArray()) : await db.SqlScalarAsync<object>(sumQuery, parameters.ToArray());
                         sumFields.Add(new Dictionary<string, object>() { { "field", item.ColumnName }, { "total", sumValue is DBNull ? 0 : sumValue } });
                     }
