@@ -151,10 +151,10 @@ public class AuditLogService : IAuditLogService, IDynamicApiController, ITransie
         int paramIndex = 0;
         foreach (Condition item in conditions)
         {
-            string field = item.Field.Trim().Substring(0, 1).ToUpper() + item.Field.Trim().Substring(1, item.Field.Trim().Length - 1); 
+            string field = string.IsNullOrWhiteSpace(item.Field) ? "" : item.Field.Trim().Substring(0, 1).ToUpper() + item.Field.Trim().Substring(1, item.Field.Trim().Length - 1); 
             if (!string.IsNullOrEmpty(field) && Regex.IsMatch(field, "^[A-Za-z_][A-Za-z0-9_]*$"))
             {
-                string value = item.Value.ToString();
+                string value = item.Value?.ToString();
                 string paramName = "p" + paramIndex++;
                 DateTime dt = DateTime.Now;
                 //时间的查询采用

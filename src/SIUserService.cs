@@ -69,7 +69,7 @@ public class SIUserService : ISIUserService, ITransient, IPrivateDependency
 	public async Task UpdateUserList(List<SysUser> input)
 	{
 		var ef = Db.GetDbContext<SaasDbContextLocator>();
-		IDbContextTransaction trans = ef.Database.BeginTransaction();
+		using IDbContextTransaction trans = ef.Database.BeginTransaction();
 		try
 		{
 			// UpdateNowAsync saves immediately; commit only after it succeeds, otherwise roll back

@@ -33,7 +33,6 @@ namespace Norlavo.SYS.Application
     [ApiDescriptionSettings("SaaS", Name = "测试接口", Order = 100)]
     [Route("api/test")]
 
-    [AllowAnonymous]
     public class TestService : IDynamicApiController, ITransient
     {
         private readonly IRepository<SysMenu> _sys_MenuRep;
@@ -138,6 +137,7 @@ namespace Norlavo.SYS.Application
         }
 
         [HttpGet("ddd")]
+        [AllowAnonymous]
         public Task<DateTime> DDD()
         {
             return Task.FromResult(DateTime.Now);
@@ -160,7 +160,7 @@ namespace Norlavo.SYS.Application
 
                 foreach (var k in keys)
                 {
-                    var key = string.IsNullOrEmpty(instance) ? k : k.Replace(instance, "");
+                    var key = string.IsNullOrEmpty(instance) ? k : k.Substring(instance.Length);
                     RedisHelper.Del(key);
                 }
 
@@ -173,6 +173,7 @@ namespace Norlavo.SYS.Application
 
 
         [HttpGet("eee")]
+        [AllowAnonymous]
         public async Task<object> EEE()
         {
             CurrentUserInfo.TempValue = DateTime.Now.ToString();
@@ -180,6 +181,7 @@ namespace Norlavo.SYS.Application
         }
 
         [HttpGet("fff")]
+        [AllowAnonymous]
         public async Task<object> FFF()
         {
             return CurrentUserInfo.TempValue;

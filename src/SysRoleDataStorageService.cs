@@ -115,7 +115,7 @@ public class SysRoleDataStorageService : ISysRoleDataStorageService, IDynamicApi
     [HttpPost("delete")]
     public async Task Delete(DeleteSysRoleDataStorageInput input)
     {
-        var sysRoleDataStorage = await _sysRoleDataStorageRep.FirstOrDefaultAsync(u => u.Id == input.Id);
+        var sysRoleDataStorage = await _sysRoleDataStorageRep.FirstOrDefaultAsync(u => u.Id == input.Id) ?? throw Oops.Oh(ErrorCode.D1004);
         await _sysRoleDataStorageRep.DeleteAsync(sysRoleDataStorage);
     }
     #endregion
@@ -164,7 +164,10 @@ public class SysRoleDataStorageService : ISysRoleDataStorageService, IDynamicApi
     [HttpPost("list")]
     public async Task<List<SysRoleDataStorageOutput>> List(SysRoleDataStorageInput input)
     {
-        return await _sysRoleDataStorageRep.DetachedEntities.ProjectToType<SysRoleDataStorageOutput>().ToListAsync();
+        return await _sysRoleDataStorageRep.DetachedEntities
+            .Where(input.SysRoleId > 0, u => u.SysRoleId == input.SysRoleId)
+            .Where(input.SysStorageId > 0, u => u.SysStorageId == input.SysStorageId)
+            .ProjectToType<SysRoleDataStorageOutput>().ToListAsync();
     }
     #endregion
 }

@@ -205,7 +205,7 @@ public class SysUserService : ISysUserService, IDynamicApiController, ITransient
     [HttpPost("sysUser/delete")]
     public async Task DeleteUser(DeleteUserInput input)
     {
-        await CheckDataScope(input.SysEmpParam.OrgId);
+        await CheckDataScope((await _sysEmpService.GetEmpOrgId(input.Id)).ToString());
         var user = await _sysUserRep.FirstOrDefaultAsync(u => u.Id == input.Id, false) ?? throw Oops.Oh(ErrorCode.D3003);
         if (user.AdminType == AdminType.SysAdmin) throw Oops.Oh(ErrorCode.D1015);
         if (user.AdminType == AdminType.SuperAdmin) throw Oops.Oh(ErrorCode.D1020);
@@ -234,6 +234,7 @@ public class SysUserService : ISysUserService, IDynamicApiController, ITransient
     [HttpPost("sysUser/edit")]
     public async Task UpdateUser(UpdateUserInput input)
     {
+        await CheckDataScope((await _sysEmpService.GetEmpOrgId(input.Id)).ToString());
         await CheckDataScope(input.SysEmpParam.OrgId);
 
         var beUser = await _sysUserRep.DetachedEntities.SingleOrDefaultAsync(u => u.Account == input.Account && u.Id == input.Id);
@@ -317,7 +318,7 @@ public class SysUserService : ISysUserService, IDynamicApiController, ITransient
         var user = await _sysUserRep.FirstOrDefaultAsync(u => u.Id == input.Id);
         if (user.AdminType == AdminType.SysAdmin) throw Oops.Oh(ErrorCode.D1024);
         if (user.AdminType == AdminType.SuperAdmin) throw Oops.Oh(ErrorCode.D1009);
-        await CheckDataScope(input.SysEmpParam.OrgId);
+        await CheckDataScope((await _sysEmpService.GetEmpOrgId(input.Id)).ToString());
         await _sysUserRoleService.GrantRole(input);
         await _sysCacheService.RemovePermission(input.Id);
         // 清除token
@@ -343,7 +344,7 @@ public class SysUserService : ISysUserService, IDynamicApiController, ITransient
     public async Task GrantUserData(UpdateUserRoleDataInput input)
     {
         await _sysCacheService.RemoveAsync("datascope_" + $"{input.Id}");
-        await CheckDataScope(input.SysEmpParam.OrgId);
+        await CheckDataScope((await _sysEmpService.GetEmpOrgId(input.Id)).ToString());
         await _sysUserDataScopeService.GrantData(input);
         RedisClientHelper.ClearRedis(input.Id.ToString(), "login");
     }
@@ -355,6 +356,7 @@ public class SysUserService : ISysUserService, IDynamicApiController, ITransient
     [HttpPost("sysUser/updateInfo")]
     public async Task UpdateUserInfo(UpdateUserBaseInfoInput input)
     {
+        if (input.Id != CurrentUserInfo.UserId) await CheckDataScope((await _sysEmpService.GetEmpOrgId(input.Id)).ToString());
         var user = input.Adapt<SysUser>();
         await user.UpdateIncludeAsync(new[] { "NickName", "Phone", "Email", "Sex", "Birthday", "Tel" });
     }
@@ -432,10 +434,11 @@ public class SysUserService : ISysUserService, IDynamicApiController, ITransient
     {
         input.GrantRoleIdtTentList = input.GrantRoleIdtTentList.Where(p => p.Contains("-")).ToList();
         await _sysUserRoleService.GrantTentantRole(input);
-        input.Ids.ForEach(async item => {
+        foreach (var item in input.Ids)
+        {
             //redis 当前登录人授权变更 指定清除缓存防止立即生效
             await _sysCacheService.RemovePermission(item);
-        });
+        }
 
     }
     /// <summary>
@@ -457,10 +460,11 @@ public class SysUserService : ISysUserService, IDynamicApiController, ITransient
     {
         await _sysUserTenantService.GrantData(input);
 
-        input.Ids.ForEach(async item => {
+        foreach (var item in input.Ids)
+        {
             //redis 当前登录人授权变更 指定清除缓存防止立即生效
             await _sysCacheService.RemovePermission(item);
-        });
+        }
     }
 
     /// <summary>
@@ -482,8 +486,9 @@ public class SysUserService : ISysUserService, IDynamicApiController, ITransient
     [HttpPost("sysUser/resetPwd")]
     public async Task ResetUserPwd(QueryUserInput input)
     {
+        await CheckDataScope((await _sysEmpService.GetEmpOrgId(input.Id)).ToString());
         var user = await _sysUserRep.FirstOrDefaultAsync(u => u.Id == input.Id);
-        user.Password = MD5Encryption.Encrypt("123456");
+        user.Password = MD5Encryption.Encrypt(App.Configuration["DefaultPassword"] ?? "123456");
 
         await _auditLogService.SaveLogAsync(new AuditLogDto<SysUser>
         {
@@ -513,7 +518,6 @@ public class SysUserService : ISysUserService, IDynamicApiController, ITransient
     /// </summary>
     /// <param name="input"></param>
     /// <returns></returns>
-    [AllowAnonymous]
     [HttpGet("sysUser/selector")]
     public async Task<List<UserOutput>> GetUserSelector([FromQuery] UserSelectorInput input)
     {
@@ -573,12 +577,12 @@ public class SysUserService : ISysUserService, IDynamicApiController, ITransient
 
         var AddUsers = new List<SysUser>();
         var orgNames = importModels.Select(a => a.SysEmpParam.OrgName).Distinct().ToList();
-        var orgLists = await _sysOrgRep.DetachedEntities.IgnoreQueryFilters().ToListAsync();
+        var orgLists = await _sysOrgRep.DetachedEntities.ToListAsync();
 
         var orgDict = orgLists.GroupBy(o => o.Name).ToDictionary(g => g.Key, g => g.First().Id.ToString());
         var posIdLists = importModels.Select(a => a.SysEmpParam.PosName).Distinct().ToList();
-        var poslst = await _sysPosRep.DetachedEntities.IgnoreQueryFilters().Where(p => posIdLists.Contains(p.Name)).ToListAsync();
-        var roles = await _sysRoleRep.DetachedEntities.IgnoreQueryFilters().ToListAsync();
+        var poslst = await _sysPosRep.DetachedEntities.Where(p => posIdLists.Contains(p.Name)).ToListAsync();
+        var roles = await _sysRoleRep.DetachedEntities.ToListAsync();
         var posRoleDict = poslst.Select(pos => (Pos: pos, Role: roles.FirstOrDefault(r => r.Code == pos.Code)))  // 安全投影（含 null）
                                 .Where(x => x.Role != null)                                                     // 去掉找不到角色的
                                 .GroupBy(x => x.Pos.Name).ToDictionary(g => g.Key, g => g.First().Role.Id);    // 名字 → Id 映射
@@ -604,7 +608,7 @@ public class SysUserService : ISysUserService, IDynamicApiController, ITransient
             user.Id = YitIdHelper.NextId();
             user.Name ??= user.Account.ToLower();
             user.NickName ??= user.Account;
-            user.Password = MD5Encryption.Encrypt(string.IsNullOrEmpty(user.Password) ? "123456" : user.Password);
+            user.Password = MD5Encryption.Encrypt(string.IsNullOrEmpty(user.Password) ? App.Configuration["DefaultPassword"] ?? "123456" : user.Password);
             await _sysUserRep.InsertNowAsync(user);
             item.SysEmpParam.OrgId = orgDict.TryGetValue(item.SysEmpParam.OrgName, out var orgId) ? orgId : "0";
             item.SysEmpParam.Id = user.Id.ToString();

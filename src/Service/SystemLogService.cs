@@ -32,8 +32,8 @@ namespace Norlavo.SYS.Application.Service
         /// </summary>
         private ISelect<T> BuildDynamicQuery<T, T2>(ISelect<T> query, T2 entity) where T : class
         {
-            // Only properties with a non-null value add a filter, so unset nullable or reference
-            // fields leave the query open; a value-type property (int, DateTime) is never null and
+            // Only properties with a non-null, non-empty value add a filter, so unset nullable or
+            // reference fields and empty strings leave the query open; a value-type property (int, DateTime) is never null and
             // always filters, e.g. PageNo = 1 becomes "PageNo = '1'".
             foreach (var item in typeof(T2).GetProperties())
             {
@@ -53,7 +53,7 @@ namespace Norlavo.SYS.Application.Service
                     continue;
                 }
                 var value = item.GetValue(entity);
-                if (value != null)
+                if (value != null && (value is not string text || text != ""))
                 {
                     // The property name is placed into the SQL text as the column name, so every
                     // declared input property must exist on the entity under the same name, or the

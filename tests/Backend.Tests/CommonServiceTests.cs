@@ -55,7 +55,7 @@ public class CommonServiceTests
         var client = await _factory.LoginAsync();
         Furion.App.Configuration["EmailSettings:Port"] = BackendFactory.FreePort().ToString();
         var subject = Guid.NewGuid().ToString("N");
-        await client.PostJsonAsync("api/Email/SendEmail", new { subject, body = "<b>x</b>", from = "a@localhost", to = new[] { "b@localhost" }, cc = new string[0], bcc = new string[0] });
+        await client.PostJsonAsync("api/Email/SendEmail", new { subject, body = "<b>x</b>", from = "a@localhost", to = new[] { "b@localhost" } });
         await client.PostJsonAsync("api/SystemTest/TestEmail", new { subject, body = "<b>y</b>", to = new[] { "c@localhost" }, cc = new string[0], bcc = new string[0] });
 
         var rows = (await client.PostJsonAsync("api/SystemLog/EmailLogPage", new { pageNo = 1, pageSize = 10, subject }))["rows"];
@@ -116,6 +116,7 @@ public class CommonServiceTests
         Assert.Equal(new[] { code + "a", code + "b" }, (await customers.GetCustomerListByCodesAsync(new List<string> { code, code + "a", code + "b" })).Select(c => c.Code).OrderBy(c => c));
         await customers.DeleteCustomerAsync(customer.Id);
         Assert.Null(await customers.GetCustomerAsync(customer.Id));
+        await customers.DeleteCustomerAsync(customer.Id);
 
         var products = services.GetRequiredService<ISysProductService>();
         await products.AddProductAsync(new SysProduct { Code = code, TenantId = 77 });

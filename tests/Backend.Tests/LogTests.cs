@@ -27,7 +27,7 @@ public class LogTests
         Assert.Equal(2, (int)page["totalPage"]);
         Assert.Equal("2026-03-03 00:00:00", (string)page["rows"][0]["createTime"]);
 
-        page = await client.PostJsonAsync("api/SystemLog/SystemRequestLogPage", new { pageNo = 1, pageSize = 10, account, searchBeginTime = "2026-03-03" });
+        page = await client.PostJsonAsync("api/SystemLog/SystemRequestLogPage", new { pageNo = 1, pageSize = 10, account, name = "", searchBeginTime = "2026-03-03" });
         Assert.Equal(4, (int)page["totalRows"]);
     }
 

@@ -20,7 +20,8 @@ public class RoleDataStorageTests
         Assert.Equal(2, (long)(await client.PostJsonAsync("api/SysRoleDataStorage/detail", new { id }))["sysStorageId"]);
 
         await client.PostJsonAsync($"api/SysRoleDataStorage/addOpStore?roleId={roleId}", new[] { 7L, 8L });
-        var list = (await client.PostJsonAsync("api/SysRoleDataStorage/list", new { })).Where(r => (long)r["sysRoleId"] == roleId).ToList();
+        await client.PostJsonAsync("api/SysRoleDataStorage/add", new { sysRoleId = roleId + 1, sysStorageId = 9 });
+        var list = (await client.PostJsonAsync("api/SysRoleDataStorage/list", new { sysRoleId = roleId })).ToList();
         Assert.Equal(new[] { 7L, 8L }, list.Select(r => (long)r["sysStorageId"]).OrderBy(x => x));
 
         await client.PostJsonAsync("api/SysRoleDataStorage/delete", new { id = (long)list[0]["id"] });

@@ -118,20 +118,24 @@ public class SystemEndpointTests
         Assert.Equal(before + 1, await Recipients());
         await _factory.WithDbAsync(async db => Assert.Equal("xxx", (await db.Set<SysNotice>().OrderByDescending(n => n.Id).FirstAsync()).Title));
 
+        var admin = await _factory.LoginAsync();
+        foreach (var gated in new[] { "aaa?password=x", "bbb?mid=1&password=x", "ccc?password=x", "ggg", "reset?p=" + DateTime.Now.ToString("yyyy-MM-dd") })
+            Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync("api/test/" + gated)).StatusCode);
         foreach (var gated in new[] { "aaa?password=x", "bbb?mid=1&password=x", "ccc?password=x" })
-            Assert.Null(await client.GetJsonAsync("api/test/" + gated));
+            Assert.Null(await admin.GetJsonAsync("api/test/" + gated));
         Assert.InRange(DateTime.Parse((string)await client.GetJsonAsync("api/test/ddd")), DateTime.Now.AddMinutes(-1), DateTime.Now.AddMinutes(1));
         var temp = (string)await client.GetJsonAsync("api/test/eee");
         Assert.Equal(temp, (string)await client.GetJsonAsync("api/test/fff"));
 
         await RedisHelper.SetAsync("reset_probe", "1");
-        Assert.Equal("接口失效", (string)await client.GetJsonAsync("api/test/reset?p=" + DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd")));
+        Assert.Equal("接口失效", (string)await admin.GetJsonAsync("api/test/reset?p=" + DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd")));
         Assert.True(await RedisHelper.ExistsAsync("reset_probe"));
-        Assert.StartsWith("清空了：", (string)await client.GetJsonAsync("api/test/reset?p=" + DateTime.Now.ToString("yyyy-MM-dd")));
+        Assert.StartsWith("清空了：", (string)await admin.GetJsonAsync("api/test/reset?p=" + DateTime.Now.ToString("yyyy-MM-dd")));
         Assert.False(await RedisHelper.ExistsAsync("reset_probe"));
 
-        await (await _factory.LoginAsync()).PostJsonAsync("api/SysAssNum/add", new { code = "ASNOrder_Code", name = "入库单", numod = "nodate", nupre = "ASN", nulen = 3 });
-        Assert.Equal("ASN001", (string)await client.GetJsonAsync("api/test/ggg"));
+        admin = await _factory.LoginAsync();
+        await admin.PostJsonAsync("api/SysAssNum/add", new { code = "ASNOrder_Code", name = "入库单", numod = "nodate", nupre = "ASN", nulen = 3 });
+        Assert.Equal("ASN001", (string)await admin.GetJsonAsync("api/test/ggg"));
 
         var (url, request) = ListenOnce("printed");
         Furion.App.Configuration["WmsHttp:PrintUrl"] = url + "print";

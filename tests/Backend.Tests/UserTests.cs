@@ -59,7 +59,8 @@ public class UserTests
         Assert.Equal(org.ToString(), (string)detail["sysEmpInfo"]["orgId"]);
         Assert.Equal(new[] { pos }, detail["sysEmpInfo"]["posIdList"].Select(p => (long)p));
         Assert.Equal(new[] { role }, (await admin.GetJsonAsync($"api/sysUser/ownRole?Id={id}")).Select(r => (long)r));
-        Assert.Single(await _factory.CreateClient().GetJsonAsync($"api/sysUser/selector?Name={account}"));
+        Assert.Single(await admin.GetJsonAsync($"api/sysUser/selector?Name={account}"));
+        Assert.Equal(System.Net.HttpStatusCode.Unauthorized, (await _factory.CreateClient().GetAsync($"api/sysUser/selector?Name={account}")).StatusCode);
         Assert.Contains(await admin.GetJsonAsync("api/sysUser/userList"), u => (long)u["id"] == id);
         Assert.Null(await admin.GetJsonAsync($"api/sysUser/detailbyadmintype?id={id}"));
 
@@ -148,6 +149,7 @@ public class UserTests
             await db.SaveChangesAsync();
         }
         var (orgName, posName) = await OrgAndPosNamesAsync(org, pos);
+        await _factory.WithDbAsync(db => { db.Add(new SysOrg { Id = org - 1, Name = orgName, TenantId = tenant + 1 }); return db.SaveChangesAsync(); });
         var account = Unique();
         var file = BackendFactory.Xlsx(new[] { "账号", "姓名", "机构", "职位", "集团" }, new[] { account, "导入者", orgName, posName, "1" });
 
@@ -224,6 +226,10 @@ public class UserTests
 
         var user = await _factory.LoginAsync(account, "abc12345");
         Assert.Equal("没有权限操作该数据", await user.PostErrorAsync("api/sysUser/add", new { account = Unique(), password = "abc12345", sysEmpParam = new { orgId = org.ToString() } }));
+        var other = await AddUserAsync(admin, Unique(), org);
+        foreach (var job in new[] { "delete", "resetPwd", "updateInfo" })
+            Assert.Equal("没有权限操作该数据", await user.PostErrorAsync("api/sysUser/" + job, new { id = other, nickName = "x" }));
+        await admin.PostJsonAsync("api/sysUser/grantData", new { id, grantOrgIdList = new[] { org } });
         Assert.Equal("记录不存在或不能删除自己", await user.PostErrorAsync("api/sysUser/delete", new { id }));
     }
 }

@@ -39,6 +39,8 @@ public class EmailService : IEmailService, ITransient, IPrivateDependency, IDyna
         message.To.AddRange(ParseAddresses(string.Join(",", sendEmailDto.To)));
 
         // 添加抄送和秘密抄送
+        sendEmailDto.Cc ??= new List<string>();
+        sendEmailDto.Bcc ??= new List<string>();
         message.Cc.AddRange(ParseAddresses(string.Join(",", sendEmailDto.Cc)));
         message.Bcc.AddRange(ParseAddresses(string.Join(",", sendEmailDto.Bcc)));
 
@@ -57,7 +59,7 @@ public class EmailService : IEmailService, ITransient, IPrivateDependency, IDyna
         {
             UserId = CurrentUserInfo.UserId,
             UserName = CurrentUserInfo.Name,
-            From = sendEmailDto.From,
+            From = _emailSettings.SenderEmail,
             To = string.Join(",", sendEmailDto.To),
             Cc = string.Join(",", sendEmailDto.Cc),
             Bcc = string.Join(",", sendEmailDto.Bcc),

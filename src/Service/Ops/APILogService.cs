@@ -59,7 +59,7 @@ namespace Norlavo.SYS.Application.Service.Ops
             foreach (var item in conditions)
             {
                 // 规范化字段名称：确保首字母大写，获取处理后的字段名称
-                var colName = item.Field.Trim().Substring(0, 1).ToUpper() + item.Field.Trim().Substring(1, item.Field.Trim().Length - 1);
+                var colName = string.IsNullOrWhiteSpace(item.Field) ? "" : item.Field.Trim().Substring(0, 1).ToUpper() + item.Field.Trim().Substring(1, item.Field.Trim().Length - 1);
 
                 // 如果字段名称不为空且合法，则构建查询条件
                 if (!string.IsNullOrEmpty(colName) && Regex.IsMatch(colName, @"^\w+$"))
@@ -69,7 +69,7 @@ namespace Norlavo.SYS.Application.Service.Ops
                     // A value that parses as a date is inlined as a ClickHouse toDateTime64
                     // literal with millisecond precision. Only the four range operators use it;
                     // equality and the LIKE forms always bind the raw text.
-                    string value = item.Value.ToString();
+                    string value = item.Value?.ToString();
                     string condVal = DateTime.TryParse(value, out v) ?
                         $"toDateTime64('{v.ToString("yyyy-MM-dd HH:mm:ss")}',3)" : "@value";
                     // 根据查询类型构建相应的SQL查询语句

@@ -76,6 +76,7 @@ namespace Norlavo.SYS.Application.Service.Common.BasicService.Basic
         {
             // Soft delete: the row stays and only IsDeleted is set, saved through a full update.
             var customer = await _sysCustomerRepository.DetachedEntities.FirstOrDefaultAsync(a => a.Id == id);
+            if (customer == null) return;
             customer.IsDeleted = true;
             await _sysCustomerRepository.ChangeTrackerClear().UpdateNowAsync(customer);
         }

@@ -61,6 +61,7 @@ namespace Norlavo.SYS.Application.Service.Common.BasicService.Basic
         {
             // Soft delete: the category row is kept and only IsDeleted is set.
             var productCategory = await _sysProductCategoryRepository.DetachedEntities.FirstOrDefaultAsync(a => a.Id == id);
+            if (productCategory == null) return;
             productCategory.IsDeleted = true;
             await _sysProductCategoryRepository.ChangeTrackerClear().UpdateNowAsync(productCategory);
         }

@@ -137,6 +137,7 @@ namespace Norlavo.SYS.Application.Service.Common.BasicService.Basic
             // Soft delete: the row stays and only the flag changes, so lookups that honour the
             // flag no longer see it.
             var product = await _sysProductRepository.DetachedEntities.FirstOrDefaultAsync(a => a.Id == id);
+            if (product == null) return;
             product.IsDeleted = true;
             // The entity was read untracked, so the cleared tracker accepts it for the explicit
             // update.

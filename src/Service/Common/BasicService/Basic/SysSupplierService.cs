@@ -121,6 +121,7 @@ namespace Norlavo.SYS.Application.Service.Common.BasicService.Basic
         {
             // Soft delete: only the deleted flag is set, the row is kept.
             var supplier = await _sysSupplierRepository.DetachedEntities.FirstOrDefaultAsync(a => a.Id == id);
+            if (supplier == null) return;
             supplier.IsDeleted = true;
             await _sysSupplierRepository.ChangeTrackerClear().UpdateNowAsync(supplier);
         }
