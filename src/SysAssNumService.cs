@@ -80,7 +80,7 @@ namespace Norlavo.SYS.Application
         [HttpPost("delete")]
         public async Task Delete(DeleteSysAssNumInput input)
         {
-            var sysAssNum = await _sysAssNumRep.FirstOrDefaultAsync(u => u.Id == input.Id);
+            var sysAssNum = await _sysAssNumRep.FirstOrDefaultAsync(u => u.Id == input.Id) ?? throw Oops.Oh(ErrorCode.D1004);
             await _sysAssNumRep.DeleteAsync(sysAssNum);   //真删除
         }
 
@@ -299,6 +299,8 @@ namespace Norlavo.SYS.Application
                     case "yy":
                         number = await GetDateNum(num, "yy");
                         break;
+                    default:
+                        throw Oops.Oh($"编码规则[{code}]的格式[{num.numod}]不支持");
                 }
                 return number;
             }

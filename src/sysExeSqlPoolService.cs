@@ -79,7 +79,7 @@ namespace Norlavo.SYS.Application
         [HttpPost("delete")]
         public async Task Delete(DeletesysExeSqlPoolInput input)
         {
-            var sysExeSqlPool = await _sysExeSqlPoolRep.FirstOrDefaultAsync(u => u.Id == input.Id);
+            var sysExeSqlPool = await _sysExeSqlPoolRep.FirstOrDefaultAsync(u => u.Id == input.Id) ?? throw Oops.Oh(ErrorCode.D1002);
             await _sysExeSqlPoolRep.DeleteAsync(sysExeSqlPool);
         }
 
@@ -151,16 +151,17 @@ namespace Norlavo.SYS.Application
         public async Task<GetExecuteSQLOutPut> GetExecuteSQL(ExecuteSqlInput input)
         {
             var sqlPool = await _sysExeSqlPoolRep.DetachedEntities.FirstOrDefaultAsync(a => a.Id == input.Id)??throw Oops.Oh("未查到此信息"); 
-            GetExecuteSQLOutPut result =new GetExecuteSQLOutPut { SqlStr = await GetSql(sqlPool, input)};
+            var parameters = new List<MySqlParameter>();
+            GetExecuteSQLOutPut result =new GetExecuteSQLOutPut { SqlStr = await GetSql(sqlPool, input, parameters)};
             if (sqlPool.SqlType==1)
             {
                 result.ImpactRow = 1;
             }
             else if(sqlPool.SqlType == 0)
             {
-                string selectSql = "SELECT * FROM " + sqlPool.TableName + " WHERE " + GetWhereSql(input.WhereSql);
+                string selectSql = "SELECT * FROM " + sqlPool.TableName + " WHERE " + GetWhereSql(input.WhereSql, parameters);
                 var db = Db.GetSqlRepository();
-                DataTable data = await db.SqlQueryAsync(selectSql);
+                DataTable data = await db.SqlQueryAsync(selectSql, parameters.ToArray());
                 result.ImpactData = JsonConvert.SerializeObject(data);
                 result.ImpactRow= data.Rows.Count;
             }
@@ -174,12 +175,13 @@ namespace Norlavo.SYS.Application
         public async Task<ExecuteSqlOutPut> ExecuteSql(ExecuteSqlInput input)
         {
             var sqlPool = await _sysExeSqlPoolRep.DetachedEntities.FirstOrDefaultAsync(a => a.Id == input.Id)??throw Oops.Oh("未查到此信息");
-            string sql = await GetSql(sqlPool, input);
+            var parameters = new List<MySqlParameter>();
+            string sql = await GetSql(sqlPool, input, parameters);
             long exectime = 0;
             var db = Db.GetSqlRepository();
             Stopwatch sw = new Stopwatch();
             sw.Start();
-            int exeSql = await db.SqlNonQueryAsync(sql);
+            int exeSql = await db.SqlNonQueryAsync(sql, parameters.ToArray());
             exectime = sw.ElapsedMilliseconds;
             sw.Stop();
             var model = new sysexecsql()
@@ -197,21 +199,27 @@ namespace Norlavo.SYS.Application
         /// </summary>
         /// <param name="sqlPool">sql池</param>
         /// <param name="input">输入参数</param>
+        /// <param name="parameters">语句的参数（值都以参数传入）</param>
         /// <returns>返回sql语句</returns>
-        private async Task<string> GetSql(sysExeSqlPool sqlPool, ExecuteSqlInput input)
+        private async Task<string> GetSql(sysExeSqlPool sqlPool, ExecuteSqlInput input, List<MySqlParameter> parameters)
         {
             string sql = "";
             var db = Db.GetSqlRepository();
+            // 赋值类型为sql的字段和条件，执行的是模板里配置的sql，而不是请求带来的文本
+            var poolFields = JsonConvert.DeserializeObject<List<SysExeFieldSqlDto>>(sqlPool.FieldSql ?? "[]") ?? new List<SysExeFieldSqlDto>();
+            var poolWheres = (JsonConvert.DeserializeObject<List<WhereParentData>>(sqlPool.WhereSql ?? "[]") ?? new List<WhereParentData>()).SelectMany(a => a.Data ?? new List<SysExeWhereSqlDto>()).ToList();
             foreach (SysExeFieldSqlDto item in input.FieldSql.FindAll(a => a.ValueType == 2))
             {
-                var _fieldValue = await db.SqlQueryAsync<string>(item.FieldValue);
+                var _sql = poolFields.FirstOrDefault(a => a.FieldName == item.FieldName && a.ValueType == 2)?.FieldValue ?? throw Oops.Oh($"模板未配置字段{item.FieldName}的sql");
+                var _fieldValue = await db.SqlQueryAsync<string>(_sql);
                 item.FieldValue = _fieldValue.FirstOrDefault();
             }
             foreach (WhereParentData w in input.WhereSql ?? new List<WhereParentData>())
             {
                 foreach (SysExeWhereSqlDto data in w.Data.FindAll(a => a.JudgeType == 2))
                 {
-                    var _whereValue = await db.SqlQueryAsync<string>(data.WhereValue);
+                    var _sql = poolWheres.FirstOrDefault(a => a.FieldName == data.FieldName && a.JudgeType == 2)?.WhereValue ?? throw Oops.Oh($"模板未配置条件{data.FieldName}的sql");
+                    var _whereValue = await db.SqlQueryAsync<string>(_sql);
                     data.WhereValue = _whereValue.FirstOrDefault();
                 }
             }
@@ -248,27 +256,23 @@ namespace Norlavo.SYS.Application
             }
             foreach (SysExeFieldSqlDto item in input.FieldSql)
             {
-                if (item.DataType == 2)
+                if (item.DataType == 3)
                 {
-                    item.FieldValue = "'" + item.FieldValue + "'";
+                    item.FieldValue = AddParameter(parameters, item.FieldValue == null ? null : JsonConvert.SerializeObject(item.FieldValue.Split(',')));
                 }
-                else if (item.DataType == 1)
+                else
                 {
-                    item.FieldValue = item.FieldValue??"";
-                }
-                else if (item.DataType == 3)
-                {
-                    item.FieldValue = "'" + JsonConvert.SerializeObject(item.FieldValue.Split(',')) + "'";
+                    item.FieldValue = AddParameter(parameters, item.FieldValue ?? "");
                 }
                 if (item.IsExtendField)
                 {
                     var _fieldName = item.FieldName;
                     item.FieldName = "ExtendField";
-                    item.FieldValue = $"json_set(ExtendField,'$.{_fieldName}',{item.FieldValue})";
+                    item.FieldValue = $"json_set(ExtendField,{AddParameter(parameters, "$." + _fieldName)},{item.FieldValue})";
                 }
             }
             if (sqlPool.SqlType == 1)
-                sql = $"INSERT INTO {sqlPool.TableName} ({string.Join(',', input.FieldSql.Select(a => a.FieldName))}) VALUES({string.Join(',', input.FieldSql.Select(a => a.FieldValue))})";
+                sql = $"INSERT INTO {sqlPool.TableName} ({string.Join(',', input.FieldSql.Select(a => QuoteName(a.FieldName)))}) VALUES({string.Join(',', input.FieldSql.Select(a => a.FieldValue))})";
             else if (sqlPool.SqlType == 0)
             {
                 if (input.WhereSql == null || input.WhereSql.Count == 0)
@@ -277,10 +281,10 @@ namespace Norlavo.SYS.Application
                 List<string> updateFidleSql = new List<string>();
                 foreach (var item in input.FieldSql)
                 {
-                    updateFidleSql.Add(item.FieldName + " = " + item.FieldValue);
+                    updateFidleSql.Add(QuoteName(item.FieldName) + " = " + item.FieldValue);
                 }
 
-                sql = $"UPDATE {sqlPool.TableName} SET {string.Join(',', updateFidleSql)} WHERE {GetWhereSql(input.WhereSql)}";
+                sql = $"UPDATE {sqlPool.TableName} SET {string.Join(',', updateFidleSql)} WHERE {GetWhereSql(input.WhereSql, parameters)}";
             }
             else
             {
@@ -289,7 +293,22 @@ namespace Norlavo.SYS.Application
             return sql;
         }
 
-        private string GetWhereSql(List<WhereParentData> exeWhereSqlDto)
+        /// <summary>
+        /// 把值加为语句的参数，返回参数名
+        /// </summary>
+        private static string AddParameter(List<MySqlParameter> parameters, object value)
+        {
+            var name = "@p" + parameters.Count;
+            parameters.Add(new MySqlParameter(name, value ?? DBNull.Value));
+            return name;
+        }
+
+        /// <summary>
+        /// 字段名加反引号
+        /// </summary>
+        private static string QuoteName(string name) => "`" + name.Replace("`", "``") + "`";
+
+        private string GetWhereSql(List<WhereParentData> exeWhereSqlDto, List<MySqlParameter> parameters)
         {
             var exeWhereSql = exeWhereSqlDto.Adapt<List<WhereParentData>>();
             string whereSql = "";
@@ -300,18 +319,22 @@ namespace Norlavo.SYS.Application
                 {
                     if (exeWhereSql[i].Data[j].DataType == 2)
                     {
-                        exeWhereSql[i].Data[j].WhereValue = "'" + exeWhereSql[i].Data[j].WhereValue + "'";
+                        exeWhereSql[i].Data[j].WhereValue = AddParameter(parameters, exeWhereSql[i].Data[j].WhereValue ?? "");
                     }
-                    else if (exeWhereSql[i].Data[j].DataType == 1)
+                    else
                     {
-                        exeWhereSql[i].Data[j].WhereValue = exeWhereSql[i].Data[j].WhereValue ?? "";
+                        // 数值和数组的值可以是逗号分隔的多个值（用于 in）
+                        exeWhereSql[i].Data[j].WhereValue = string.Join(",", (exeWhereSql[i].Data[j].WhereValue ?? "").Split(',').Select(v => AddParameter(parameters, v)));
                     }
-                    else if (exeWhereSql[i].Data[j].DataType == 3)
+                    if (exeWhereSql[i].Data[j].IsExtendField)
                     {
-                        if (exeWhereSql[i].Data[j].IsExtendField)
-                        {
-                            exeWhereSql[i].Data[j].FieldName = "JSON_EXTRACT(ExtendField,'$." + exeWhereSql[i].Data[j].FieldName + "')";
-                        }
+                        exeWhereSql[i].Data[j].FieldName = exeWhereSql[i].Data[j].DataType == 3
+                            ? "JSON_EXTRACT(ExtendField," + AddParameter(parameters, "$." + exeWhereSql[i].Data[j].FieldName) + ")"
+                            : "JSON_UNQUOTE(JSON_EXTRACT(ExtendField," + AddParameter(parameters, "$." + exeWhereSql[i].Data[j].FieldName) + "))";
+                    }
+                    else
+                    {
+                        exeWhereSql[i].Data[j].FieldName = QuoteName(exeWhereSql[i].Data[j].FieldName);
                     }
                     switch (exeWhereSql[i].Data[j].JudgeSymbol)
                     {

@@ -54,6 +54,8 @@ namespace Norlavo.SYS.Application
                     SqlType = x.e.SqlType,
                     SqlText = x.w.SqlText,
                     SqlExeDesc = x.w.SqlExeDesc,
+                    Remark = x.w.Remark,
+                    TenantId = x.w.TenantId ?? 0,
                     ExeTime = x.w.ExeTime
                 })
                 .ToADPagedListAsync(input.PageNo, input.PageSize);
@@ -179,7 +181,7 @@ namespace Norlavo.SYS.Application
         [HttpPost("delete")]
         public async Task Delete(DeletesysexecsqlInput input)
         {
-            var entity = await _sysexecsqlRep.FirstOrDefaultAsync(u => u.Id == input.Id);
+            var entity = await _sysexecsqlRep.FirstOrDefaultAsync(u => u.Id == input.Id) ?? throw Oops.Oh(ErrorCode.D1002);
             await _sysexecsqlRep.DeleteAsync(entity);
         }
 

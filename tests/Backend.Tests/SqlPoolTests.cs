@@ -19,7 +19,7 @@ public class SqlPoolTests
         using (var scope = _factory.Services.CreateScope())
             await scope.ServiceProvider.GetRequiredService<DefaultDbContext>().Database.ExecuteSqlRawAsync(
                 $"CREATE TABLE {table} (Id BIGINT PRIMARY KEY, Name VARCHAR(50) COMMENT '名称', Qty INT, Tags VARCHAR(200), ExtendField LONGTEXT) COMMENT '演示'");
-        await client.PostJsonAsync("api/sysExeSqlPool/add", new { sqlActionName = table + "新增", sqlType = 1, tableName = table });
+        await client.PostJsonAsync("api/sysExeSqlPool/add", new { sqlActionName = table + "新增", sqlType = 1, tableName = table, fieldSql = new[] { new { fieldName = "Qty", dataType = 1, valueType = 2, fieldValue = "SELECT 5" } } });
         await client.PostJsonAsync("api/sysExeSqlPool/add", new { sqlActionName = table + "修改", sqlType = 0, tableName = table, whereSql = new[] { new { betweenType = 1, data = new[] { new { fieldName = "Name", dataType = 2, judgeType = 1, judgeSymbol = 1 } } } } });
         var page = await client.PostJsonAsync("api/sysExeSqlPool/page", new { pageNo = 1, pageSize = 10, tableName = table });
         var rows = page["rows"].ToList();
@@ -54,26 +54,28 @@ public class SqlPoolTests
         var (table, insert, update) = await TemplatesAsync(client);
         var fields = new object[]
         {
-            new { fieldName = "Name", dataType = 2, valueType = 1, fieldValue = "螺丝" },
-            new { fieldName = "Qty", dataType = 1, valueType = 2, fieldValue = "SELECT 5" },
+            new { fieldName = "Name", dataType = 2, valueType = 1, fieldValue = "O'Ring" },
+            new { fieldName = "Qty", dataType = 1, valueType = 2, fieldValue = "SELECT 6" },
             new { fieldName = "Tags", dataType = 3, valueType = 1, fieldValue = "a,b" },
             new { fieldName = "color", dataType = 2, valueType = 1, fieldValue = "red", isExtendField = true },
         };
         var preview = await client.PostJsonAsync("api/sysExeSqlPool/getExecuteSQL", new { id = insert, fieldSql = fields });
-        Assert.StartsWith($"INSERT INTO {table} (Name,Qty,Tags,Id,ExtendField) VALUES('螺丝',5,'[\"a\",\"b\"]',", (string)preview["sqlStr"]);
+        Assert.Equal($"INSERT INTO {table} (`Name`,`Qty`,`Tags`,`Id`,`ExtendField`) VALUES(@p0,@p1,@p2,@p3,@p4)", (string)preview["sqlStr"]);
         Assert.True((bool)(await client.PostJsonAsync("api/sysExeSqlPool/executeSQL", new { id = insert, fieldSql = fields }))["isSuccessful"]);
 
-        var setQty = new[] { new { fieldName = "Qty", dataType = 1, valueType = 1, fieldValue = "9" } };
-        preview = await client.PostJsonAsync("api/sysExeSqlPool/getExecuteSQL", new { id = update, fieldSql = setQty, whereSql = Where("螺丝") });
-        Assert.Equal($"UPDATE {table} SET Qty = 9 WHERE  (Name = '螺丝') ", (string)preview["sqlStr"]);
+        var setQty = new[] { new { fieldName = "Qty", dataType = 1, valueType = 1, fieldValue = "9" }, new { fieldName = "Tags", dataType = 3, valueType = 1, fieldValue = (string)null } };
+        preview = await client.PostJsonAsync("api/sysExeSqlPool/getExecuteSQL", new { id = update, fieldSql = setQty, whereSql = Where("O'Ring") });
+        Assert.Equal($"UPDATE {table} SET `Qty` = @p0,`Tags` = @p1 WHERE  (`Name` = @p2) ", (string)preview["sqlStr"]);
         Assert.Equal(1, (int)preview["impactRow"]);
-        Assert.Contains("\"color\\\":\\\"red\\\"", (string)preview["impactData"]);
-        Assert.Equal(1, (int)(await client.PostJsonAsync("api/sysExeSqlPool/executeSQL", new { id = update, fieldSql = setQty, whereSql = Where("螺丝") }))["impactRow"]);
+        Assert.Contains("\"Qty\":5,\"Tags\":\"[\\\"a\\\",\\\"b\\\"]\"", (string)preview["impactData"]);
+        var byColor = new[] { new { betweenType = 1, data = new[] { new { fieldName = "color", dataType = 2, judgeType = 1, judgeSymbol = 1, whereValue = "red", isExtendField = true } } } };
+        Assert.Equal(1, (int)(await client.PostJsonAsync("api/sysExeSqlPool/getExecuteSQL", new { id = update, fieldSql = setQty, whereSql = byColor }))["impactRow"]);
+        Assert.Equal(1, (int)(await client.PostJsonAsync("api/sysExeSqlPool/executeSQL", new { id = update, fieldSql = setQty, whereSql = Where("O'Ring") }))["impactRow"]);
         Assert.Equal("为防止误操作，修改数据必须有筛选条件", await client.PostErrorAsync("api/sysExeSqlPool/executeSQL", new { id = update, fieldSql = setQty }));
 
         var log = await client.PostJsonAsync("api/sysexecsql/page", new { pageNo = 1, pageSize = 10, sqlActionName = table });
         Assert.Equal(2, (int)log["totalRows"]);
-        Assert.Contains(log["rows"], r => (string)r["sqlText"] == $"UPDATE {table} SET Qty = 9 WHERE  (Name = '螺丝') " && (string)r["sqlExeDesc"] == $"superadmin(superadmin)执行了sql语句【{r["sqlText"]}】");
+        Assert.Contains(log["rows"], r => (string)r["sqlText"] == $"UPDATE {table} SET `Qty` = @p0,`Tags` = @p1 WHERE  (`Name` = @p2) " && (string)r["sqlExeDesc"] == $"superadmin(superadmin)执行了sql语句【{r["sqlText"]}】");
     }
 
     [Fact]

@@ -46,8 +46,9 @@ public class SystemEndpointTests
                 new SysCodeRuleDetail { SysCodeRuleMainId = main.Id, PartOrder = 2, PartType = PartType.SerialNumber, PartValue = "1", SerialNumberLength = 3 });
             await db.SaveChangesAsync();
         });
-        var client = _factory.CreateClient();
+        var client = await _factory.LoginAsync();
         Assert.Contains((await client.GetJsonAsync("api/SystemTest/ListActiveCodeRules?take=500"))["list"], r => (string)r["code"] == "Test22");
+        Assert.Equal(HttpStatusCode.Unauthorized, (await _factory.CreateClient().PostAsync("api/SystemTest/TestAssNum?code=Test22", null)).StatusCode);
 
         var scenario = await client.PostJsonAsync("api/SystemTest/TestCodeAmbientTxScenario", new { ruleCode = "Test22", holdTxMs = 0 });
         Assert.Equal(new[] { "X-001", "X-002" }, new[] { (string)scenario["codeInAmbientTx"], (string)scenario["codeNoTx"] });

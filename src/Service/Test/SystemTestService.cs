@@ -70,7 +70,6 @@ namespace Norlavo.SYS.Application.Service.Test
         /// 用于验证：Redis锁内的 SerialNumber 更新是否真的被并回外层 Transaction（通过是否重复来判断）
         /// </summary>
         [HttpPost("TestCodeAmbientTxScenario")]
-        [AllowAnonymous]
         public async Task<object> TestCodeAmbientTxScenario([FromBody] TestAmbientTxCodeInput input)
         {
             var ruleCode = input?.ruleCode ?? "Test22";
@@ -122,7 +121,6 @@ namespace Norlavo.SYS.Application.Service.Test
         /// 方便配合主项目 CreateOutOrderService 的手动并发测试。
         /// </summary>
         [HttpPost("GenerateCodeInAmbientTxHold")]
-        [AllowAnonymous]
         public async Task<object> GenerateCodeInAmbientTxHold([FromBody] TestAmbientTxCodeInput input)
         {
             var ruleCode = input?.ruleCode ?? "Test22";
@@ -172,7 +170,6 @@ namespace Norlavo.SYS.Application.Service.Test
         /// 单次生成编码：用于模拟客户端调用（在多个客户端同时调用时可复现并发重复）
         /// </summary>
         [HttpPost("GenerateCodeNoTx")]
-        [AllowAnonymous]
         public async Task<object> GenerateCodeNoTx([FromBody] TestGenerateCodeInput input)
         {
             var ruleCode = input?.ruleCode ?? "Test22";
@@ -222,7 +219,6 @@ namespace Norlavo.SYS.Application.Service.Test
 
 
         [HttpPost("TestAssNum")]
-        [AllowAnonymous] // 关键：跳过应用级别的授权过滤器
         public async Task<object> TestAssNum(string code, string key)
         {
             var a = await _sysCodeRuleMainService.GenerateCodeAsync(code, key);
@@ -234,7 +230,6 @@ namespace Norlavo.SYS.Application.Service.Test
         /// </summary>
         /// <returns></returns>
         [HttpGet("TestAssNumX")]
-        [AllowAnonymous] // 关键：跳过应用级别的授权过滤器
         public async Task<object> TestAssNumX()
         {
             var a = await _sysCodeRuleMainService.GenerateCodeAsync("PurchaseReturnOutOrderNum");
@@ -327,7 +322,6 @@ namespace Norlavo.SYS.Application.Service.Test
         /// </summary>
         /// <returns></returns>
         [HttpPost("TestRedisStress")]
-        [AllowAnonymous]
         public async Task<object> TestRedisStress([FromBody] TestRedisStressInput input)
         {
             var stopwatch = global::System.Diagnostics.Stopwatch.StartNew();
@@ -378,7 +372,6 @@ namespace Norlavo.SYS.Application.Service.Test
         /// <param name="loopCount">每个并发的循环次数</param>
         /// <returns></returns>
         [HttpPost("TestRedisConcurrentStress")]
-        [AllowAnonymous]
         public async Task<object> TestRedisConcurrentStress(string ruleCode = "Test22", int concurrentCount = 10, int loopCount = 10)
         {
             var stopwatch = global::System.Diagnostics.Stopwatch.StartNew();
@@ -591,7 +584,6 @@ namespace Norlavo.SYS.Application.Service.Test
         /// <param name="testCount">测试次数</param>
         /// <returns></returns>
         [HttpPost("TestDailyReset")]
-        [AllowAnonymous]
         public async Task<object> TestDailyReset(string ruleCode = "test2", string serialName = null, int testCount = 5)
         {
             var results = new List<object>();
