@@ -212,7 +212,7 @@ namespace Norlavo.SYS.Application
                 stream.SaveAs(datatable);
                 FileContentResult result = await Task.FromResult(new FileContentResult(stream.ToArray(), "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet")
                 {
-                    FileDownloadName = $"{sratableinfo.BusName}_{DateTime.Now.ToString("yyyyMMdd")}",
+                    FileDownloadName = $"{sratableinfo.BusName}_{DateTime.Now.ToString("yyyyMMdd")}.xlsx",
                 });
                 return result;
             }

@@ -52,13 +52,11 @@ namespace Norlavo.SYS.Application
         /// <summary>
         /// 转义 extendField JSON 字符串以适应 SQL VALUES 中的单引号，防止 SQL 语法错误。
         /// </summary>
-        private static string EscapeExtendFieldJsonForSql(string json)
+        private static string EscapeExtendFieldJsonForSql(string dbProviderType, string json)
         {
-            if (string.IsNullOrEmpty(json))
-                return json;
-            // Backslashes are doubled, then single quotes doubled, so the JSON survives inside a
-            // quoted VALUES literal: a'b\c becomes a''b\\c.
-            return json.Replace("\\", "\\\\").Replace("'", "''");
+            // As any string literal of the provider: on MySql a'b\c becomes a''b\\c, elsewhere
+            // a''b\c.
+            return EscapeSqlLiteral(dbProviderType, json);
         }
 
         /// <summary>
@@ -274,7 +272,7 @@ namespace Norlavo.SYS.Application
                         // A column already filled earlier in this row, by a popup write-back or a
                         // dictionary _Name field, keeps that value and is not read from the sheet
                         // again.
-                        if (mastscFieIdDatas.ContainsKey(config.ColumnName))
+                        if (mastscFieIdDatas.ContainsKey(config.ColumnName) || mastscDxtendFieldData.ContainsKey(config.ColumnName))
                         {
                             continue;
                         }
@@ -282,7 +280,7 @@ namespace Norlavo.SYS.Application
                     //如果明细表列已定义，那么跳过
                     else
                     {
-                        if (detailFieIdDatas.ContainsKey(config.ColumnName))
+                        if (detailFieIdDatas.ContainsKey(config.ColumnName) || detailDxtendFieldData.ContainsKey(config.ColumnName))
                         {
                             continue;
                         }
@@ -305,7 +303,7 @@ namespace Norlavo.SYS.Application
                         if (config.EffectType != "lsh" && (objValue == null || objValue.ToString().Replace("\r", "").Replace("\n", "").Replace("\t", "").Trim() == ""))
                             continue;
                         if (objValue != null)
-                            itemValue = EscapeSqlLiteral(_dbProviderType, objValue?.ToString())?.Trim();//按当前数据库类型转义sql字符串中的特殊字符
+                            itemValue = (isExtend ? objValue?.ToString() : EscapeSqlLiteral(_dbProviderType, objValue?.ToString()))?.Trim();//按当前数据库类型转义sql字符串中的特殊字符；扩展列写入JSON时再转义
                         //获取扩展属性
                         Dictionary<string, dynamic> extend = config.ExtendField.vToJson();
                         switch (config.EffectType)
@@ -378,7 +376,7 @@ namespace Norlavo.SYS.Application
                                 PopupWriteBackDTO whereColumnName = popupDTO.WriteBack.Find(a => a.To.ToLower().Equals(config.ColumnName.ToLower()));
                                 //先查询数据是否存在
                                 string queryDBName = popupConfig.codeModel.DatabaseName == "SaasDbContextLocator" ? (curtenant.TenantType == TenantTypeEnum.公共库 ? App.Configuration["DbSet:PublicDb"] : App.Configuration["DbSet:SaaSPrefix"] + curtenant.ShortCode) : App.Configuration["DbSet:MasterDb"];
-                                string sql = $"select {string.Join(',', popupDTO.WriteBack.Select(a => a.From))} FROM {_dbProviderType.FixTableName(queryDBName, popupConfig.codeModel.TableName)} WHERE {whereColumnName.From} = '{itemValue}' ";
+                                string sql = $"select {string.Join(',', popupDTO.WriteBack.Select(a => a.From))} FROM {_dbProviderType.FixTableName(queryDBName, popupConfig.codeModel.TableName)} WHERE {whereColumnName.From} = '{(isExtend ? EscapeSqlLiteral(_dbProviderType, itemValue) : itemValue)}' ";
                                 if (!popup_notenant)
                                     sql += " and TenantId=" + CurrentUserInfo.TenantId;
                                 sql = _dbProviderType.FixSql(sql);
@@ -389,8 +387,9 @@ namespace Norlavo.SYS.Application
                                     foreach (var writeBackItem in popupDTO.WriteBack)
                                     {
                                         // Targets are searched in the same display area (master or
-                                        // detail) as the popup column.
+                                        // detail) as the popup column; one not found there is skipped.
                                         SysCodeGenConfig toColumn = sysCodeGenConfigInfos.Find(a => a.ColumnName.ToLower() == writeBackItem.To.ToLower() && a.WhetherDisplayArea == config.WhetherDisplayArea);
+                                        if (toColumn == null) continue;
                                         SysCodeGenConfig fromColumn = popupConfig.codeList.Find(a => a.ColumnName.ToLower() == writeBackItem.From.ToLower());
                                         object writeBackValue = "";
                                         // Extend-field sources are read out of the looked-up row's
@@ -455,7 +454,7 @@ namespace Norlavo.SYS.Application
                                 }
                                 // The sheet holds the dictionary Value (display text), and the
                                 // dictionary Code is what gets stored.
-                                itemValue = EscapeSqlLiteral(_dbProviderType, dictData.Code);
+                                itemValue = isExtend ? dictData.Code : EscapeSqlLiteral(_dbProviderType, dictData.Code);
                                 //检查是否有名称字段，如果有名称字段直接给名称字段赋值
                                 SysCodeGenConfig kzfield = sysCodeGenConfigInfos.FirstOrDefault(a => a.WhetherExtendField == YesOrNot.Y.ToString() && a.ColumnName == (config.ColumnName + "_Name"));
                                 if (kzfield == null)
@@ -557,21 +556,21 @@ namespace Norlavo.SYS.Application
                         MasterSql = $"INSERT INTO {_dbProviderType.FixTableName(dbName, sysCodeGenInfo.TableName)}(Id,CreatedUserId,CreatedUserName,UpdatedUserId,CreatedTime,TenantId,IsDeleted,AAAAA," +
                                     $"{(mastscDxtendFieldData.Count > 0 ? "ExtendField," : "")}{string.Join(',', mastscFieIdDatas.Keys.Select(key => "`" + key + "`"))}) " +
                                     $"VALUES({mastscTableId},{CurrentUserInfo.UserId},'{EscapeSqlLiteral(_dbProviderType, CurrentUserInfo.Name)}',{importkey},'{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}',{(notenant ? 0 : CurrentUserInfo.TenantId)},{0},BBBBB," +
-                                     $"{(mastscDxtendFieldData.Count > 0 ? "'" + EscapeExtendFieldJsonForSql(JsonConvert.SerializeObject(mastscDxtendFieldData)) + "'," : "")}{ masterKeyAndValue});",
+                                     $"{(mastscDxtendFieldData.Count > 0 ? "'" + EscapeExtendFieldJsonForSql(_dbProviderType, JsonConvert.SerializeObject(mastscDxtendFieldData)) + "'," : "")}{ masterKeyAndValue});",
                         DetailSql = detailFieIdDatas.Count <= 0 ? null : new List<string>()
                         {
                              $"INSERT INTO {_dbProviderType.FixTableName(dbName, sysCodeGenInfo.DetailTableName)}(Id,{sysCodeGenInfo.DetailKey},CreatedUserId,UpdatedUserId,CreatedUserName,CreatedTime,TenantId,IsDeleted,{(detailDxtendFieldData.Count > 0 ? "ExtendField," : "")}{string.Join(',', detailFieIdDatas.Keys.Select(key => "`" + key + "`"))}) " +
-                             $"VALUES({YitIdHelper.NextId()},{mastscTableId},{CurrentUserInfo.UserId},{importkey},'{EscapeSqlLiteral(_dbProviderType, CurrentUserInfo.Name)}','{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}',{(notenant ? 0 : CurrentUserInfo.TenantId)},{0},{(detailDxtendFieldData.Count > 0 ? "'" + EscapeExtendFieldJsonForSql(JsonConvert.SerializeObject(detailDxtendFieldData)) + "'," : "")}{ string.Join(',', detailFieIdDatas.Values.Select(u => $"'{u}'"))});"
+                             $"VALUES({YitIdHelper.NextId()},{mastscTableId},{CurrentUserInfo.UserId},{importkey},'{EscapeSqlLiteral(_dbProviderType, CurrentUserInfo.Name)}','{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}',{(notenant ? 0 : CurrentUserInfo.TenantId)},{0},{(detailDxtendFieldData.Count > 0 ? "'" + EscapeExtendFieldJsonForSql(_dbProviderType, JsonConvert.SerializeObject(detailDxtendFieldData)) + "'," : "")}{ string.Join(',', detailFieIdDatas.Values.Select(u => $"'{u}'"))});"
                         },
                     });
                 }
                 else //插入明细表
                 {
                     // A later row in an existing group adds a detail only when it has detail
-                    // values; otherwise it contributes nothing.
+                    // values; otherwise it contributes nothing. The group's first row may have had none.
                     if (detailFieIdDatas.Count > 0) //存在明细列数据，则新增明细
-                        insertSql.DetailSql.Add($"INSERT INTO {_dbProviderType.FixTableName(dbName, sysCodeGenInfo.DetailTableName)}(Id,{sysCodeGenInfo.DetailKey},CreatedUserId,UpdatedUserId,CreatedUserName,CreatedTime,TenantId,IsDeleted,{(detailDxtendFieldData.Count > 0 ? "ExtendField," : "")}{string.Join(',', detailFieIdDatas.Keys.Select(key => "`" + key + "`"))}) " +
-                                                $"VALUES({YitIdHelper.NextId()},{insertSql.MasterId},{CurrentUserInfo.UserId},{importkey},'{EscapeSqlLiteral(_dbProviderType, CurrentUserInfo.Name)}','{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}',{(notenant ? 0 : CurrentUserInfo.TenantId)},{0},{(detailDxtendFieldData.Count > 0 ? "'" + EscapeExtendFieldJsonForSql(JsonConvert.SerializeObject(detailDxtendFieldData)) + "'," : "")}{string.Join(',', detailFieIdDatas.Values.Select(u => $"'{u}'"))});");
+                        (insertSql.DetailSql ??= new List<string>()).Add($"INSERT INTO {_dbProviderType.FixTableName(dbName, sysCodeGenInfo.DetailTableName)}(Id,{sysCodeGenInfo.DetailKey},CreatedUserId,UpdatedUserId,CreatedUserName,CreatedTime,TenantId,IsDeleted,{(detailDxtendFieldData.Count > 0 ? "ExtendField," : "")}{string.Join(',', detailFieIdDatas.Keys.Select(key => "`" + key + "`"))}) " +
+                                                $"VALUES({YitIdHelper.NextId()},{insertSql.MasterId},{CurrentUserInfo.UserId},{importkey},'{EscapeSqlLiteral(_dbProviderType, CurrentUserInfo.Name)}','{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}',{(notenant ? 0 : CurrentUserInfo.TenantId)},{0},{(detailDxtendFieldData.Count > 0 ? "'" + EscapeExtendFieldJsonForSql(_dbProviderType, JsonConvert.SerializeObject(detailDxtendFieldData)) + "'," : "")}{string.Join(',', detailFieIdDatas.Values.Select(u => $"'{u}'"))});");
                 }
             }
 
@@ -827,9 +826,9 @@ namespace Norlavo.SYS.Application
                                     foreach (var writeBackItem in popupDTO.WriteBack)
                                     {
                                         SysCodeGenConfig writeBackColumn = sysCodeGenConfigInfos.Find(a => a.ColumnName.ToLower() == writeBackItem.To.ToLower());
-                                        // Write-back targets not among the detail-area columns are
-                                        // ignored in the preview.
-                                        if (writeBackColumn == null)
+                                        // Write-back targets not among the page's columns, and
+                                        // sources not in the popup's columns, are ignored in the preview.
+                                        if (writeBackColumn == null || !query.Columns.Contains(writeBackItem.From))
                                             continue;
                                         object writeBackValue = query.Rows[0][writeBackItem.From];
                                         if (writeBackColumn.WhetherDisplayArea == WhetherDisplayArea.M01.ToString())

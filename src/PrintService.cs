@@ -5,6 +5,7 @@ using Furion.DynamicApiController;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 using System;
+using System.Net;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
@@ -98,7 +99,8 @@ namespace Norlavo.SYS.Application
                 // Swaps the detail body for the insertion point AAAAA. Each filled row is inserted
                 // just before AAAAA, so rows keep their query order. Leftover AAAAA is removed at
                 // the end.
-                html = html.Replace(bodyhtml, "</thead><tbody>AAAAA");
+                if (bodyhtml != "")
+                    html = html.Replace(bodyhtml, "</thead><tbody>AAAAA");
                 // The row template is the inner HTML of the tr with id "bodytr". It is copied once
                 // per detail row.
                 var trhtml = RegexSub(bodyhtml,"<tr id=\"bodytr\">","</tr>");
@@ -200,8 +202,9 @@ namespace Norlavo.SYS.Application
                             itemvalue = decimalValue.ToString("0.#####");
                         }
                     }
-                    // Template tokens are the column comment in 【】. Every occurrence is replaced.
-                    html = html.Replace("【" + item.ColumnComment + "】", itemvalue);
+                    // Template tokens are the column comment in 【】. Every occurrence is replaced
+                    // by the value, HTML-encoded.
+                    html = html.Replace("【" + item.ColumnComment + "】", WebUtility.HtmlEncode(itemvalue));
                 }
                 //5.填充子表
                 IEnumerable<SysCodeGenConfig> s01 = sysCodeGenConfigInfos.Where(p => p.WhetherDisplayArea == "S01" );
@@ -320,7 +323,7 @@ namespace Norlavo.SYS.Application
                                         itemvalue = decimalValue.ToString("0.#####");
                                     }
                                 }
-                                trmb = trmb.Replace("【" + item.ColumnComment + "】", itemvalue);
+                                trmb = trmb.Replace("【" + item.ColumnComment + "】", WebUtility.HtmlEncode(itemvalue));
                             }
                         }
                         // Footer for the last page. With 25 rows and 10 per page, i = 24 gives
@@ -396,7 +399,7 @@ namespace Norlavo.SYS.Application
                             itemvalue = decimalValue.ToString("0.#####");
                         }
                     }
-                    html = html.Replace("【" + item.ColumnComment + "】", itemvalue);
+                    html = html.Replace("【" + item.ColumnComment + "】", WebUtility.HtmlEncode(itemvalue));
                 }
 
                 // Order matters. AAAAA is dropped first. CCCCC becomes the counted column span.
@@ -456,7 +459,8 @@ namespace Norlavo.SYS.Application
                     html = html.Replace("style=\"margin-top:300px\"", "").Replace("class=\"xb\"", "class=\"xb\" style=\"position:relative;top: " + margintop.ToString() + "px;page-break-before: always;\"");
 
                 var bodyhtml = RegexSub(html, "</thead>", "</tbody>");
-                html = html.Replace(bodyhtml, "</thead><tbody>AAAAA");
+                if (bodyhtml != "")
+                    html = html.Replace(bodyhtml, "</thead><tbody>AAAAA");
                 var trhtml = RegexSub(bodyhtml, "<tr id=\"bodytr\">", "</tr>");
 
                 var dictTypeAll =await _sys_Dict_TypeRep.DetachedEntities.ToListAsync();

@@ -92,9 +92,8 @@ namespace Norlavo.SYS.Application
         [HttpPost("delete")]
         public async Task Delete(DeleteSysFileObjectInput input)
         {
-            var sysFileObject = await _sysFileObjectRep.FirstOrDefaultAsync(u => u.Id == input.Id);
-            // Removes the row outright; if no row matched, the null from FirstOrDefaultAsync is
-            // passed straight to DeleteAsync.
+            var sysFileObject = await _sysFileObjectRep.FirstOrDefaultAsync(u => u.Id == input.Id) ?? throw Oops.Oh(ErrorCode.D3005);
+            // Removes the row outright; a missing row is refused as not found.
             await _sysFileObjectRep.DeleteAsync(sysFileObject);   //真删除
         }
 

@@ -80,7 +80,7 @@ namespace Norlavo.SYS.Application
         [HttpPost("delete")]
         public async Task Delete(DeleteWYSImportRuleDefineInput input)
         {
-            var entity = await _wYSImportRuleDefineRep.FirstOrDefaultAsync(u => u.Id == input.Id);
+            var entity = await _wYSImportRuleDefineRep.FirstOrDefaultAsync(u => u.Id == input.Id) ?? throw Oops.Oh(ErrorCode.D1503);
             await _wYSImportRuleDefineRep.DeleteAsync(entity);
         }
 

@@ -82,10 +82,10 @@ namespace Norlavo.SYS.Application
         {
             foreach (var item in input.Ids)
             {
-                // An id with no matching rule yields null here, which is passed straight to
-                // DeleteAsync.
+                // An id with no matching rule is skipped; the rest of the batch goes on.
                 var wYSImportRule = await _wYSImportRuleRep.FirstOrDefaultAsync(u => u.Id == item);
-                await _wYSImportRuleRep.DeleteAsync(wYSImportRule);
+                if (wYSImportRule != null)
+                    await _wYSImportRuleRep.DeleteAsync(wYSImportRule);
                 // Only one attachment link per rule is removed; any further links with the same
                 // ObjectId and type stay behind. The file record itself is not deleted.
                 var sysFileObject = await _sysFileObject.FirstOrDefaultAsync(u => u.ObjectId == item && u.ObjectType == FileObjectType.导入规则附件.GetHashCode());

@@ -83,7 +83,7 @@ namespace Norlavo.SYS.Application
         [HttpPost("delete")]
         public async Task Delete(DeletesyslanguageInput input)
         {
-            var syslanguage = await _syslanguageRep.FirstOrDefaultAsync(u => u.Id == input.Id);
+            var syslanguage = await _syslanguageRep.FirstOrDefaultAsync(u => u.Id == input.Id) ?? throw Oops.Oh(ErrorCode.D3005);
             // Hard delete, saved immediately.
             await _syslanguageRep.DeleteNowAsync(syslanguage);   //真删除
         }

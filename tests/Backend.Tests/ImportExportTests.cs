@@ -13,11 +13,15 @@ public class ImportExportTests
 
     public ImportExportTests(BackendFactory factory) => _factory = factory;
 
-    private static object Field(string name, string comment, string effect, string area = "M01", string required = "N", string extendField = null, string dict = null)
-        => new { columnName = name, columnComment = comment, effectType = effect, whetherDisplayArea = area, whetherExtendField = "N", whetherRequired = required, whetherAddTable = "Y", queryWhether = "Y", extendField, dictTypeCode = dict };
+    private static object Field(string name, string comment, string effect, string area = "M01", string required = "N", string extendField = null, string dict = null, string extend = "N")
+        => new { columnName = name, columnComment = comment, effectType = effect, whetherDisplayArea = area, whetherExtendField = extend, whetherRequired = required, whetherAddTable = "Y", queryWhether = "Y", extendField, dictTypeCode = dict };
 
-    /// <summary>A form with a unique required title, a dictionary field, an amount and a detail table; its dictionary holds 高 (H) and 低 (L).</summary>
-    private async Task<long> ImportFormAsync(HttpClient client)
+    /// <summary>
+    /// A form with a unique required title, a dictionary field, an amount and a detail table; its dictionary holds 高 (H) and 低 (L).
+    /// With a popup form: a title that is not unique, the dictionary field with its extend name field, an extend remark,
+    /// a popup field writing back from that form, and a detail table with a popup field.
+    /// </summary>
+    private async Task<long> ImportFormAsync(HttpClient client, long? popup = null)
     {
         var dict = "lv" + Guid.NewGuid().ToString("N")[..8];
         var tenant = (long)(await client.GetJsonAsync("api/Auth/GetLoginUser"))["tenantId"];
@@ -33,10 +37,15 @@ public class ImportExportTests
         var form = await client.PostJsonAsync("api/BasicTable/add", new
         {
             tableInfo = new { tableName = "导入" + Guid.NewGuid().ToString("N")[..8], tableType = 1 },
-            fieldList = new[]
+            fieldList = popup == null ? new[]
             {
                 Field("title", "标题", "input", required: "Y", extendField: "{\"unique\":1}"), Field("level", "等级", "select", dict: dict), Field("amount", "金额", "decimal"),
                 Field("sku", "物料", "input", "S01", "Y"), Field("qty", "数量", "integer", "S01"),
+            } : new[]
+            {
+                Field("title", "标题", "input"), Field("level", "等级", "select", dict: dict), Field("level_Name", "等级名", "input", extend: "Y"), Field("remark", "备注", "input", extend: "Y"),
+                Field("pick", "选择", "tc", extendField: "{\"ChooseId\":" + popup + ",\"WriteBack\":[{\"From\":\"title\",\"To\":\"pick\"},{\"From\":\"title\",\"To\":\"spick\"}]}"), Field("sku", "物料", "input", "S01"),
+                Field("spick", "明细选择", "tc", "S01", extendField: "{\"ChooseId\":" + popup + ",\"WriteBack\":[{\"From\":\"title\",\"To\":\"spick\"},{\"From\":\"CreatedUserName\",\"To\":\"sku\"}]}"),
             },
         });
         return (long)form["data"];
@@ -91,6 +100,27 @@ public class ImportExportTests
         Assert.Equal("第1行，标题为必填项，不可为空", await Refusal(BackendFactory.Xlsx(new[] { "标题", "物料" }, new[] { "", "C" })));
         Assert.Equal("第1行，等级字段填写的值为：中，未找到对应的信息", await Refusal(BackendFactory.Xlsx(new[] { "标题", "等级", "物料" }, new[] { "丙", "中", "C" })));
         Assert.Equal("第2行，标题已重复", await Refusal(BackendFactory.Xlsx(new[] { "标题", "物料" }, new[] { "丁", "C" }, new[] { "丁", "D" })));
+    }
+
+    [Fact]
+    public async Task Rows_of_one_master_are_grouped_and_sheet_values_are_stored_as_typed()
+    {
+        var client = await _factory.LoginAsync();
+        var source = await DynamicFormTests.CreateFormAsync(client);
+        await client.PostJsonAsync("api/DynamicTable/up", new { tid = source, data = new { id = "", title = "P1" }, details = new object[0] });
+        var tid = await ImportFormAsync(client, source);
+        var header = new[] { "标题", "等级", "等级名", "备注", "选择", "明细选择" };
+        var file = BackendFactory.Xlsx(header, new[] { "甲", "高", "x", "a'b\\c", "P1", "" }, new[] { "甲", "高", "x", "a'b\\c", "P1", "P1" });
+
+        Assert.True((await PostFileAsync(client, "api/Import/loadData", tid, file)).IsSuccessStatusCode);
+        var response = await PostFileAsync(client, "api/Import/importData", tid, file);
+        Assert.True(response.IsSuccessStatusCode, await response.Content.ReadAsStringAsync());
+        var row = (await client.PostJsonAsync("api/DynamicTable/page", new { tid, pageNo = 1, pageSize = 10 }))["rows"].Single();
+        var record = (await client.PostJsonAsync("api/DynamicTable/detail", new { id = (long)row["id"], tid }))["data"];
+        var detail = record["details"].Single();
+        Assert.Equal(("P1", "P1", "superadmin"), ((string)record["pick"], (string)detail["spick"], (string)detail["sku"]));
+        var extend = JObject.Parse((string)record["ExtendField"]);
+        Assert.Equal(("高", "a'b\\c"), ((string)extend["level_Name"], (string)extend["remark"]));
     }
 
     [Fact]

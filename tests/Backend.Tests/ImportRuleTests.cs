@@ -58,7 +58,7 @@ public class ImportRuleTests
         await client.PostJsonAsync("api/WYSImportRuleDefine/delete", new { id = defineId });
         Assert.Equal(1, (int)(await client.PostJsonAsync($"api/WYSImportRuleDefine/page?WysImportRuleId={rule}&PageNo=1&PageSize=10", new { }))["totalRows"]);
 
-        await client.PostJsonAsync("api/WYSImportRule/delete", new { ids = new[] { rule } });
+        await client.PostJsonAsync("api/WYSImportRule/delete", new { ids = new[] { 1, rule } });
         Assert.DoesNotContain(await client.GetJsonAsync("api/WYSImportRule/list"), r => (long)r["id"] == rule);
     }
 

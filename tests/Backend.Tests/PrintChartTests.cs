@@ -45,14 +45,18 @@ public class PrintChartTests
         var client = await _factory.LoginAsync();
         var tid = await PrintFormAsync(client);
         Assert.Equal(tid, (long)(await client.PostJsonAsync("api/Print/detail", new { id = tid }))["menuId"]);
-        var id = (long)(await client.PostJsonAsync("api/DynamicTable/up", new { tid, data = new { id = "", title = "单一", day = "2026-05-01" }, details = new[] { new { sku = "A" }, new { sku = "B" } } }))["data"];
+        var id = (long)(await client.PostJsonAsync("api/DynamicTable/up", new { tid, data = new { id = "", title = "单一", day = "2026-05-01" }, details = new[] { new { sku = "<b>A</b>" }, new { sku = "B" } } }))["data"];
 
         var html = (string)await client.PostJsonAsync("api/Print/printData", new { menuId = tid, id });
         Assert.Contains("<p>单一|2026-05-01|superadmin</p>", html);
         Assert.Contains("第1页，共2页", html);
         Assert.Contains("第2页，共2页", html);
+        Assert.Contains("<td>&lt;b&gt;A&lt;/b&gt;</td>", html);
         Assert.Equal("处理完成", (string)await client.PostJsonAsync("api/Print/printList", new { menuId = tid, id }));
         Assert.Equal("Error：未找到对应数据", (string)await client.PostJsonAsync("api/Print/printData", new { menuId = tid, id = 1 }));
+        var template = await client.PostJsonAsync("api/Print/detail", new { id = tid });
+        await client.PostJsonAsync("api/Print/update", new { data = new { id = (long)template["id"], menuId = tid, html = "<p>【标题】</p>" } });
+        Assert.Equal("<p>单一</p>", (string)await client.PostJsonAsync("api/Print/printData", new { menuId = tid, id }));
 
         var port = BackendFactory.FreePort();
         using var server = new HttpListener { Prefixes = { $"http://127.0.0.1:{port}/" } };
