@@ -33,8 +33,8 @@ namespace Norlavo.SYS.Application.Service
         private ISelect<T> BuildDynamicQuery<T, T2>(ISelect<T> query, T2 entity) where T : class
         {
             // Only properties with a non-null, non-empty value add a filter, so unset nullable or
-            // reference fields and empty strings leave the query open; a value-type property (int, DateTime) is never null and
-            // always filters, e.g. PageNo = 1 becomes "PageNo = '1'".
+            // reference fields and empty strings leave the query open; a value-type property (int,
+            // DateTime) is never null and always filters, e.g. PageNo = 1 becomes "PageNo = '1'".
             foreach (var item in typeof(T2).GetProperties())
             {
                 // Collections and class-typed properties other than string are skipped because
