@@ -31,6 +31,10 @@ namespace Norlavo.SYS.Application
         private readonly IRepository<SysRoleMenu> _sysRoleMenuRep;
         private readonly ISysTenantService _sysTenantService;
         private readonly ISysUserRoleService _sysUserRoleService;
+        /// <summary>
+        /// 已有的业务表：表单只做配置，不建表也不删表
+        /// </summary>
+        private const string BusinessTables = "|erp_asnotice|erp_purchase|erp_sdorder|erp_torder|mes_mforder|mes_mreqorder|mes_mretorder|";
         public BasicTableService(IRepository<SysMenu> sysMenuRep, IRepository<SysRoleMenu> sysRoleMenuRep, IRepository<BasicTable, SaasDbContextLocator> basicTableRep, IRepository<BasicTableField, SaasDbContextLocator> basicTableFieldRep, ISysTenantService sysTenantService, ISysUserRoleService sysUserRoleService)
         {
             _sysMenuRep = sysMenuRep;
@@ -223,7 +227,7 @@ namespace Norlavo.SYS.Application
         [NonAction]
         public async Task<bool> BuildTable(string db, string mdb, BasicTable tableInfo, TableConfig input)
         {
-            if (("|erp_asnotice|erp_purchase|erp_sdorder|erp_torder|mes_mforder|mes_mreqorder|mes_mretorder|").Contains("|" + tableInfo.TableCode.ToLower() + "|"))
+            if (BusinessTables.Contains("|" + tableInfo.TableCode.ToLower() + "|"))
             {
                 return true;
             }
@@ -379,7 +383,7 @@ namespace Norlavo.SYS.Application
                 bool issys = basictable.TableCode.StartsWith("sys_");
                 string _dbProviderType = App.Configuration["DbProviderType:MultiTenant"] ?? "MySql";
                 string sql0 = "drop table if exists " + _dbProviderType.FixTableName(issys ? MasterDBName : dbName, basictable.TableCode) + "," + _dbProviderType.FixTableName(issys ? MasterDBName : dbName, basictable.TableCode + "_dt1");
-                if (!("|erp_asnotice|erp_purchase|erp_sdorder|erp_torder|mes_mforder|mes_mreqorder|mes_mretorder|").Contains("|" + basictable.TableCode.ToLower() + "|"))
+                if (!BusinessTables.Contains("|" + basictable.TableCode.ToLower() + "|"))
                     _sysMenuRep.SqlNonQuery(sql0);
                 await _basicTableFieldRep.DeleteNowAsync(list);
                 await BuildTable(issys ? MasterDBName : dbName, MasterDBName, basictable, input);
