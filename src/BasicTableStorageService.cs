@@ -537,7 +537,7 @@ select Id+10000, " + tableInfo.Id + @", `ColumnName`, `ColumnComment`, `NetType`
         /// <summary>
         /// Rows start with status 16 unless the caller sets another value.
         /// </summary>
-        public int RowStatus { get; set; } = 16;
+        public int RowStatus { get; set; } = (int)Norlavo.SYS.Core.RowStatus.Edit;
     }
 
     public class BasicTableOutput
@@ -629,7 +629,7 @@ select Id+10000, " + tableInfo.Id + @", `ColumnName`, `ColumnComment`, `NetType`
         /// <summary>
         /// Defaults to 16, the same starting value FieldInfo uses.
         /// </summary>
-        public int RowStatus { get; set; } = 16;
+        public int RowStatus { get; set; } = (int)Norlavo.SYS.Core.RowStatus.Edit;
     }
 
     public class BasicTableStorageInput : PageInputBase

@@ -73,5 +73,5 @@ public class CodeGenConfig
 
     public string Formula { get; set; }
 
-    public int RowStatus { get; set; } = 16;
+    public int RowStatus { get; set; } = (int)Norlavo.SYS.Core.RowStatus.Edit;
 }

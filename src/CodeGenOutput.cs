@@ -37,7 +37,7 @@ public class CodeGenOutput
     /// <summary>
     /// 状态
     /// </summary>
-    public int RowStatus { get; set; } = 16;
+    public int RowStatus { get; set; } = (int)Norlavo.SYS.Core.RowStatus.Edit;
 
     /// <summary>
     /// 生成方式

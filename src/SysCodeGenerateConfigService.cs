@@ -56,13 +56,9 @@ namespace Norlavo.SYS.Application
         [HttpGet("sysCodeGenerateConfig/list")]
         public async Task<List<CodeGenConfig>> List([FromQuery] CodeGenConfig input)
         {
-            // Common columns (WhetherCommon == Y) are hidden from this list. The codeGen lookup
-            // that follows does not affect the result.
+            // Common columns (WhetherCommon == Y) are hidden from this list.
             var resultlist = await _sysCodeGenConfigRep.DetachedEntities.Where(u => u.CodeGenId == input.CodeGenId && u.WhetherCommon != YesOrNot.Y.ToString())
                     .ProjectToType<CodeGenConfig>().Distinct().OrderBy(p => p.Sort).ToListAsync();
-
-            var codeGen = await _sysCodeGenRep.FirstOrDefaultAsync(x => x.Id == input.CodeGenId);
-            var result = codeGen.Adapt<CodeGenOutput>();
             return resultlist;
         }
         #endregion
@@ -164,8 +160,6 @@ namespace Norlavo.SYS.Application
                 ?? await _sysCodeGenRep.DetachedEntities.FirstOrDefaultAsync(x => x.Id == input.MId);
             var result = await _sysCodeGenConfigRep.DetachedEntities.Where(u => u.CodeGenId == codeGen.Id && u.QueryWhether == YesOrNot.Y.ToString())
                     .ProjectToType<CodeGenConfig>().Distinct().OrderBy(p => p.QuerySort).ToListAsync();
-
-            var t = codeGen.Adapt<CodeGenOutput>();
             return result;
         }
 
@@ -536,7 +530,7 @@ namespace Norlavo.SYS.Application
         {
             var codeGenConfigList = await _sysCodeGenConfigRep.Where(u => u.CodeGenId == codeGenId).ToListAsync();
             // The whole column list is loaded first, then deleted. An empty list deletes nothing.
-            await _sysCodeGenConfigRep!.DeleteAsync(codeGenConfigList);
+            await _sysCodeGenConfigRep.DeleteAsync(codeGenConfigList);
         }
 
         /// <summary>

@@ -117,7 +117,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
         try
         {
             var _dbProviderType = App.Configuration["DbProviderType:MultiTenant"] ?? "MySql";
-            var timezoneEnable = bool.Parse(((App.Configuration["TimezoneEnable"] ?? "0") == "0") ? "false" : "true");
+            var timezoneEnable = (App.Configuration["TimezoneEnable"] ?? "0") != "0";
             var tableconfig = _codegen.GenerateCodeInfo(input.tid);
 
             if (tableconfig.codeModel == null)
@@ -155,7 +155,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
                 expend.vSet("basicStorageName", CkName);
             }
 
-            if (CurrentUserInfo.UserType == 4)
+            if (CurrentUserInfo.UserType == (int)AdminType.GroupSuperAdmin)
             {
                 if (listmaster.Count(p => p.ColumnName.ToLower() == "sysorgid") > 0)
                 {
@@ -308,7 +308,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
         try
         {
             var _dbProviderType = App.Configuration["DbProviderType:MultiTenant"] ?? "MySql";
-            var timezoneEnable = bool.Parse(((App.Configuration["TimezoneEnable"] ?? "0") == "0") ? "false" : "true");
+            var timezoneEnable = (App.Configuration["TimezoneEnable"] ?? "0") != "0";
             var tableconfig = _codegen.GenerateCodeInfo(input.tid);
 
             if (tableconfig.codeModel == null)
@@ -346,7 +346,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
                 expend.vSet("basicStorageName", CkName);
             }
 
-            if (CurrentUserInfo.UserType == 4)
+            if (CurrentUserInfo.UserType == (int)AdminType.GroupSuperAdmin)
             {
                 if (listmaster.Count(p => p.ColumnName.ToLower() == "sysorgid") > 0)
                 {
@@ -511,7 +511,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
         try
         {
             var _dbProviderType = App.Configuration["DbProviderType:MultiTenant"] ?? "MySql";
-            var timezoneEnable = bool.Parse(((App.Configuration["TimezoneEnable"] ?? "0") == "0") ? "false" : "true");
+            var timezoneEnable = (App.Configuration["TimezoneEnable"] ?? "0") != "0";
             string mainid = input.data.vGet("id");
 
             var tableconfig = _codegen.GenerateCodeInfo(input.tid);
@@ -713,7 +713,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
     {
         try
         {
-            var timezoneEnable = bool.Parse(((App.Configuration["TimezoneEnable"] ?? "0") == "0") ? "false" : "true");
+            var timezoneEnable = (App.Configuration["TimezoneEnable"] ?? "0") != "0";
             string mainid = input.data.vGet("id");
 
             var tableconfig = _codegen.GenerateCodeInfo(input.tid);
@@ -933,7 +933,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
         }
 
         var _dbProviderType = App.Configuration["DbProviderType:MultiTenant"] ?? "MySql";
-        var timezoneEnable = bool.Parse(((App.Configuration["TimezoneEnable"] ?? "0") == "0") ? "false" : "true");
+        var timezoneEnable = (App.Configuration["TimezoneEnable"] ?? "0") != "0";
         var tableconfig = _codegen.GenerateCodeInfo(input.tid.Value);
         if (tableconfig.codeModel == null)
             throw Oops.Oh($"动态表单不存在");
@@ -1173,10 +1173,9 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
                     var value = row[column];
 
                     // 检查字段是否为 DateTime 类型并且不是 DBNull
-                    if (value is DateTime)
+                    if (value is DateTime utcTime)
                     {
                         // 如果字段值为 DateTime 类型，进行时区转换
-                        DateTime utcTime = (DateTime)value;
                         row[column] = Norlavo.SYS.Core.DateTimeToDateTime.CovertUtcToDateTime(utcTime, userTimeZone);
                     }
                 }

@@ -24,7 +24,7 @@ namespace Norlavo.SYS.Application.Common
         public async Task<string> TenantConnection(string currTenantId)
         {
             // currTenantId must parse as a long. Despite async, the query runs synchronously.
-            var tenantInfo = Db.GetDbRepository<MultiTenantDbContextLocator>().Change<SysTenant>().Where(p => p.Id == long.Parse(currTenantId.ToString())).FirstOrDefault();
+            var tenantInfo = Db.GetDbRepository<MultiTenantDbContextLocator>().Change<SysTenant>().Where(p => p.Id == long.Parse(currTenantId)).FirstOrDefault();
             // An unmatched tenant id leaves tenantInfo null, so reading Connection throws.
             return tenantInfo.Connection;
         }

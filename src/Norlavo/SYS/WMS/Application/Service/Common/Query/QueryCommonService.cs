@@ -34,7 +34,6 @@ namespace Norlavo.SYS.WMS.Application.Service.Common.Query
 
         public async Task<PageResult> QueryAsync(SassPageInput input, ISqlRepository db = null)
         {
-            DateTime utcDateTime = DateTime.MinValue;
             string timezone = CurrentUserInfo.Timezone;
             if (input.tid == null)
                 throw Oops.Oh("参数无效");
@@ -78,7 +77,7 @@ namespace Norlavo.SYS.WMS.Application.Service.Common.Query
                 where += " and t0.Tenantid=" + CurrentUserInfo.TenantId;
             if (fields.Count(p => p.ColumnName.ToLower() == "basicstorageid") > 0)
                 where += " and (t0.basicstorageid=" + CurrentUserInfo.CkId + " or t0.basicstorageid=0)";
-            if (CurrentUserInfo.UserType == 4 && fields.Count(p => p.ColumnName.ToLower() == "sysorgid") > 0)
+            if (CurrentUserInfo.UserType == (int)AdminType.GroupSuperAdmin && fields.Count(p => p.ColumnName.ToLower() == "sysorgid") > 0)
                 where += " and t0.sysOrgId=" + CurrentUserInfo.OrgId;
 
             //分组
@@ -254,8 +253,7 @@ namespace Norlavo.SYS.WMS.Application.Service.Common.Query
                             // 日期时区转换
                             if ((field.NetType.ToLower() == "datetime" || field.NetType.ToLower() == "date") && value is DateTime dateValue)
                             {
-                                utcDateTime = dateValue;
-                                value = DateTimeToDateTime.CovertUtcToDateTime(utcDateTime, timezone);
+                                value = DateTimeToDateTime.CovertUtcToDateTime(dateValue, timezone);
                             }
 
                             // 字符串空值转换
