@@ -47,7 +47,7 @@ namespace Norlavo.SYS.Application
             var query = _sysAssNumRep.DetachedEntities.Where(!string.IsNullOrEmpty(input.code), u => u.code.Contains(input.code))
                           .Where(!string.IsNullOrEmpty(input.numod), u => u.numod.Contains(input.numod))
                           .Where(!string.IsNullOrEmpty(input.nupre), u => u.nupre == input.nupre)
-                          .Where(u => u.TenantId == (long?)CurrentUserInfo.TenantId || (CurrentUserInfo.IsSuperAdmin && u.TenantId == (((long)0) as long?)))
+                          .Where(u => u.TenantId == CurrentUserInfo.TenantId || (CurrentUserInfo.IsSuperAdmin && u.TenantId == 0))
                           .Where(!string.IsNullOrEmpty(input.nunex), u => u.nunex == input.nunex)
                           .Where(input.nulen != null, u => u.nulen == input.nulen)
                           .Where(!string.IsNullOrEmpty(input.cudat), u => u.cudat == input.cudat)
@@ -265,7 +265,7 @@ namespace Norlavo.SYS.Application
                 switch (num.numod)
                 {
                     case "uuid":
-                        number = YitIdHelper.NextId().ToString() ?? "";
+                        number = YitIdHelper.NextId().ToString();
                         break;
 
                     case "nodate":

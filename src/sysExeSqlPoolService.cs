@@ -278,13 +278,13 @@ namespace Norlavo.SYS.Application
                 if (input.WhereSql == null || input.WhereSql.Count == 0)
                     throw Oops.Oh($"为防止误操作，修改数据必须有筛选条件");
                 //解析条件
-                List<string> updateFidleSql = new List<string>();
+                List<string> updateFieldSql = new List<string>();
                 foreach (var item in input.FieldSql)
                 {
-                    updateFidleSql.Add(QuoteName(item.FieldName) + " = " + item.FieldValue);
+                    updateFieldSql.Add(QuoteName(item.FieldName) + " = " + item.FieldValue);
                 }
 
-                sql = $"UPDATE {sqlPool.TableName} SET {string.Join(',', updateFidleSql)} WHERE {GetWhereSql(input.WhereSql, parameters)}";
+                sql = $"UPDATE {sqlPool.TableName} SET {string.Join(',', updateFieldSql)} WHERE {GetWhereSql(input.WhereSql, parameters)}";
             }
             else
             {

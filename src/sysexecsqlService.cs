@@ -125,7 +125,7 @@ namespace Norlavo.SYS.Application
 
         }
 
-        private string dycOperator(updatesqllist item, int index)
+        private string BuildCondition(updatesqllist item, int index)
         {
             var strWhere = string.Empty;
             if (index == 0)
@@ -168,7 +168,7 @@ namespace Norlavo.SYS.Application
             foreach (var group in (input.updateList ?? new List<updateList>()).OrderBy(g => g.groupindex))
             {
                 var setSql = string.Join(",", group.updatesqllist.Select((s, i) => $"{s.key} = @p{i}"));
-                var whereSql = string.Concat(group.wheresqllist.Select((w, i) => dycOperator(w, i)));
+                var whereSql = string.Concat(group.wheresqllist.Select((w, i) => BuildCondition(w, i)));
                 await ExecuteAndLog(input.Id, $"UPDATE {sqlPool.TableName} SET {setSql} WHERE {whereSql}", group.updatesqlInfo, group.updatesqllist.Select(s => (object)s.value).ToArray());
             }
         }
@@ -193,8 +193,8 @@ namespace Norlavo.SYS.Application
         [HttpPost("edit")]
         public async Task Update(UpdatesysexecsqlInput input)
         {
-            var isExist = await _sysexecsqlRep.CountAsync(u => u.Id == input.Id, false) == 0;
-            if (isExist) throw Oops.Oh(ErrorCode.D1002);
+            var notExist = await _sysexecsqlRep.CountAsync(u => u.Id == input.Id, false) == 0;
+            if (notExist) throw Oops.Oh(ErrorCode.D1002);
             var entity = input.Adapt<sysexecsql>();
             await _sysexecsqlRep.UpdateAsync(entity, ignoreNullValues: true);
         }

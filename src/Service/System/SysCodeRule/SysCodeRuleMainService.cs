@@ -66,9 +66,7 @@ public class SysCodeRuleMainService : ISysCodeRuleMainService, IDynamicApiContro
         // the same key would wait on itself.
         if (count == 1)
         {
-            var codes1 = new List<string>();
-            codes1.Add(await GenerateCodeAsync(ruleCode, serialName));
-            return codes1;
+            return new List<string> { await GenerateCodeAsync(ruleCode, serialName) };
         }
         #region 获取分布式锁并执行生成
         // Blank or whitespace serial names share the "__DEFAULT__" lock. Other names are trimmed,
@@ -510,22 +508,20 @@ public class SysCodeRuleMainService : ISysCodeRuleMainService, IDynamicApiContro
 
         // Without a serial name, the detail's own SerialNumber+1 is the counter. Legacy serial
         // rows are empty on this path.
-        int nextCandidate1;
+        // 无锁定规则优先使用规则明细自己的流水，但需要兼容旧数据里残留的共享流水语义
+        int serialNumber;
         if (string.IsNullOrEmpty(serialName))
-            nextCandidate1 = ResolveNextSerialNumber(
+            serialNumber = ResolveNextSerialNumber(
                 baseSerialNumber,
                 detail.SerialNumber > 0
                     ? detail.SerialNumber + 1
                     : (int?)null,
                 GetLegacyNextSerialNumber(detail, sysCodeRuleSerialRows, resetType, now));
         else
-            nextCandidate1 = ResolveNextSerialNumber(
+            serialNumber = ResolveNextSerialNumber(
                 baseSerialNumber,
                 GetExistingNextSerialNumber(sysCodeRuleSerialRows),
                 GetLegacyNextSerialNumber(detail, sysCodeRuleSerialRows, resetType, now));
-        var resolvedSerialNumber = nextCandidate1;
-        // 无锁定规则优先使用规则明细自己的流水，但需要兼容旧数据里残留的共享流水语义
-        var serialNumber = resolvedSerialNumber;
 
         if (!string.IsNullOrEmpty(serialName))
         {
