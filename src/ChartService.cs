@@ -20,12 +20,12 @@ public class ChartService : IChartService, IDynamicApiController, ITransient, IP
 
     private readonly IRepository<SysCharts> _sysChartsRep;
 
-    private readonly IRepository<BasicCharts, SaasDbContextLocator> _Rep;
+    private readonly IRepository<BasicCharts, SaasDbContextLocator> _basicChartsRep;
     private readonly ISysTenantService _sysTenantService;
-    public ChartService(IRepository<SysCharts> sysChartsRep, IRepository<BasicCharts, SaasDbContextLocator> Rep, ISysTenantService sysTenantService)
+    public ChartService(IRepository<SysCharts> sysChartsRep, IRepository<BasicCharts, SaasDbContextLocator> basicChartsRep, ISysTenantService sysTenantService)
     {
         _sysChartsRep = sysChartsRep;
-        _Rep = Rep;
+        _basicChartsRep = basicChartsRep;
         _sysTenantService = sysTenantService;
     }
 
@@ -43,7 +43,7 @@ public class ChartService : IChartService, IDynamicApiController, ITransient, IP
         var _dbProviderType = App.Configuration["DbProviderType:MultiTenant"] ?? "MySql";
         // Where values are bound as parameters, and Oracle uses ":" markers while MySQL uses "@".
         var paramPrefix = _dbProviderType.Equals("Oracle", StringComparison.OrdinalIgnoreCase) ? ":" : "@";
-        var chartlst = _Rep.DetachedEntities.Where(a => a.MenuId == input.MenuId).ToList().Adapt<List<BasicChartsDto>>();
+        var chartlst = _basicChartsRep.DetachedEntities.Where(a => a.MenuId == input.MenuId).ToList().Adapt<List<BasicChartsDto>>();
 
         // A menu with no chart configuration is reported to the caller as an error.
         if (chartlst.Count() == 0)

@@ -175,7 +175,7 @@ namespace Norlavo.SYS.Application
                 oderby += $" and B.basicstorageid={CurrentUserInfo.CkId}";
             sqlText += oderby;
             sqlText = SaaSHelper.FixSql(dbProviderType, sqlText);
-            Mtool.Write("export", sqlText, "");
+            SqlLog.Write("export", sqlText, "");
             DataTable res;
             if (isCustomSql)
             {

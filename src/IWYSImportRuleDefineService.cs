@@ -57,5 +57,5 @@ public interface IWYSImportRuleDefineService
     /// takes, so several rule definitions can be passed in one call instead of calling Update once
     /// for each.
     /// </summary>
-    Task BullUpdate(List<UpdateWYSImportRuleDefineInput> rulelist);
+    Task BulkUpdate(List<UpdateWYSImportRuleDefineInput> rulelist);
 }

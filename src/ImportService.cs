@@ -42,7 +42,7 @@ namespace Norlavo.SYS.Application
         private readonly IRepository<BasicStorage> _basicStorageRep;
 
         private readonly ISysCodeRuleMainService CodeRuleMainService;
-        private readonly ISysAssNumService _sys_AssNumServiceRep;
+        private readonly ISysAssNumService _sysAssNumService;
 
         private readonly ISysTenantService _sysTenantService;
         private readonly IRepository<SysOrg> _sysorg;
@@ -74,7 +74,7 @@ namespace Norlavo.SYS.Application
         }
 
         public ImportService(ICodeGenConfigService codegen
-            , ISysAssNumService sys_AssNumServiceRep
+            , ISysAssNumService sysAssNumService
             , ISysTenantService sysTenantService
             , ISysCodeRuleMainService codeRuleMainService
             , IRepository<SysMenu> sys_MenuRep
@@ -86,7 +86,7 @@ namespace Norlavo.SYS.Application
         {
             _sys_MenuRep = sys_MenuRep;
             _basicStorageRep = basicStorageRep;
-            _sys_AssNumServiceRep = sys_AssNumServiceRep;
+            _sysAssNumService = sysAssNumService;
             _sysTenantService = sysTenantService;
             CodeRuleMainService = codeRuleMainService;
             _sys_Dict_TypeRep = sys_Dict_TypeRep;
@@ -159,7 +159,7 @@ namespace Norlavo.SYS.Application
                     "bool" => typeof(bool),
                     "decimal" => typeof(decimal),
                     "datatime" => typeof(DateTime),
-                    _ => type = typeof(string),
+                    _ => typeof(string),
                 };
                 // The header text is ColumnComment, which the import uses as the key to find each
                 // cell.
@@ -324,7 +324,7 @@ namespace Norlavo.SYS.Application
                                     // Default serial key is table name plus column, e.g. table
                                     // "basic_goods" and column "Code" give "basic_goods_Code".
                                     if (codekey == "") codekey = sysCodeGenInfo.TableName + "_" + config.ColumnName; //默认配置                                    
-                                    string newnumber = await _sys_AssNumServiceRep.GetCodedInfo(codekey, "");
+                                    string newnumber = await _sysAssNumService.GetCodedInfo(codekey, "");
                                     itemValue = newnumber;
                                 }
                                 break;

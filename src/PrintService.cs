@@ -131,7 +131,7 @@ namespace Norlavo.SYS.Application
                 }
                 sql01 = sql01.Trim(',') + " from " + SaaSHelper.FixTableName(_dbProviderType,dbName, tableInfo.TableName) + " where id="+ input.Id;
                 sql01 = SaaSHelper.FixSql(_dbProviderType,sql01);
-                Mtool.Write("print1", sql01, JsonConvert.SerializeObject(input));
+                SqlLog.Write("print1", sql01, JsonConvert.SerializeObject(input));
                 DataTable dt1 =  Db.GetSqlRepository().SqlQuery(sql01);
                 // The header row is required. Without it, no field can be filled and the request
                 // ends with an error text.
@@ -245,7 +245,7 @@ namespace Norlavo.SYS.Application
                             sql02 += " order by `" + px.ColumnName + "`";
                     }
                     sql02 = SaaSHelper.FixSql(_dbProviderType,sql02);
-                    Mtool.Write("print2", sql02, JsonConvert.SerializeObject(input));
+                    SqlLog.Write("print2", sql02, JsonConvert.SerializeObject(input));
                     DataTable dt2 = Db.GetSqlRepository().SqlQuery(sql02);
                     // Page count is rows divided by pagerows, rounded up. 25 rows at 10 per page
                     // gives 3. pagerows 0 turns paging off and gives 0.
@@ -514,7 +514,7 @@ namespace Norlavo.SYS.Application
                             sql02 += " order by `" + px.ColumnName + "`";
                     }
                     sql02 = SaaSHelper.FixSql(_dbProviderType, sql02);
-                    Mtool.Write("print2", sql02, JsonConvert.SerializeObject(input));
+                    SqlLog.Write("print2", sql02, JsonConvert.SerializeObject(input));
                     DataTable dt2 = Db.GetSqlRepository().SqlQuery(sql02);
                 }
 

@@ -133,7 +133,7 @@ namespace Norlavo.SYS.Application
                 return null;
             }
 
-            return Mtool.mssql;
+            return SqlLog.Entries;
         }
 
         [HttpGet("ddd")]
@@ -164,7 +164,7 @@ namespace Norlavo.SYS.Application
                     RedisHelper.Del(key);
                 }
 
-                Mtool.mssql = new List<Msql>();
+                SqlLog.Entries = new List<SqlLogEntry>();
 
                 return Task.FromResult<object>("清空了：" + keys.Length.ToString() + "缓存");
             }

@@ -58,7 +58,7 @@ namespace Norlavo.SYS.Application
         /// <summary>
         ///  有效状态
         /// </summary>
-        public int RowStatus { get; set; } = 16;
+        public int RowStatus { get; set; } = (int)Norlavo.SYS.Core.RowStatus.Edit;
 
 
     }

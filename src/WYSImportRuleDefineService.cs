@@ -111,17 +111,17 @@ namespace Norlavo.SYS.Application
         /// <param name="rulelist"></param>
         /// <returns></returns>
         [HttpPost("bulledit")]
-        public async Task BullUpdate(List<UpdateWYSImportRuleDefineInput> rulelist)
+        public async Task BulkUpdate(List<UpdateWYSImportRuleDefineInput> rulelist)
         {
             // A null or empty list does nothing.
             if (rulelist == null || rulelist.Count < 1)
                 return;
 
-            // RowStatus splits the batch: 16 is update, 8 is add, 32 is delete. Rows with any
-            // other status are ignored.
-            var updatelist = rulelist.Where(p=>p.RowStatus == 16).Adapt<List<WYSImportRuleDefine>>();
-            var addlist = rulelist.Where(p => p.RowStatus == 8).Adapt<List<WYSImportRuleDefine>>();
-            var dellist = rulelist.Where(p => p.RowStatus == 32).Adapt<List<WYSImportRuleDefine>>();
+            // RowStatus splits the batch into updates, adds and deletes. Rows with any other status
+            // are ignored.
+            var updatelist = rulelist.Where(p=>p.RowStatus == (int)RowStatus.Edit).Adapt<List<WYSImportRuleDefine>>();
+            var addlist = rulelist.Where(p => p.RowStatus == (int)RowStatus.Add).Adapt<List<WYSImportRuleDefine>>();
+            var dellist = rulelist.Where(p => p.RowStatus == (int)RowStatus.Delete).Adapt<List<WYSImportRuleDefine>>();
  
             // The change tracker is cleared before attaching the mapped copies, so an entity
             // already tracked with the same key cannot clash with them. Each "Now" call saves at
@@ -164,7 +164,7 @@ namespace Norlavo.SYS.Application
             // The rule id filter is always applied. WysImportRuleId is not nullable, so a request
             // that omits it filters on 0.
             return await _wYSImportRuleDefineRep.DetachedEntities
-                            .Where(true, u => u.WysImportRuleId == input.WysImportRuleId)
+                            .Where(u => u.WysImportRuleId == input.WysImportRuleId)
                             .ProjectToType<WYSImportRuleDefineOutput>()
                             .ToListAsync();
         }

@@ -230,7 +230,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
                         DataTable exdt =icus?Db.GetSqlRepository<CustomDbContextLocator>().SqlQuery(exsql) : _dbRep.SqlQuery(exsql);
                         if (exdt.Rows.Count > 0)
                         {
-                            Mtool.Write("exsql", exsql, JsonConvert.SerializeObject(input));
+                            SqlLog.Write("exsql", exsql, JsonConvert.SerializeObject(input));
                             throw Oops.Oh($"字段：" + field.ColumnComment + "的值：" + val + "已存在！");
                         }
                     }
@@ -266,7 +266,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
             foreach (var sqlx in lstsql)
             {
                 var sql = SaaSHelper.FixSql(_dbProviderType, sqlx);
-                Mtool.Write("add", sql, JsonConvert.SerializeObject(input));
+                SqlLog.Write("add", sql, JsonConvert.SerializeObject(input));
 
                 if (icus)
                     await Db.GetSqlRepository<CustomDbContextLocator>().SqlQueryAsync(sql, new { username = CurrentUserInfo.Name });
@@ -406,7 +406,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
                         DataTable exdt =icus?Db.GetSqlRepository<CustomDbContextLocator>().SqlQuery(exsql): _dbRep.SqlQuery(exsql);
                         if (exdt.Rows.Count > 0)
                         {
-                            Mtool.Write("exsql", exsql, JsonConvert.SerializeObject(input));
+                            SqlLog.Write("exsql", exsql, JsonConvert.SerializeObject(input));
                             throw Oops.Oh($"字段：" + field.ColumnComment + "的值：" + val + "已存在！");
                         }
                     }
@@ -467,7 +467,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
             foreach (var sqlx in lstsql)
             {
                 var sql = SaaSHelper.FixSql(_dbProviderType, sqlx);
-                Mtool.Write("add", sql, JsonConvert.SerializeObject(input));
+                SqlLog.Write("add", sql, JsonConvert.SerializeObject(input));
 
                 if (icus)
                     await Db.GetSqlRepository<CustomDbContextLocator>().SqlQueryAsync(sql, new { username = CurrentUserInfo.Name });
@@ -670,7 +670,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
             foreach (var sqlx in lstsql)
             {
                 var sql = SaaSHelper.FixSql(_dbProviderType, sqlx);
-                Mtool.Write("edit", sql, JsonConvert.SerializeObject(input));
+                SqlLog.Write("edit", sql, JsonConvert.SerializeObject(input));
                 if (icus)
                     Db.GetSqlRepository<CustomDbContextLocator>().SqlNonQuery(sql, new { username = CurrentUserInfo.Name });
                 else
@@ -882,7 +882,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
             foreach (var sqlx in lstsql)
             {
                 var sql = SaaSHelper.FixSql(_dbProviderType, sqlx);
-                Mtool.Write("edit", sql, JsonConvert.SerializeObject(input));
+                SqlLog.Write("edit", sql, JsonConvert.SerializeObject(input));
                 if (icus)
                     Db.GetSqlRepository<CustomDbContextLocator>().SqlNonQuery(sql, new { username = CurrentUserInfo.Name });
                 else
@@ -960,7 +960,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
         else
             sql1 += "id in(" + string.Join(',', input.Ids) + ")";
         sql1 = SaaSHelper.FixSql(_dbProviderType, sql1);
-        Mtool.Write("audit", sql1, JsonConvert.SerializeObject(input));
+        SqlLog.Write("audit", sql1, JsonConvert.SerializeObject(input));
         if (icus)
             Db.GetSqlRepository<CustomDbContextLocator>().SqlNonQuery(sql1, new { username = CurrentUserInfo.Name });
         else
@@ -1043,7 +1043,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
                 if (orderby == "") sql2 += " order by CreatedTime desc";
                 else sql2 += " order by " + orderby.Trim().TrimEnd(',') + " ";
                 sql2=SaaSHelper.FixSql(_dbProviderType, sql2);
-                Mtool.Write("detail1", sql2, JsonConvert.SerializeObject(input));
+                SqlLog.Write("detail1", sql2, JsonConvert.SerializeObject(input));
                 DataTable dt2 =icus?Db.GetSqlRepository<CustomDbContextLocator>().SqlQuery(sql2): _dbRep.SqlQuery(sql2);
 
                 // 转换 DataTable 时将 UTC 时间转换为用户时区时间
@@ -1073,7 +1073,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
                     if (orderby == "") sql2 += " order by t1.CreatedTime desc";
                     else sql2 +=  " order by " + orderby.Trim().TrimEnd(',') + " ";
                     sql2=SaaSHelper.FixSql(_dbProviderType, sql2);
-                    Mtool.Write("detail2", sql2, JsonConvert.SerializeObject(input));
+                    SqlLog.Write("detail2", sql2, JsonConvert.SerializeObject(input));
                     var dt2 = icus?Db.GetSqlRepository<CustomDbContextLocator>().SqlQuery(sql2):_dbRep.SqlQuery(sql2);
 
                     // 转换 DataTable 时将 UTC 时间转换为用户时区时间

@@ -21,7 +21,7 @@ namespace Norlavo.SYS.Application.Service.ProjectSoft;
 /// <summary>
 /// Open to anonymous callers, since client apps ask for updates without a user session.
 /// </summary>
-[ApiDescriptionSettings(new string[1] { "sysProjectSoft" }, Name = "动态表单服务", Order = 100), Route("/AuthozizamanInfo/Authozizaman/GetFurtherService")]
+[ApiDescriptionSettings("sysProjectSoft", Name = "动态表单服务", Order = 100), Route("/AuthozizamanInfo/Authozizaman/GetFurtherService")]
 [AllowAnonymous]
 public class AuthozizamanService : IDynamicApiController, ITransient, IPrivateDependency
 {

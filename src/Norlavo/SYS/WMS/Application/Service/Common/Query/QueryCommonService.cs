@@ -128,7 +128,7 @@ namespace Norlavo.SYS.WMS.Application.Service.Common.Query
 
             string countQuery = $"SELECT COUNT(DISTINCT t0.id) FROM {SaaSHelper.FixTableName(_dbProviderType, dbName, config.TableName)} t0 {join} {where}";
             countQuery = SaaSHelper.FixSql(_dbProviderType, countQuery);
-            Mtool.Write("countquery", countQuery, "");
+            SqlLog.Write("countquery", countQuery, "");
             int totalCount = icus ? await Db.GetSqlRepository<CustomDbContextLocator>().SqlScalarAsync<int>(countQuery, parameters.ToArray()) : await db.SqlScalarAsync<int>(countQuery, parameters.ToArray());
 
             #endregion
@@ -185,7 +185,7 @@ namespace Norlavo.SYS.WMS.Application.Service.Common.Query
             sqlQuery += $" LIMIT {input.PageSize} OFFSET {offset}";
 
             sqlQuery = SaaSHelper.FixSql(_dbProviderType, sqlQuery);
-            Mtool.Write("query", sqlQuery, JsonConvert.SerializeObject(input));
+            SqlLog.Write("query", sqlQuery, JsonConvert.SerializeObject(input));
             DataTable items = icus ? await Db.GetSqlRepository<CustomDbContextLocator>().SqlQueryAsync(sqlQuery, parameters.ToArray()) : await db.SqlQueryAsync(sqlQuery, parameters.ToArray());
             var mainlist = tableconfig.codeList.Where(p => p.WhetherDisplayArea == "M01" && p.WhetherExtendField == "N").ToList();
             // 创建一个新的 DataTable，只包含主表数据

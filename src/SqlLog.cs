@@ -1,11 +1,11 @@
 namespace Norlavo.SYS.Application
 {
-    public class Mtool
+    public class SqlLog
     {
 
 
 
-        public static List<Msql> mssql = new List<Msql>();
+        public static List<SqlLogEntry> Entries = new List<SqlLogEntry>();
 
 
 
@@ -13,15 +13,15 @@ namespace Norlavo.SYS.Application
         {
             if (Furion.App.Configuration["DbSet:SqlLog"] == "1")
             {
-                mssql.Add(new Msql { Api = api, Sql = sql, Data = data, Time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") });
-                if (mssql.Count > 10) mssql.RemoveAt(0);
+                Entries.Add(new SqlLogEntry { Api = api, Sql = sql, Data = data, Time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") });
+                if (Entries.Count > 10) Entries.RemoveAt(0);
             }
 
         }
 
     }
 
-    public class Msql
+    public class SqlLogEntry
     {
         public string Api { get; set; }
         public string Sql { get; set; }
