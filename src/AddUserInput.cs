@@ -28,5 +28,5 @@ public class AddUserInput
     public int GroupUser { get; set; }
 
     /// <summary>员工信息</summary>
-    public EmpOutput2 SysEmpParam { get; set; } = new EmpOutput2();
+    public EmpInput SysEmpParam { get; set; } = new EmpInput();
 }

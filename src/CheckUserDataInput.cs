@@ -3,12 +3,12 @@ using System.ComponentModel.DataAnnotations;
 namespace Norlavo.SYS.Application;
 
 /// <summary>
-/// SysEmpParam defaults to a new EmpOutput2, so it is not null unless set.
+/// SysEmpParam defaults to a new EmpInput, so it is not null unless set.
 /// </summary>
 public class CheckUserDataInput
 {
     /// <summary>
     /// 进入程序的用户上下文
     /// </summary>
-    public EmpOutput2 SysEmpParam { get; set; } = new EmpOutput2();
+    public EmpInput SysEmpParam { get; set; } = new EmpInput();
 }

@@ -11,5 +11,5 @@ public class DeleteUserInput : BaseId
     /// <summary>
     /// 进入程序的用户上下文
     /// </summary>
-    public EmpOutput2 SysEmpParam { get; set; } = new EmpOutput2();
+    public EmpInput SysEmpParam { get; set; } = new EmpInput();
 }

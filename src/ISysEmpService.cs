@@ -5,7 +5,7 @@ namespace Norlavo.SYS.Application;
 /// </summary>
 public interface ISysEmpService
 {
-    Task AddOrUpdate(EmpOutput2 input);
+    Task AddOrUpdate(EmpInput input);
 
     Task DeleteEmpInfoByUserId(long userId);
 

@@ -34,18 +34,10 @@ public class SIUserService : ISIUserService, ITransient, IPrivateDependency
 	/// <returns></returns>
 	public async Task<List<SysUser>> GetUserOutputByExpToListAsync(Expression<Func<SysUser, bool>> expression)
 	{
-		try
-		{
-			// DetachedEntities reads without tracking, so edits to the results are not saved by
-			// this context.
-			var data = await _sysUserRepository.DetachedEntities.Where(expression).ToListAsync();
-			return data.Adapt<List<SysUser>>();
-
-		}
-		catch (Exception)
-		{
-			throw;
-		}
+		// DetachedEntities reads without tracking, so edits to the results are not saved by
+		// this context.
+		var data = await _sysUserRepository.DetachedEntities.Where(expression).ToListAsync();
+		return data.Adapt<List<SysUser>>();
 	}
 	/// <summary>
 	/// 批量新增

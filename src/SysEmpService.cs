@@ -21,7 +21,7 @@ public class SysEmpService : ISysEmpService, ITransient
     /// <summary>
     /// 新增或更新员工：机构名称为空时按机构Id 取；职位换成 PosIdList
     /// </summary>
-    public async Task AddOrUpdate(EmpOutput2 input)
+    public async Task AddOrUpdate(EmpInput input)
     {
         var id = long.Parse(input.Id);
         var orgName = input.OrgName;

@@ -27,5 +27,5 @@ public class UpdateUserRoleDataInput : BaseId, IXnInputBase
     /// <summary>
     /// 进入程序的租户上下文
     /// </summary>
-    public EmpOutput2 SysEmpParam { get; set; } = new EmpOutput2();
+    public EmpInput SysEmpParam { get; set; } = new EmpInput();
 }

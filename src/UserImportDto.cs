@@ -11,5 +11,5 @@ public class UserImportDto : ExcelImportModel
     /// <summary>
     /// 进入程序的用户上下文
     /// </summary>
-    public EmpOutput2 SysEmpParam { get; set; }
+    public EmpInput SysEmpParam { get; set; }
 }

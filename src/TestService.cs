@@ -59,7 +59,7 @@ namespace Norlavo.SYS.Application
 
         [HttpGet("ttt")]
         [AllowAnonymous]
-        public async Task<XnRestfulResult<string>> TT()
+        public async Task<XnRestfulResult<string>> SendTestNotice()
         {
 
             XnRestfulResult<string> result = new() { Success = false, Message = "审核失败" };
@@ -77,7 +77,7 @@ namespace Norlavo.SYS.Application
 
          
         [HttpGet("aaa")]
-        public async Task<object> AAA(string password)
+        public async Task<object> GetSettings(string password)
         {
             var ss = MD5Encryption.Encrypt(password, false, false);
             if (ss != "PASSWORD_HASH_PLACEHOLDER")
@@ -101,7 +101,7 @@ namespace Norlavo.SYS.Application
         }
 
         [HttpGet("bbb")]
-        public async Task<object> BBB(long mid, string password)
+        public async Task<object> GetCachedCodeInfo(long mid, string password)
         {
             var ss = MD5Encryption.Encrypt(password, false, false);
             if (ss != "PASSWORD_HASH_PLACEHOLDER")
@@ -125,7 +125,7 @@ namespace Norlavo.SYS.Application
         }
 
         [HttpGet("ccc")]
-        public async Task<object> CCC(string password)
+        public async Task<object> GetSqlLog(string password)
         {
             var ss = MD5Encryption.Encrypt(password, false, false);
             if (ss != "PASSWORD_HASH_PLACEHOLDER")
@@ -138,7 +138,7 @@ namespace Norlavo.SYS.Application
 
         [HttpGet("ddd")]
         [AllowAnonymous]
-        public Task<DateTime> DDD()
+        public Task<DateTime> GetServerTime()
         {
             return Task.FromResult(DateTime.Now);
         }
@@ -174,7 +174,7 @@ namespace Norlavo.SYS.Application
 
         [HttpGet("eee")]
         [AllowAnonymous]
-        public async Task<object> EEE()
+        public async Task<object> SetTempValue()
         {
             CurrentUserInfo.TempValue = DateTime.Now.ToString();
             return CurrentUserInfo.TempValue;
@@ -182,14 +182,14 @@ namespace Norlavo.SYS.Application
 
         [HttpGet("fff")]
         [AllowAnonymous]
-        public async Task<object> FFF()
+        public async Task<object> GetTempValue()
         {
             return CurrentUserInfo.TempValue;
         }
 
 
         [HttpGet("ggg")]
-        public async Task<object> GGG()
+        public async Task<object> GetTestCode()
         {
             return await _sysAssNumService.GetCodedInfo("ASNOrder_Code", "");
         }

@@ -3,7 +3,7 @@ namespace Norlavo.SYS.Application;
 /// <summary>
 /// 员工信息参数（新增、编辑、导入用户时随用户提交）
 /// </summary>
-public class EmpOutput2
+public class EmpInput
 {
     /// <summary>员工Id（用户Id）</summary>
     public string Id { get; set; }
