@@ -1176,7 +1176,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
                     if (value is DateTime utcTime)
                     {
                         // 如果字段值为 DateTime 类型，进行时区转换
-                        row[column] = Norlavo.SYS.Core.DateTimeToDateTime.CovertUtcToDateTime(utcTime, userTimeZone);
+                        row[column] = Norlavo.SYS.Core.DateTimeToDateTime.ConvertUtcToDateTime(utcTime, userTimeZone);
                     }
                 }
             }
@@ -1301,7 +1301,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
                 return (val != "" && Regex.IsMatch(val, @"^-?\d*\.?\d*$")) ? Convert.ToDecimal(val).ToString() : "0";
             case "datetime":
                 if (val == "" || val == "null") return "null";
-                val = Norlavo.SYS.Core.DateTimeToDateTime.CovertDateTimeToUtc(DateTime.Parse(val), CurrentUserInfo.Timezone).ToString("yyyy-MM-dd HH:mm:ss");
+                val = Norlavo.SYS.Core.DateTimeToDateTime.ConvertDateTimeToUtc(DateTime.Parse(val), CurrentUserInfo.Timezone).ToString("yyyy-MM-dd HH:mm:ss");
                 return "'" + val + "'";
             default:
                 return "null";

@@ -5,11 +5,11 @@ namespace Norlavo.SYS.Core;
 /// </summary>
 public static class DateTimeToDateTime
 {
-    public static DateTime CovertUtcToDateTime(DateTime utc, string timezone)
+    public static DateTime ConvertUtcToDateTime(DateTime utc, string timezone)
         => string.IsNullOrWhiteSpace(timezone) ? utc
             : TimeZoneInfo.ConvertTimeFromUtc(DateTime.SpecifyKind(utc, DateTimeKind.Utc), TimeZoneInfo.FindSystemTimeZoneById(timezone));
 
-    public static DateTime CovertDateTimeToUtc(DateTime local, string timezone)
+    public static DateTime ConvertDateTimeToUtc(DateTime local, string timezone)
         => string.IsNullOrWhiteSpace(timezone) ? local
             : TimeZoneInfo.ConvertTimeToUtc(DateTime.SpecifyKind(local, DateTimeKind.Unspecified), TimeZoneInfo.FindSystemTimeZoneById(timezone));
 }

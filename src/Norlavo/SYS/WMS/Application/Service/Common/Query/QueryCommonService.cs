@@ -253,7 +253,7 @@ namespace Norlavo.SYS.WMS.Application.Service.Common.Query
                             // 日期时区转换
                             if ((field.NetType.ToLower() == "datetime" || field.NetType.ToLower() == "date") && value is DateTime dateValue)
                             {
-                                value = DateTimeToDateTime.CovertUtcToDateTime(dateValue, timezone);
+                                value = DateTimeToDateTime.ConvertUtcToDateTime(dateValue, timezone);
                             }
 
                             // 字符串空值转换
