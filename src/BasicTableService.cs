@@ -75,7 +75,7 @@ namespace Norlavo.SYS.Application
         public async Task<XnRestfulResult<long>> Add(TableConfig input)
         {
             var curtenant = _sysTenantService.Page().FirstOrDefault(p => p.Id == CurrentUserInfo.TenantId);
-            var dbName = curtenant.TenantType == TenantTypeEnum.Zero ? App.Configuration["DbSet:PublicDb"] : App.Configuration["DbSet:SaaSPrefix"] + curtenant.ShortCode;
+            var dbName = curtenant.TenantType == TenantTypeEnum.Public ? App.Configuration["DbSet:PublicDb"] : App.Configuration["DbSet:SaaSPrefix"] + curtenant.ShortCode;
             string MasterDBName = App.Configuration["DbSet:MasterDb"];
             string _dbProviderType = App.Configuration["DbProviderType:MultiTenant"] ?? "MySql";
             var isExist = await _basicTableRep.DetachedEntities.CountAsync(u => u.TableName == input.tableInfo.TableName && !u.IsDeleted);
@@ -377,7 +377,7 @@ namespace Norlavo.SYS.Application
                 await _basicTableRep.UpdateNowAsync(basictable);
                 await _basicTableFieldRep.UpdateNowAsync(list);
                 var curtenant = _sysTenantService.Page().FirstOrDefault(p => p.Id == CurrentUserInfo.TenantId);
-                var dbName = curtenant.TenantType == TenantTypeEnum.Zero ? App.Configuration["DbSet:PublicDb"] : App.Configuration["DbSet:SaaSPrefix"] + curtenant.ShortCode;
+                var dbName = curtenant.TenantType == TenantTypeEnum.Public ? App.Configuration["DbSet:PublicDb"] : App.Configuration["DbSet:SaaSPrefix"] + curtenant.ShortCode;
                 string MasterDBName = App.Configuration["DbSet:MasterDb"];
                 CheckTableCode(basictable.TableCode);
                 bool issys = basictable.TableCode.StartsWith("sys_");

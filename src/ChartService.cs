@@ -65,7 +65,7 @@ public class ChartService : IChartService, IDynamicApiController, ITransient, IP
             var curtenant = _sysTenantService.Page().FirstOrDefault(p => p.Id == CurrentUserInfo.TenantId);
             // Local tenants read the shared public database; others use the SaaS prefix plus the
             // tenant short code.
-            var dbName = curtenant.TenantType == TenantTypeEnum.Locl ? App.Configuration["DbSet:PublicDb"] : App.Configuration["DbSet:SaaSPrefix"] + curtenant.ShortCode;
+            var dbName = curtenant.TenantType == TenantTypeEnum.Public ? App.Configuration["DbSet:PublicDb"] : App.Configuration["DbSet:SaaSPrefix"] + curtenant.ShortCode;
             var dbsql = $"select * from {SaaSHelper.FixTableName(_dbProviderType, dbName, syschart.ViewName + (input.Language == "ch" || string.IsNullOrEmpty(input.Language) ? "" : "_" + input.Language))} where TenantId=" + curtenant.Id.ToString();
 
             // Views named with "_storage" are further limited to the current user's warehouse.

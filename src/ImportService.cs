@@ -231,7 +231,7 @@ namespace Norlavo.SYS.Application
             var curtenant = _sysTenantService.Page().FirstOrDefault(p => p.Id == CurrentUserInfo.TenantId);
             // Tenant pages go to the public database or to prefix plus tenant short code; every
             // other page goes to the master database.
-            string dbName = sysCodeGenInfo.DatabaseName == "SaasDbContextLocator" ? (curtenant.TenantType == TenantTypeEnum.公共库 ? App.Configuration["DbSet:PublicDb"] : App.Configuration["DbSet:SaaSPrefix"] + curtenant.ShortCode) : App.Configuration["DbSet:MasterDb"];
+            string dbName = sysCodeGenInfo.DatabaseName == "SaasDbContextLocator" ? (curtenant.TenantType == TenantTypeEnum.Public ? App.Configuration["DbSet:PublicDb"] : App.Configuration["DbSet:SaaSPrefix"] + curtenant.ShortCode) : App.Configuration["DbSet:MasterDb"];
 
             var db = Db.GetSqlRepository();
             var icus = sysCodeGenInfo.DatabaseName == "CustomDbContextLocator";
@@ -375,7 +375,7 @@ namespace Norlavo.SYS.Application
                                 // case-insensitively, supplies the lookup column in its From.
                                 PopupWriteBackDTO whereColumnName = popupDTO.WriteBack.Find(a => a.To.ToLower().Equals(config.ColumnName.ToLower()));
                                 //先查询数据是否存在
-                                string queryDBName = popupConfig.codeModel.DatabaseName == "SaasDbContextLocator" ? (curtenant.TenantType == TenantTypeEnum.公共库 ? App.Configuration["DbSet:PublicDb"] : App.Configuration["DbSet:SaaSPrefix"] + curtenant.ShortCode) : App.Configuration["DbSet:MasterDb"];
+                                string queryDBName = popupConfig.codeModel.DatabaseName == "SaasDbContextLocator" ? (curtenant.TenantType == TenantTypeEnum.Public ? App.Configuration["DbSet:PublicDb"] : App.Configuration["DbSet:SaaSPrefix"] + curtenant.ShortCode) : App.Configuration["DbSet:MasterDb"];
                                 string sql = $"select {string.Join(',', popupDTO.WriteBack.Select(a => a.From))} FROM {_dbProviderType.FixTableName(queryDBName, popupConfig.codeModel.TableName)} WHERE {whereColumnName.From} = '{(isExtend ? EscapeSqlLiteral(_dbProviderType, itemValue) : itemValue)}' ";
                                 if (!popup_notenant)
                                     sql += " and TenantId=" + CurrentUserInfo.TenantId;
@@ -804,7 +804,7 @@ namespace Norlavo.SYS.Application
 
                                 PopupWriteBackDTO whereColumnName = popupDTO.WriteBack.Find(a => a.To.ToLower().Equals(config.ColumnName.ToLower()));
                                 //先查询数据是否存在
-                                string queryDBName = popupConfig.codeModel.DatabaseName == "SaasDbContextLocator" ? (curtenant.TenantType == TenantTypeEnum.公共库 ? App.Configuration["DbSet:PublicDb"] : App.Configuration["DbSet:SaaSPrefix"] + curtenant.ShortCode) : App.Configuration["DbSet:MasterDb"];
+                                string queryDBName = popupConfig.codeModel.DatabaseName == "SaasDbContextLocator" ? (curtenant.TenantType == TenantTypeEnum.Public ? App.Configuration["DbSet:PublicDb"] : App.Configuration["DbSet:SaaSPrefix"] + curtenant.ShortCode) : App.Configuration["DbSet:MasterDb"];
                                 string files = "";//查询的列
                                 foreach (PopupWriteBackDTO bk in popupDTO.WriteBack)
                                 {

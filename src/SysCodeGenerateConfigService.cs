@@ -418,7 +418,7 @@ namespace Norlavo.SYS.Application
                 // For example, prefix "saas_" and short code "t01" give the schema saas_t01.
                 // curtenant must be found, or reading TenantType throws.
                 var dbName = (tb.StartsWith("sys_") || tb.ToLower() == "basic_storage") ? (App.Configuration["DbSet:MasterDb"])
-                    : (curtenant.TenantType == TenantTypeEnum.OpenMultiTenant ? App.Configuration["DbSet:PublicDb"] : App.Configuration["DbSet:SaaSPrefix"] + curtenant.ShortCode);
+                    : (curtenant.TenantType == TenantTypeEnum.Public ? App.Configuration["DbSet:PublicDb"] : App.Configuration["DbSet:SaaSPrefix"] + curtenant.ShortCode);
                 tbwhere = " `TABLE_SCHEMA`='" + dbName + "' AND ";
             }
 

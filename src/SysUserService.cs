@@ -193,7 +193,7 @@ public class SysUserService : ISysUserService, IDynamicApiController, ITransient
         await _auditLogService.SaveLogAsync(new AuditLogDto<SysUser>
         {
             Business = Business,
-            EventType = Core.Enum.EventTypeEnum.Create,
+            EventType = Core.Enum.EventTypeEnum.Add,
             Entity = user,
         });
     }
@@ -220,7 +220,7 @@ public class SysUserService : ISysUserService, IDynamicApiController, ITransient
         await _auditLogService.SaveLogAsync(new AuditLogDto<SysUser>
         {
             Business = Business,
-            EventType = Core.Enum.EventTypeEnum.Delete,
+            EventType = Core.Enum.EventTypeEnum.Del,
             Entity = user,
         });
 
@@ -253,7 +253,7 @@ public class SysUserService : ISysUserService, IDynamicApiController, ITransient
         RedisClientHelper.ClearRedis(input.Id.ToString(), "login");
         await _auditLogService.SaveLogAsync(new AuditLogDto<SysUser>
         {
-            EventType = Core.Enum.EventTypeEnum.Update,
+            EventType = Core.Enum.EventTypeEnum.Edit,
             Business = Business,
             Description = PropertyInfoUtil.DifferenceComparison<SysUser, SysUser>(beUser, user,new List<String>())
         });
@@ -330,7 +330,7 @@ public class SysUserService : ISysUserService, IDynamicApiController, ITransient
         var menuDel = await _sysRoleRep.DetachedEntities.Where(u => removedIds.Contains(u.Id)).Select(p => p.Name).ToListAsync();
         await _auditLogService.SaveLogAsync(new AuditLogDto<SysUser>
         {
-            EventType = Core.Enum.EventTypeEnum.GrantRole,
+            EventType = Core.Enum.EventTypeEnum.Batchedit,
             Business = Business,
             ChangeAdd = string.Join(",", menuAdd),
             ChangeDel = string.Join(",", menuDel)
@@ -492,7 +492,7 @@ public class SysUserService : ISysUserService, IDynamicApiController, ITransient
 
         await _auditLogService.SaveLogAsync(new AuditLogDto<SysUser>
         {
-            EventType = Core.Enum.EventTypeEnum.Reset,
+            EventType = Core.Enum.EventTypeEnum.CustomEvent,
             Business = Business,
             Description = $"重置用户[{user.Name}]得密码"
         });
@@ -634,7 +634,7 @@ public class SysUserService : ISysUserService, IDynamicApiController, ITransient
             auditLogsBatch.Add(new AuditLogDto<SysUser>
             {
                 Business = Business,
-                EventType = Core.Enum.EventTypeEnum.Create,
+                EventType = Core.Enum.EventTypeEnum.Add,
                 Entity = user
             });
         }

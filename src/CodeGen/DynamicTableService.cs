@@ -132,7 +132,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
 
             var curtenant = _sysTenantService.Page().FirstOrDefault(p => p.Id == tenantid);
 
-            string dbName = tableconfig.codeModel.TableName.Replace("upview_", "").StartsWith("sys_") || tableconfig.codeModel.TableName.Replace("upview_", "").ToLower() == "basic_storage" ? App.Configuration["DbSet:MasterDb"] : curtenant.TenantType == TenantTypeEnum.PublicDb ? App.Configuration["DbSet:PublicDb"] : App.Configuration["DbSet:SaaSPrefix"] + curtenant.ShortCode;
+            string dbName = tableconfig.codeModel.TableName.Replace("upview_", "").StartsWith("sys_") || tableconfig.codeModel.TableName.Replace("upview_", "").ToLower() == "basic_storage" ? App.Configuration["DbSet:MasterDb"] : curtenant.TenantType == TenantTypeEnum.Public ? App.Configuration["DbSet:PublicDb"] : App.Configuration["DbSet:SaaSPrefix"] + curtenant.ShortCode;
 
 
             var listmaster = tableconfig.codeList.Where(p => p.WhetherDisplayArea == "M01");
@@ -323,7 +323,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
 
             var curtenant = _sysTenantService.Page().FirstOrDefault(p => p.Id == tenantid);
 
-            string dbName = tableconfig.codeModel.TableName.Replace("upview_", "").StartsWith("sys_") || tableconfig.codeModel.TableName.Replace("upview_", "").ToLower() == "basic_storage" ? App.Configuration["DbSet:MasterDb"] : curtenant.TenantType == TenantTypeEnum.PublicDb ? App.Configuration["DbSet:PublicDb"] : App.Configuration["DbSet:SaaSPrefix"] + curtenant.ShortCode;
+            string dbName = tableconfig.codeModel.TableName.Replace("upview_", "").StartsWith("sys_") || tableconfig.codeModel.TableName.Replace("upview_", "").ToLower() == "basic_storage" ? App.Configuration["DbSet:MasterDb"] : curtenant.TenantType == TenantTypeEnum.Public ? App.Configuration["DbSet:PublicDb"] : App.Configuration["DbSet:SaaSPrefix"] + curtenant.ShortCode;
 
 
             var listmaster = tableconfig.codeList.Where(p => p.WhetherDisplayArea == "M01");
@@ -535,7 +535,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
 
             var curtenant = _sysTenantService.Page().FirstOrDefault(p => p.Id == tenantid);
 
-            string dbName = tableconfig.codeModel.TableName.Replace("upview_", "").StartsWith("sys_") || tableconfig.codeModel.TableName.Replace("upview_", "").ToLower()=="basic_storage" ? App.Configuration["DbSet:MasterDb"] : curtenant.TenantType == TenantTypeEnum.PublicDb ? App.Configuration["DbSet:PublicDb"] : App.Configuration["DbSet:SaaSPrefix"] + curtenant.ShortCode;
+            string dbName = tableconfig.codeModel.TableName.Replace("upview_", "").StartsWith("sys_") || tableconfig.codeModel.TableName.Replace("upview_", "").ToLower()=="basic_storage" ? App.Configuration["DbSet:MasterDb"] : curtenant.TenantType == TenantTypeEnum.Public ? App.Configuration["DbSet:PublicDb"] : App.Configuration["DbSet:SaaSPrefix"] + curtenant.ShortCode;
 
             var ismx = !string.IsNullOrEmpty(tableconfig.codeModel.DetailTableName.Replace("upview_", ""));
             var detailTableName = tableconfig.codeModel.DetailTableName.Replace("upview_", "");
@@ -737,7 +737,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
 
             var curtenant = _sysTenantService.Page().FirstOrDefault(p => p.Id == tenantid);
 
-            string dbName = tableconfig.codeModel.TableName.Replace("upview_", "").StartsWith("sys_") || tableconfig.codeModel.TableName.Replace("upview_", "").ToLower()=="basic_storage" ? App.Configuration["DbSet:MasterDb"] : curtenant.TenantType == TenantTypeEnum.PublicDb ? App.Configuration["DbSet:PublicDb"] : App.Configuration["DbSet:SaaSPrefix"] + curtenant.ShortCode;
+            string dbName = tableconfig.codeModel.TableName.Replace("upview_", "").StartsWith("sys_") || tableconfig.codeModel.TableName.Replace("upview_", "").ToLower()=="basic_storage" ? App.Configuration["DbSet:MasterDb"] : curtenant.TenantType == TenantTypeEnum.Public ? App.Configuration["DbSet:PublicDb"] : App.Configuration["DbSet:SaaSPrefix"] + curtenant.ShortCode;
             var _dbProviderType = App.Configuration["DbProviderType:MultiTenant"] ?? "MySql";
 
             var lstsub = JsonConvert.DeserializeObject<List<SubTabs>>(string.IsNullOrEmpty(tableconfig.codeModel.SubItem)?"[]":tableconfig.codeModel.SubItem);
@@ -947,7 +947,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
 
         var curtenant = _sysTenantService.Page().FirstOrDefault(p => p.Id == tenantid);
 
-        string dbName = tableconfig.codeModel.TableName.Replace("upview_", "").StartsWith("sys_") || tableconfig.codeModel.TableName.Replace("upview_", "").ToLower()=="basic_storage" ? App.Configuration["DbSet:MasterDb"] : curtenant.TenantType == TenantTypeEnum.PublicDb ? App.Configuration["DbSet:PublicDb"] : App.Configuration["DbSet:SaaSPrefix"] + curtenant.ShortCode;
+        string dbName = tableconfig.codeModel.TableName.Replace("upview_", "").StartsWith("sys_") || tableconfig.codeModel.TableName.Replace("upview_", "").ToLower()=="basic_storage" ? App.Configuration["DbSet:MasterDb"] : curtenant.TenantType == TenantTypeEnum.Public ? App.Configuration["DbSet:PublicDb"] : App.Configuration["DbSet:SaaSPrefix"] + curtenant.ShortCode;
 
         var _dbRep = Db.GetSqlRepository();
         bool icus = tableconfig.codeModel.DatabaseName == "CustomDbContextLocator";
@@ -1002,7 +1002,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
         }
         var curtenant = _sysTenantService.Page().FirstOrDefault(p => p.Id == tenantid);
 
-        string dbName = tableconfig.codeModel.TableName.Replace("upview_", "").StartsWith("sys_") || tableconfig.codeModel.TableName.Replace("upview_", "").ToLower()=="basic_storage" ? App.Configuration["DbSet:MasterDb"] : curtenant.TenantType == TenantTypeEnum.PublicDb ? App.Configuration["DbSet:PublicDb"] : App.Configuration["DbSet:SaaSPrefix"] + curtenant.ShortCode;
+        string dbName = tableconfig.codeModel.TableName.Replace("upview_", "").StartsWith("sys_") || tableconfig.codeModel.TableName.Replace("upview_", "").ToLower()=="basic_storage" ? App.Configuration["DbSet:MasterDb"] : curtenant.TenantType == TenantTypeEnum.Public ? App.Configuration["DbSet:PublicDb"] : App.Configuration["DbSet:SaaSPrefix"] + curtenant.ShortCode;
         
         var _dbRep = Db.GetSqlRepository();
         bool icus = tableconfig.codeModel.DatabaseName == "CustomDbContextLocator";
@@ -1223,7 +1223,7 @@ public class DynamicTableService : IDynamicTableService, IDynamicApiController, 
 
         var curtenant = _sysTenantService.Page().FirstOrDefault(p => p.Id == tenantid);
 
-        string dbName = tableconfig.codeModel.TableName.Replace("upview_", "").StartsWith("sys_") || tableconfig.codeModel.TableName.Replace("upview_", "").ToLower()=="basic_storage" ? App.Configuration["DbSet:MasterDb"] : curtenant.TenantType == TenantTypeEnum.PublicDb ? App.Configuration["DbSet:PublicDb"] : App.Configuration["DbSet:SaaSPrefix"] + curtenant.ShortCode;
+        string dbName = tableconfig.codeModel.TableName.Replace("upview_", "").StartsWith("sys_") || tableconfig.codeModel.TableName.Replace("upview_", "").ToLower()=="basic_storage" ? App.Configuration["DbSet:MasterDb"] : curtenant.TenantType == TenantTypeEnum.Public ? App.Configuration["DbSet:PublicDb"] : App.Configuration["DbSet:SaaSPrefix"] + curtenant.ShortCode;
         
         var _dbRep = Db.GetSqlRepository();
         bool icus = tableconfig.codeModel.DatabaseName == "CustomDbContextLocator";

@@ -99,11 +99,11 @@ public class LogTests
         using (var scope = _factory.Services.CreateScope())
         {
             var audit = scope.ServiceProvider.GetRequiredService<IAuditLogService>();
-            await audit.SaveLogAsync(new AuditLogDto<object> { EventType = EventTypeEnum.Create, Business = business, Entity = new { Name = "张三" } });
-            await audit.SaveLogAsync(new AuditLogDto<object> { EventType = EventTypeEnum.Update, Business = business, Description = "Name:a->b" });
-            await audit.SaveLogAsync(new AuditLogDto<object> { EventType = EventTypeEnum.Delete, Business = business, Entity = new { Name = "李四" }, BeforeExp = "用户" });
-            await audit.SaveLogAsync(new AuditLogDto<object> { EventType = EventTypeEnum.GrantRole, Business = business, ChangeAdd = "r1", ChangeDel = "r2" });
-            await audit.SaveLogAsync(new AuditLogDto<object> { EventType = EventTypeEnum.Reset, Business = business, Description = "重置" });
+            await audit.SaveLogAsync(new AuditLogDto<object> { EventType = EventTypeEnum.Add, Business = business, Entity = new { Name = "张三" } });
+            await audit.SaveLogAsync(new AuditLogDto<object> { EventType = EventTypeEnum.Edit, Business = business, Description = "Name:a->b" });
+            await audit.SaveLogAsync(new AuditLogDto<object> { EventType = EventTypeEnum.Del, Business = business, Entity = new { Name = "李四" }, BeforeExp = "用户" });
+            await audit.SaveLogAsync(new AuditLogDto<object> { EventType = EventTypeEnum.Batchedit, Business = business, ChangeAdd = "r1", ChangeDel = "r2" });
+            await audit.SaveLogAsync(new AuditLogDto<object> { EventType = EventTypeEnum.CustomEvent, Business = business, Description = "重置" });
         }
 
         var page = await client.PostJsonAsync("api/AuditLog/Page", new { pageNo = 1, pageSize = 10, searchParameters = new[] { new { field = "business", op = "Equal", value = business } } });

@@ -57,7 +57,7 @@ namespace Norlavo.SYS.WMS.Application.Service.Common.Query
                 lstsub[0].TableKey = tableconfig.codeModel.DetailKey;
             }
             SysTenant curtenant = _sysTenantService.Page().FirstOrDefault(p => p.Id == CurrentUserInfo.TenantId);
-            string dbName = (config.TableName.StartsWith("sys_") || config.TableName.ToLower() == "basic_storage") ? App.Configuration["DbSet:MasterDb"] : (curtenant.TenantType == TenantTypeEnum.PUBLIC ? App.Configuration["DbSet:PublicDb"] : App.Configuration["DbSet:SaaSPrefix"] + curtenant.ShortCode);
+            string dbName = (config.TableName.StartsWith("sys_") || config.TableName.ToLower() == "basic_storage") ? App.Configuration["DbSet:MasterDb"] : (curtenant.TenantType == TenantTypeEnum.Public ? App.Configuration["DbSet:PublicDb"] : App.Configuration["DbSet:SaaSPrefix"] + curtenant.ShortCode);
             string _dbProviderType = App.Configuration["DbProviderType:MultiTenant"] ?? "MySql";
             if (db == null)
                 db = Db.GetSqlRepository();
