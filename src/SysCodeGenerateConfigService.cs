@@ -413,8 +413,8 @@ namespace Norlavo.SYS.Application
             {//自定义数据库服务使用动态切换数据库方式,暂时不验证
                 var curtenant = _sysTenantService.Page().Where(p => p.Id == CurrentUserInfo.TenantId).FirstOrDefault();
                 // Tables that start with sys_ and basic_storage (compared in lower case) live in
-                // the master database. Other tables live in the public database for
-                // OpenMultiTenant tenants, and otherwise in SaaSPrefix plus the tenant ShortCode.
+                // the master database. Other tables live in the public database for Public
+                // tenants, and otherwise in SaaSPrefix plus the tenant ShortCode.
                 // For example, prefix "saas_" and short code "t01" give the schema saas_t01.
                 // curtenant must be found, or reading TenantType throws.
                 var dbName = (tb.StartsWith("sys_") || tb.ToLower() == "basic_storage") ? (App.Configuration["DbSet:MasterDb"])
