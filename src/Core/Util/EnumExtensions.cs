@@ -9,11 +9,11 @@ namespace Norlavo.SYS.Core.Util;
 public static class EnumExtensions
 {
     /// <summary>
-    /// 枚举值的 [Description]（同值的别名取先声明的一项），没有时为名称
+    /// 枚举值的 [Description]，没有时为名称
     /// </summary>
     public static string GetDescription(this System.Enum value)
     {
-        var field = value.GetType().GetFields(BindingFlags.Public | BindingFlags.Static).FirstOrDefault(f => Equals(f.GetValue(null), value));
+        var field = value.GetType().GetField(value.ToString());
         return field?.GetCustomAttribute<DescriptionAttribute>()?.Description ?? value.ToString();
     }
 }
